@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+public class BackgroundDrag : GameViewBehaviour {
+	public void OnDrag(BaseEventData data)
+	{
+	}
+}

@@ -1,0 +1,8 @@
+/*
+ * Declares an empty MonoBehaviour component; attaching it adds no behaviour.
+ */
+using UnityEngine;
+
+public class BlockingGUI : MonoBehaviour {
+
+}

@@ -1,0 +1,61 @@
+using UnityEngine;
+
+public abstract class BreakableJointController : MonoBehaviour
+{
+    public float breakForce;
+
+    [HideInInspector]
+    public float stressLevel; // 0 - 1f
+
+    private bool physicsEnabled;
+
+    protected virtual void Start()
+    {
+        physicsEnabled = TogglePhysics.GetSingleton().defaultPhysicsEnabled;
+    }
+
+    void FixedUpdate()
+    {
+        AnchoredJoint2D joint = GetJoint();
+        if (joint == null || joint.connectedBody == null)
+        {
+            DestroyThis();
+            return;
+        }
+        if (physicsEnabled)
+        {
+            Vector3 reactionForce = GetReactionForce(Time.fixedDeltaTime);
+            float force = reactionForce.magnitude;
+            float max_force = breakForce;
+
+            stressLevel = force / max_force;
+
+            if (force > max_force && TogglePhysics.GetSingleton().allEnabled)
+            {
+                DestroyThis();
+            }
+            else
+            {
+                DoFixedUpdate();
+            }
+        }
+    }
+
+    public void DestroyThis()
+    {
+        ConstructionValidator.MaybeReportInvalid(transform);
+        ConnectionPoint cp = GetComponent<ConnectionPoint>();
+        if (cp != null)
+        {
+            cp.CheckFoundationAndShouldDie(true);
+        }
+        Destroy(GetJoint());
+        Destroy(this);
+    }
+
+    protected abstract Vector3 GetReactionForce(float deltaTime);
+
+    protected abstract void DoFixedUpdate();
+
+    public abstract AnchoredJoint2D GetJoint();
+}

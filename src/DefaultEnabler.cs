@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class DefaultEnabler : ConstructionEnabler {
+	public override int GetAllowedAmount(BuildingPiece.BuildingType buildingType) {
+		switch (buildingType) {
+			case BuildingPiece.BuildingType.HQ:
+				return 1;
+			default:
+				return 0;
+		}
+	}
+
+	public override int GetAllowedLevel(BuildingPiece.BuildingType buildingType) {
+		switch (buildingType) {
+			case BuildingPiece.BuildingType.HQ:
+				return 10;
+			default:
+				return 0;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class SceneSwitcher : MonoBehaviour
+{
+    void Awake()
+    {
+        Application.LoadLevel("Init");
+    }
+}

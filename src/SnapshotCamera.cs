@@ -1,0 +1,23 @@
+using UnityEngine;
+
+public class SnapshotCamera : GameViewBehaviour {
+
+	Camera cam;
+
+	void Awake () 
+	{
+		base.Awake();
+		cam = GetComponent<Camera>();
+	}
+
+	void Update()
+	{
+		Shader.SetGlobalTexture("_BlurSnapshot", cam.targetTexture);
+	}
+
+	void OnPostRender()
+	{
+		//We only need one camera snapshot, so disable it after capturing
+		cam.enabled = false;
+	}
+}

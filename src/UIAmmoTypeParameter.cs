@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class UIAmmoTypeParameter : MonoBehaviour
+{
+	public AerialLauncher.AmmoType value;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class UISoldierTypeParameter : MonoBehaviour
+{
+	public SoldierBaseController.SoldierType value;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class UIStringParameter : MonoBehaviour
+{
+	public string value;
+}

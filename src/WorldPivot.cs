@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class WorldPivot : MonoBehaviour {
+
+	public float scaleMultiplier = 1;
+}

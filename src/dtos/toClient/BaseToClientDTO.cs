@@ -1,0 +1,6 @@
+namespace dtos.toClient {
+	public class BaseToClientDTO {
+		public bool failed;
+	}
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace dtos.toClient {
+	public class RegisterResultDTO : BaseToClientDTO {
+		public long uid;
+		public string username;
+	}
+
+}

@@ -1,0 +1,9 @@
+using gameConfig;
+
+using UnityEngine;
+
+namespace dtos.toServer {
+	public class AttackStartDTO : BaseToServerDTO {
+	}
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace dtos.toServer {
+	public class BaseToServerDTO : VersionedToServerDTO {
+		public long uid;
+		public long sessionId;
+	}
+
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace dtos.toServer {
+	public class CastleSaveDTO : BaseToServerDTO {
+		public long castleId;
+		public string data;
+		public int level;
+		public string tutorialProgress;
+	}
+
+}

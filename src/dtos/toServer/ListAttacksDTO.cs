@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace dtos.toServer {
+	public class ListAttacksDTO : BaseToServerDTO {
+	}
+
+}

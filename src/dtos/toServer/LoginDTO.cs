@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace dtos.toServer {
+	public class LoginDTO : VersionedToServerDTO {
+		public long uid;
+	}
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace dtos.toServer {
+	public class RegisterDTO : VersionedToServerDTO {
+		public string username;
+	}
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace dtos.toServer {
+	public class VersionedToServerDTO {
+
+		public int clientVersion;
+	}
+
+}
