@@ -147,7 +147,7 @@ public class BuildingPiece : DestroyablePiece, ITargetHandler, IEnterTutorialSta
     protected override void Update ()
     {
         base.Update();
-        if (GUIViewController.GetSingleton().currentViewMode == GUIViewController.ViewMode.HOME)
+        if (GUIViewController.GetSingleton().currentViewMode == GUIViewController.ViewMode.MAIN)
         {
             if (!isBuilt || isUpgrading)
             {
@@ -259,7 +259,7 @@ public class BuildingPiece : DestroyablePiece, ITargetHandler, IEnterTutorialSta
     protected override void DoOnMouseUp()
     {
         base.DoOnMouseUp();
-        if (GUIViewController.GetSingleton().currentViewMode != GUIViewController.ViewMode.HOME)
+        if (GUIViewController.GetSingleton().currentViewMode != GUIViewController.ViewMode.MAIN)
         {
             return;
         }
@@ -292,7 +292,7 @@ public class BuildingPiece : DestroyablePiece, ITargetHandler, IEnterTutorialSta
 
     public void StartConstruction()
     {
-        if (GUIViewController.GetSingleton().currentViewMode == GUIViewController.ViewMode.HOME)
+        if (GUIViewController.GetSingleton().currentViewMode == GUIViewController.ViewMode.MAIN)
         {
             buildingStartedTimestamp = Helper.GetDebuggedTimestamp();
             foreach (BuildingFeature feature in GetComponents<BuildingFeature>())

@@ -42,7 +42,7 @@ public class CrystalLottery : GameViewBehaviour, ICrystalBunchPickHandler {
 	}
 
 	void Update () {
-		if (GUIViewController.GetSingleton().currentViewMode == GUIViewController.ViewMode.HOME && info.lastGenerated + TIME_BETWEEN_NEW_BUNCH < Helper.GetDebuggedTimestamp()) {
+		if (GUIViewController.GetSingleton().currentViewMode == GUIViewController.ViewMode.MAIN && info.lastGenerated + TIME_BETWEEN_NEW_BUNCH < Helper.GetDebuggedTimestamp()) {
 			if (info.bunches.Count < MAX_BUNCH_COUNT) {
 				GenerateCrystalBunch();
 			} else {

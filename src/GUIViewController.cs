@@ -47,6 +47,15 @@ public partial class GUIViewController : MonoBehaviour {
 		CenterCamera (true);
 	}
 
+	public void CenterCamera(bool restoreSaved){
+		// Puts the main camera back where ChangeViewTo saved it, else frames the whole castle.
+		if (restoreSaved && Camera.main != null && PlayerPrefs.HasKey (cameraXPosPref) && PlayerPrefs.HasKey (cameraYPosPref)) {
+			Camera.main.transform.position = new Vector3 (PlayerPrefs.GetFloat (cameraXPosPref), PlayerPrefs.GetFloat (cameraYPosPref), Camera.main.transform.position.z);
+		} else if (PinchZoom.GetSingleton () != null) {
+			PinchZoom.GetSingleton ().ViewEntireCastle ();
+		}
+	}
+
 	// Update is called once per frame
 	void Update () {
 
@@ -163,5 +172,5 @@ public partial class GUIViewController : MonoBehaviour {
 	protected virtual void OnLeaveView(){
 	}
 
-	public enum ViewMode{MAIN, BUILD, ATTACK, VALIDATE, START, SERVER_SYNC_ERROR, SELECT_TARGET, FIND_OPPONENT, SERVER_BLOCKS};
+	public enum ViewMode{MAIN, BUILD, ATTACK, VALIDATE, START, SERVER_SYNC_ERROR, SELECT_TARGET, FIND_OPPONENT, SERVER_BLOCKS, INIT};
 }

@@ -97,6 +97,9 @@ public class GameViewBehaviour : MonoBehaviour {
             functor(handler, true);
         }
     }
+    public static void BroadcastToAllGameObjectsWithInterface<T>(Action<T> functor) where T : IEventSystemHandler {
+        BroadcastToAllGameObjectsWithInterface<T>((x, y) => functor(x));
+    }
     public static void BroadcastToHierarchy<T>(GameObject root, ExecuteEvents.EventFunction<T> functor) where T : IEventSystemHandler {
         ExecuteEvents.Execute<T>(root, null, functor);
 

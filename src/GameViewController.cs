@@ -7,7 +7,8 @@ public class GameViewController : GameViewBehaviour {
     {
         Testing,
         UI,
-        System
+        System,
+        None
     }
 
     public enum GameView {

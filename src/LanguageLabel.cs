@@ -1,11 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public interface ILanguageSetHandler : IGlobalSendMessageHandler
-{
-	void OnLanguageSet(LanguageController.Language oldLanguage, LanguageController.Language newLanguage);
-}
-
 [RequireComponent(typeof(Text))]
 public class LanguageLabel : GameViewBehaviour, ILanguageSetHandler
 {

@@ -168,7 +168,7 @@ public class MessageQueue : GameViewBehaviour {
 		headers.Add ("Content-Type", contentType);
 		byte[] bytes = System.Text.Encoding.UTF8.GetBytes (body.ToCharArray ());
 		headers.Add ("Content-Length", bytes.Length.ToString ());
-		return new WWW( "http://203.0.113.10:80" + path, bytes, headers );
+		return new WWW( NetworkManager.serverAddress + path, bytes, headers );
 	}
 
 

@@ -19,7 +19,7 @@ public class NetworkManager : GameViewBehaviour, IEventSystemHandler, IGameRegis
 
 	public static bool blockNetwork = false;	// for debugging pruposes
 
-	public const string	serverAddress		= "http://203.0.113.11:80";
+	public static readonly string	serverAddress		= System.Environment.GetEnvironmentVariable("GAME_SERVER_ADDRESS") ?? "http://203.0.113.11:80";
 
 	private static fsSerializer _serializer = new fsSerializer();
 

@@ -44,7 +44,7 @@ public class PinkertonLogging: GameViewBehaviour, ILogging
     private const string PINKERTONSEQ = "PINKERTON_SEQ";
 
     private const string pinkertonAppId = "YOUR_APP_ID";
-    private const string pinkertonAddress = "http://logging.example";
+    private static readonly string pinkertonAddress = System.Environment.GetEnvironmentVariable("PINKERTON_LOGGING_ADDRESS") ?? "http://logging.example:" + pinkertonPort;
     private const string pinkertonPath = "/1/log_event";
     private const string pinkertonPort = "8085";
     private const float waitOnFail = 5.0f;
@@ -150,7 +150,7 @@ public class PinkertonLogging: GameViewBehaviour, ILogging
         byte[] bytes = encoding.GetBytes(content.ToCharArray());
 
         headers.Add("Content-Length", bytes.Length.ToString());
-        WWW www = new WWW(pinkertonAddress + ":" + pinkertonPort + pinkertonPath, bytes, headers);
+        WWW www = new WWW(pinkertonAddress + pinkertonPath, bytes, headers);
         StartCoroutine(WaitForFinish(www));
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Logging;
 using UnityEngine.EventSystems;
 
 
@@ -63,7 +62,7 @@ public class ResourceGenerator : BuildingFeature, IEnterTutorialStateHandler {
 	}
 
 	void Update() {
-		if (isUpgrading || (long)Time.time == lastSecond || GUIViewController.GetSingleton().currentViewMode != GUIViewController.ViewMode.HOME) {
+		if (isUpgrading || (long)Time.time == lastSecond || GUIViewController.GetSingleton().currentViewMode != GUIViewController.ViewMode.MAIN) {
 			return;
 		}
 		lastSecond = (long)Time.time;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class SnapshotCamera : GameViewBehaviour {
+public class SnapshotCamera : GameViewBehaviour, ITakeBlurSnapshotHandler {
 
 	Camera cam;
 
@@ -13,6 +13,11 @@ public class SnapshotCamera : GameViewBehaviour {
 	void Update()
 	{
 		Shader.SetGlobalTexture("_BlurSnapshot", cam.targetTexture);
+	}
+
+	public void OnTakeBlurSnapshot()
+	{
+		cam.enabled = true;
 	}
 
 	void OnPostRender()

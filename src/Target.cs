@@ -5,49 +5,6 @@ using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 
-public interface ITargetHandler : IEventSystemHandler
-{
-    Target.Team GetTeam();
-    GameObject GetGameObject();
-    Target.TargetTag[] GetTargetingTags();
-    bool IsTargetable();
-    int GetTargetPriority();
-    Vector3 GetTargetablePoint();
-}
-
-public static class TargetHandlerExtensions
-{
-	//----------------------------------------------------------------------------------------------
-	// CONCRETE PUBLIC METHODS
-	//----------------------------------------------------------------------------------------------
-	public static bool HasAllTargetingTags(this ITargetHandler handler, params Target.TargetTag[] tags)
-	{
-		foreach (Target.TargetTag tag in tags)
-		{
-			if (tag == Target.TargetTag.Flying)
-			{
-				bool failedToFindFlyingInThisCase = true;
-				DestroyablePiece destroyablePiece = handler.GetGameObject().GetComponent<DestroyablePiece>();
-				if (destroyablePiece != null && destroyablePiece.GetBuildingPiece() != null && destroyablePiece.GetBuildingPiece().IsFlyingBuilding) failedToFindFlyingInThisCase = false;
-				else if (handler as ShootingDefense != null && handler.GetGameObject().transform.parent != null && handler.GetGameObject().transform.parent.gameObject && handler.GetGameObject().transform.parent.gameObject.GetComponent<BuildingPiece>() != null && handler.GetGameObject().transform.parent.gameObject.GetComponent<BuildingPiece>().IsFlyingBuilding) failedToFindFlyingInThisCase = false;
-				if (failedToFindFlyingInThisCase) return false;
-			}
-			if (!handler.GetTargetingTags().Contains(tag))
-				return false;
-		}
-
-		return true;
-	}
-	public static bool HasAnyTargetingTag(this ITargetHandler handler, params Target.TargetTag[] tags)
-	{
-		foreach (Target.TargetTag tag in tags)
-		if (handler.GetTargetingTags().Contains(tag))
-			return true;
-
-		return false;
-	}
-}
-
 public class Target
 {
     public enum TargetTag {Troop, Room, Defensive, Projectile, Flying, Wall, Room_HQ}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Logging;
 using UnityEngine;
 
 public class TroopTrainer : BuildingFeature {
@@ -47,7 +46,7 @@ public class TroopTrainer : BuildingFeature {
         foreach (var item in queue) {
             trainingQueue.Add(item);
         }
-        if (GUIViewController.GetSingleton().currentViewMode == GUIViewController.ViewMode.HOME) {
+        if (GUIViewController.GetSingleton().currentViewMode == GUIViewController.ViewMode.MAIN) {
             PrepareNextItem();
         }
     }
@@ -158,7 +157,7 @@ public class TroopTrainer : BuildingFeature {
 
     void Update() {
         
-        if (trainingQueue.Count == 0 || GUIViewController.GetSingleton().currentViewMode != GUIViewController.ViewMode.HOME) {
+        if (trainingQueue.Count == 0 || GUIViewController.GetSingleton().currentViewMode != GUIViewController.ViewMode.MAIN) {
             return;
         }
 

@@ -3,12 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
-public interface IDisplayTutorialDialogHandler : IGlobalSendMessageHandler
-{
-	void OnDisplayTutorialDialog(TutorialDialogController.TutorialCharacter character, string dialogKey, bool blockInteraction, bool requireTaskCompletionToContinue, bool keepBlockingAfterLine, bool displayOnTopLeft, bool displayOnBottomRight);	
-	void OnHideTutorialDialog();
-}
-
 [RequireComponent(typeof(RectTransform))]
 public class TutorialDialogController : GameViewBehaviour, IDisplayTutorialDialogHandler, ICompleteTutorialObjectiveHandler, IEnterTutorialStateHandler {
 

@@ -29,7 +29,7 @@ public class UIAttack : GameViewBehaviour, IAttackHandler, INoAmmoSelectedHandle
     {
         if(attackManager == null)
             return;
-        int timeLeft = attackManager.battleLastsSeconds - Mathf.RoundToInt(Helper.GetDebuggedTimestamp() - attackManager.startTime);
+        int timeLeft = attackManager.battleLastsSeconds - Mathf.RoundToInt((float)(Helper.GetDebuggedTimestamp() - attackManager.startTime));
 
         if (timeRemaining != null)
             timeRemaining.text = string.Empty + (timeLeft/60) + ":" + (timeLeft%60 < 10 ? "0" : "") + (timeLeft%60);

@@ -16,7 +16,7 @@ public class UIBattleLogRow : GameViewBehaviour {
         stolenMana.text = line.stolenMana.ToString();
         attackHappenedAgo.text = FormatTime ((int)Helper.GetTimestamp() - (int)line.timestamp, true);
         notification.SetActive(line.isNew);
-        if (line.outcome == BattleLog.Outcome.Loss)
+        if (line.outcome == gameConfig.GameConfigs.Outcome.LOSS)
         {
             signVictory.gameObject.SetActive(false);
             signLost.gameObject.SetActive(true);

@@ -43,7 +43,7 @@ public class UIRoomButton : GameViewBehaviour, ILanguageSetHandler, IDragHandler
 
     private void UpdateInfo()
     {
-        buildable = ConstructionSingleton.GetSingleton().CanIBuild(buildingType) == ConstructionSingleton.BuildType.Success && !disabledByTutorial;
+        buildable = ConstructionSingleton.GetSingleton().CanIBuild(buildingType) == ConstructionSingleton.BuildAttemptResult.Success && !disabledByTutorial;
 
         animator.SetBool("buildable", buildable);
         var countAndLimit = ConstructionSingleton.GetSingleton().GetBuildingCountAndLimit(buildingType);
@@ -96,7 +96,7 @@ public class UIRoomButton : GameViewBehaviour, ILanguageSetHandler, IDragHandler
                               );
                 realPos.z = 0;
                 BuildingPiece whatToDrag;
-                if (ConstructionSingleton.GetSingleton().BuildBuilding(buildingType, realPos, out whatToDrag) == ConstructionSingleton.BuildType.Success)
+                if (ConstructionSingleton.GetSingleton().BuildBuilding(buildingType, realPos, out whatToDrag) == ConstructionSingleton.BuildAttemptResult.Success)
                 {
                     nowDragging = whatToDrag;
                     Debug.Log(nowDragging.name);

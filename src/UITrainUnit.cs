@@ -6,7 +6,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using CustomExtensions;
 
 public class UITrainUnit : GameViewBehaviour, IEnterTutorialStateHandler {
     public Text unitName;

@@ -18,7 +18,9 @@ namespace gameConfig
 
             OUT_OF_TIME,
 
-            FORCES_DEPLETED
+            FORCES_DEPLETED,
+
+            LOSS
         }
     }
 }

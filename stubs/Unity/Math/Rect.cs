@@ -1,0 +1,52 @@
+// Stand-in for the Unity engine: Rect as a plain value with Unity's math (not the engine).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Rect
+    {
+        float m_XMin;
+        float m_YMin;
+        float m_Width;
+        float m_Height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            m_XMin = x;
+            m_YMin = y;
+            m_Width = width;
+            m_Height = height;
+        }
+
+        public float x { get { return m_XMin; } set { m_XMin = value; } }
+        public float y { get { return m_YMin; } set { m_YMin = value; } }
+        // As in Unity, setting the size keeps x and y (the corner), not the center.
+        public float width { get { return m_Width; } set { m_Width = value; } }
+        public float height { get { return m_Height; } set { m_Height = value; } }
+        public Vector2 center
+        {
+            get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
+            set
+            {
+                m_XMin = value.x - m_Width / 2f;
+                m_YMin = value.y - m_Height / 2f;
+            }
+        }
+        public float xMin { get { return m_XMin; } }
+        public float yMin { get { return m_YMin; } }
+        public float xMax { get { return m_XMin + m_Width; } }
+        public float yMax { get { return m_YMin + m_Height; } }
+
+        public bool Contains(Vector2 point)
+        {
+            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
+        }
+    }
+}
