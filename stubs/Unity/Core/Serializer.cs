@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -20,7 +21,7 @@ namespace UnityEngine
                 bool isEngineType = t.Assembly == engine;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType))
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType))
                         continue;
                     if (isEngineType ? engineFields : (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
                         yield return f;
@@ -75,6 +76,12 @@ namespace UnityEngine
         static bool TryRemap(object value, Type declared, Dictionary<Object, Object> map, int depth, out object copy)
         {
             copy = value;
+            if (value != null && value.GetType().IsValueType && value.GetType().Assembly != engine && value.GetType().IsDefined(typeof(SerializableAttribute), false) && depth < maxDepth)
+            {
+                copy = RuntimeHelpers.GetObjectValue(value);
+                CopyFields(value, copy, map, depth + 1);
+                return true;
+            }
             if (value == null || value is string || declared.IsPrimitive || declared.IsEnum || value.GetType().IsValueType)
                 return true;
             if (value is Object o)

@@ -391,6 +391,7 @@ namespace UnityEngine
             scenes.Clear();
             quitRequested = false;
             Time.Reset();
+            Physics2D.Reset();
             Application.loadedLevelName = "";
             Application.loadedLevel = -1;
             PlayerPrefs.Reload();

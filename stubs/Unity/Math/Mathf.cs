@@ -19,19 +19,8 @@ namespace UnityEngine
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Abs(float f) { return Math.Abs(f); }
-        public static int Abs(int value) { return Math.Abs(value); }
 
         public static float Min(float a, float b) { return a < b ? a : b; }
-        public static float Min(params float[] values)
-        {
-            if (values.Length == 0)
-                return 0f;
-            float m = values[0];
-            for (int i = 1; i < values.Length; i++)
-                if (values[i] < m)
-                    m = values[i];
-            return m;
-        }
         public static int Min(int a, int b) { return a < b ? a : b; }
         public static int Min(params int[] values)
         {
@@ -44,27 +33,7 @@ namespace UnityEngine
             return m;
         }
         public static float Max(float a, float b) { return a > b ? a : b; }
-        public static float Max(params float[] values)
-        {
-            if (values.Length == 0)
-                return 0f;
-            float m = values[0];
-            for (int i = 1; i < values.Length; i++)
-                if (values[i] > m)
-                    m = values[i];
-            return m;
-        }
         public static int Max(int a, int b) { return a > b ? a : b; }
-        public static int Max(params int[] values)
-        {
-            if (values.Length == 0)
-                return 0;
-            int m = values[0];
-            for (int i = 1; i < values.Length; i++)
-                if (values[i] > m)
-                    m = values[i];
-            return m;
-        }
 
         public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
         public static float Ceil(float f) { return (float)Math.Ceiling(f); }
@@ -75,12 +44,6 @@ namespace UnityEngine
         public static int RoundToInt(float f) { return (int)Math.Round(f); }
 
         public static float Clamp(float value, float min, float max)
-        {
-            if (value < min)
-                return min;
-            return value > max ? max : value;
-        }
-        public static int Clamp(int value, int min, int max)
         {
             if (value < min)
                 return min;

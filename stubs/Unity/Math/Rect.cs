@@ -20,8 +20,8 @@ namespace UnityEngine
             m_Height = height;
         }
 
-        public float x { get { return m_XMin; } set { m_XMin = value; } }
-        public float y { get { return m_YMin; } set { m_YMin = value; } }
+        public float x { get { return m_XMin; } }
+        public float y { get { return m_YMin; } }
         // As in Unity, setting the size keeps x and y (the corner), not the center.
         public float width { get { return m_Width; } set { m_Width = value; } }
         public float height { get { return m_Height; } set { m_Height = value; } }

@@ -9,8 +9,8 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
 
-        // The world-space axis-aligned bounds; z is the transform's z.
-        public Bounds bounds { get { return WorldBounds(); } }
+        // The world-space axis-aligned bounds (z is the transform's z); empty while the collider is disabled or inactive, as in Unity.
+        public Bounds bounds { get { return enabled && gameObject.activeInHierarchy ? WorldBounds() : default(Bounds); } }
 
         internal virtual Bounds WorldBounds() { return new Bounds(transform.position, Vector3.zero); }
 

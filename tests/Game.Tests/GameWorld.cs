@@ -1,0 +1,122 @@
+// A fresh world for each test: the stand-in's scene emptied, the game's static state put back as at
+// start, its own data folder, and the game-server stand-in started anew in this process.
+extern alias server;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class GameWorld : IDisposable
+{
+    static readonly int port = PointGameAtServer();
+    protected readonly string dataFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+    protected GameWorld()
+    {
+        server::GameServerStandIn.GameServerHost.Stop();
+        server::GameServerStandIn.GameServerHost.Start(port);
+        Restart();
+    }
+
+    /// <summary>As a new start of the program: an empty world and the game's static state as at start, with the same data folder.</summary>
+    protected void Restart()
+    {
+        Host.Reset();
+        ResetGameStatics();
+        Application.persistentDataPath = dataFolder;
+        Scenes.AddAll();
+    }
+
+    public void Dispose()
+    {
+        Host.Reset();
+        server::GameServerStandIn.GameServerHost.Stop();
+        if (Directory.Exists(dataFolder))
+            Directory.Delete(dataFolder, true);
+    }
+
+    protected static server::GameServerStandIn.GameServer Server { get { return server::GameServerStandIn.GameServerHost.Current; } }
+
+    // A free loopback port for the server stand-in; the game's address settings point at it before the game reads them.
+    static int PointGameAtServer()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int free = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        Environment.SetEnvironmentVariable("GAME_SERVER_ADDRESS", "http://127.0.0.1:" + free);
+        Environment.SetEnvironmentVariable("PINKERTON_LOGGING_ADDRESS", "http://127.0.0.1:" + free);
+        return free;
+    }
+
+    // The game keeps static state; each test starts from the values the game starts with.
+    static readonly List<KeyValuePair<FieldInfo, object>> initialStatics = SnapshotGameStatics();
+
+    static List<KeyValuePair<FieldInfo, object>> SnapshotGameStatics()
+    {
+        var snapshot = new List<KeyValuePair<FieldInfo, object>>();
+        foreach (Type type in typeof(GameViewBehaviour).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+        {
+            RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                if (!field.IsLiteral && !field.IsInitOnly)
+                    snapshot.Add(new KeyValuePair<FieldInfo, object>(field, Fresh(field.GetValue(null))));
+        }
+        return snapshot;
+    }
+
+    // Collections come back as new copies, so that what a test adds stays in that test.
+    static object Fresh(object value)
+    {
+        if (value is IDictionary dictionary)
+        {
+            var copy = (IDictionary)Activator.CreateInstance(value.GetType());
+            foreach (DictionaryEntry entry in dictionary)
+                copy.Add(entry.Key, entry.Value);
+            return copy;
+        }
+        if (value is IList list && !(value is Array))
+        {
+            var copy = (IList)Activator.CreateInstance(value.GetType());
+            foreach (object item in list)
+                copy.Add(item);
+            return copy;
+        }
+        return value;
+    }
+
+    static void ResetGameStatics()
+    {
+        foreach (KeyValuePair<FieldInfo, object> initial in initialStatics)
+            initial.Key.SetValue(null, Fresh(initial.Value));
+    }
+
+    protected static GameViewController.GameView View { get { return GameViewBehaviour.currentGameView; } }
+
+    protected static bool RunUntil(Func<bool> condition, float seconds = 60) { return Host.RunUntil(condition, seconds); }
+
+    protected static bool CastleShown()
+    {
+        return View == GameViewController.GameView.Main && ConstructionSingleton.GetSingleton() != null
+            && ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length > 0;
+    }
+
+    /// <summary>Starts the game from the first scene, registers the name on the Register view and reaches Main.</summary>
+    protected static void StartAndRegister(string name)
+    {
+        Application.LoadLevel(Scenes.First);
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Register));
+        Scenes.register.OnUserNameChanged(name);
+        Scenes.register.OnRegisterClicked();
+        Assert.True(RunUntil(CastleShown));
+    }
+}
