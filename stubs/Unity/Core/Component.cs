@@ -19,24 +19,17 @@ namespace UnityEngine
         public bool CompareTag(string tag) { return gameObjectValue.CompareTag(tag); }
         public T GetComponent<T>() { return gameObjectValue.GetComponent<T>(); }
         public Component GetComponent(Type type) { return gameObjectValue.GetComponent(type); }
-        public Component GetComponent(string type) { return gameObjectValue.GetComponent(type); }
         public T[] GetComponents<T>() { return gameObjectValue.GetComponents<T>(); }
         public Component[] GetComponents(Type type) { return gameObjectValue.GetComponents(type); }
-        public void GetComponents<T>(List<T> results) { gameObjectValue.GetComponents(results); }
         public T GetComponentInChildren<T>() { return gameObjectValue.GetComponentInChildren<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive) { return gameObjectValue.GetComponentInChildren<T>(includeInactive); }
         public Component GetComponentInChildren(Type type) { return gameObjectValue.GetComponentInChildren(type); }
         public T[] GetComponentsInChildren<T>() { return gameObjectValue.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObjectValue.GetComponentsInChildren<T>(includeInactive); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { gameObjectValue.GetComponentsInChildren(includeInactive, results); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return gameObjectValue.GetComponentsInChildren(type, includeInactive); }
         public T GetComponentInParent<T>() { return gameObjectValue.GetComponentInParent<T>(); }
         public Component GetComponentInParent(Type type) { return gameObjectValue.GetComponentInParent(type); }
         public T[] GetComponentsInParent<T>(bool includeInactive = false) { return gameObjectValue.GetComponentsInParent<T>(includeInactive); }
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObjectValue.SendMessage(methodName, value, options); }
-        public void SendMessage(string methodName, SendMessageOptions options) { gameObjectValue.SendMessage(methodName, null, options); }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObjectValue.SendMessageUpwards(methodName, value, options); }
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObjectValue.BroadcastMessage(methodName, parameter, options); }
     }
 
     public class Behaviour : Component
@@ -61,8 +54,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal readonly List<KeyValuePair<string, float>> invokes = new List<KeyValuePair<string, float>>();
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -77,23 +68,7 @@ namespace UnityEngine
             co.Advance();
             return co;
         }
-        public Coroutine StartCoroutine(string methodName, object value = null)
-        {
-            var method = World.FindMethod(GetType(), methodName);
-            return StartCoroutine((IEnumerator)method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value }));
-        }
-        public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
-        public void StopCoroutine(IEnumerator routine) { coroutines.Find(c => c.routine == routine)?.Stop(); }
-        public void StopCoroutine(string methodName) { foreach (Coroutine c in coroutines.ToArray()) if (c.methodName == methodName) c.Stop(); }
         public void StopAllCoroutines() { foreach (Coroutine c in coroutines.ToArray()) c.Stop(); }
-
-        public void Invoke(string methodName, float time) { invokes.Add(new KeyValuePair<string, float>(methodName, Time.time + time)); }
-        public void CancelInvoke() { invokes.Clear(); }
-        public void CancelInvoke(string methodName) { invokes.RemoveAll(i => i.Key == methodName); }
-        public bool IsInvoking(string methodName) { return invokes.Exists(i => i.Key == methodName); }
-        public bool IsInvoking() { return invokes.Count > 0; }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class YieldInstruction { }
@@ -105,21 +80,11 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public void Reset() { }
-    }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
-        internal readonly string methodName;
         internal bool finished;
         internal object waitingOn;
         internal float resumeAt;
@@ -129,8 +94,6 @@ namespace UnityEngine
         {
             this.owner = owner;
             this.routine = routine;
-            string typeName = routine.GetType().Name;
-            methodName = typeName.StartsWith("<") ? typeName.Substring(1, typeName.IndexOf('>') - 1) : typeName;
         }
 
         internal void Stop()
@@ -152,8 +115,6 @@ namespace UnityEngine
                 return www.isDone;
             if (wait is Coroutine inner)
                 return inner.finished;
-            if (wait is CustomYieldInstruction custom)
-                return !custom.keepWaiting;
             return true;
         }
 
@@ -178,7 +139,7 @@ namespace UnityEngine
             waitingOn = routine.Current;
             if (waitingOn is WaitForSeconds w)
                 resumeAt = Time.time + w.seconds;
-            else if (waitingOn is IEnumerator nested && !(waitingOn is CustomYieldInstruction))
+            else if (waitingOn is IEnumerator nested)
                 waitingOn = owner.StartCoroutine(nested);
         }
     }

@@ -15,22 +15,18 @@ namespace UnityEngine
         public static void Log(object message) { Console.WriteLine(message); }
         public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + exception); }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
         public static void Break() { }
         public static void DebugBreak() { }
-        public static bool isDebugBuild { get { return true; } }
     }
 
     public class TextAsset : Object
     {
         public TextAsset() { }
-        public TextAsset(string text) { bytes = Encoding.UTF8.GetBytes(text); }
         public byte[] bytes { get; internal set; } = new byte[0];
         public string text { get { return Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF'); } }
         public override string ToString() { return text; }

@@ -251,7 +251,6 @@ namespace UnityEngine
             if (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
                 Time.fixedTime = Time.time;
             RunMessage("Update");
-            RunInvokes();
             StepCoroutines(false);
             RunMessage("LateUpdate");
             StepCoroutines(true);
@@ -291,14 +290,6 @@ namespace UnityEngine
             foreach (MonoBehaviour m in LiveBehaviours().ToArray())
                 if (m.started && !m.destroyed && m.enabled && m.gameObjectValue.activeInHierarchy)
                     Call(m, message);
-        }
-
-        static void RunInvokes()
-        {
-            foreach (MonoBehaviour m in LiveBehaviours().ToArray())
-                foreach (KeyValuePair<string, float> invoke in m.invokes.ToArray())
-                    if (invoke.Value <= Time.time && m.invokes.Remove(invoke))
-                        Call(m, invoke.Key);
         }
 
         static void StepCoroutines(bool endOfFrame)
@@ -403,19 +394,15 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
-        public static float timeSinceLevelLoad { get { return time; } }
         public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
 
         internal static void Advance(float frameTime)
         {
             frameCount++;
-            unscaledDeltaTime = frameTime;
             unscaledTime += frameTime;
             realtimeSinceStartup += frameTime;
             deltaTime = frameTime * timeScale;
@@ -424,7 +411,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = fixedTime = 0;
+            time = deltaTime = unscaledTime = realtimeSinceStartup = fixedTime = 0;
             fixedDeltaTime = 0.02f;
             timeScale = 1f;
             frameCount = 0;
@@ -444,9 +431,6 @@ namespace UnityEngine
         public static int loadedLevel { get; internal set; } = -1;
         public static bool isPlaying { get { return true; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static string version { get { return "1.0"; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static bool isMobilePlatform { get { return true; } }
 
         public static void LoadLevel(string name) { World.pendingLoads.Add(new KeyValuePair<string, bool>(name, false)); }
         public static void LoadLevelAdditive(string name) { World.pendingLoads.Add(new KeyValuePair<string, bool>(name, true)); }
@@ -458,6 +442,4 @@ namespace UnityEngine
             World.Broadcast("OnApplicationQuit");
         }
     }
-
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 }
