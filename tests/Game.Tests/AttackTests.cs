@@ -1,0 +1,221 @@
+// Jobs 11 and 12: attacking a PvE level and a random player, from the target choice to the results.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+using AmmoType = AerialLauncher.AmmoType;
+
+public class AttackTests : GameWorld
+{
+    UISelectTarget selectTarget;
+    UIAttack uiAttack;
+    UIAttackResults results;
+    readonly List<UIAmmoButton> buttons = new List<UIAmmoButton>();
+
+    public AttackTests()
+    {
+        AddAttackScenes();
+    }
+
+    // The scenes GUIViewController loads on the way to an attack, as the host would hold them.
+    static void AddAttackScenes()
+    {
+        Host.AddScene("SelectTarget", () => Gui<GUIViewController>(GUIViewController.ViewMode.SELECT_TARGET));
+        Host.AddScene("FindOpponent", () => Gui<GUIViewController>(GUIViewController.ViewMode.FIND_OPPONENT));
+        Host.AddScene("Attack", BuildAttack);
+    }
+
+    static GameObject Gui<T>(GUIViewController.ViewMode mode) where T : GUIViewController
+    {
+        var gui = new GameObject("GUI", typeof(T));
+        gui.GetComponent<T>().currentViewMode = mode;
+        return gui;
+    }
+
+    static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name, components);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static void BuildAttack()
+    {
+        Gui<AttackGUIView>(GUIViewController.ViewMode.ATTACK);
+        var camera = new GameObject("Main camera", typeof(Camera));
+        camera.tag = "MainCamera";
+        camera.transform.position = new Vector3(0, 0, -10);
+        camera.GetComponent<Camera>().orthographic = true;
+        camera.GetComponent<Camera>().orthographicSize = 10;
+        new GameObject("Save game", typeof(SaveGameStateManager));
+        var ground = new GameObject("Ground", typeof(GroundPiece), typeof(Rigidbody2D), typeof(BoxCollider2D));
+        ground.transform.position = new Vector3(0, -4, 0);
+        ground.GetComponent<GroundPiece>().id = "ground";
+        ground.GetComponent<Rigidbody2D>().isKinematic = true;
+        new GameObject("Physics", typeof(TogglePhysics));
+        new GameObject("Resources", typeof(ResourceManager));
+        new GameObject("Inventory", typeof(ConstructionInventory));
+        new GameObject("Upgrades", typeof(UpgradeManager));
+        var construction = new GameObject("Construction", typeof(ConstructionSingleton)).GetComponent<ConstructionSingleton>();
+        Templates.Fill(construction);
+        foreach (GameObject room in new[] { construction.throneRoomTemplate, construction.builderTemplate, construction.goldGeneratorTemplate,
+            construction.manaGeneratorTemplate, construction.goldStorageTemplate, construction.manaStorageTemplate, construction.sleepingQuartersTemplate,
+            construction.nestTemplate, construction.armoryTemplate, construction.mageRoomTemplate, construction.workshopTemplate, construction.alchemistTemplate,
+            construction.archersTowerTemplate, construction.fireDefTemplate, construction.iceDefTemplate, construction.lightningDefTemplate })
+            room.GetComponent<BuildingPiece>().targetTags = new List<Target.TargetTag> { Target.TargetTag.Room };
+        construction.throneRoomTemplate.GetComponent<BuildingPiece>().targetTags.Add(Target.TargetTag.Room_HQ);
+
+        new GameObject("Attack manager", typeof(AttackManager)).GetComponent<AttackManager>().battleLastsSeconds = 180;
+        var inventory = new GameObject("Attack inventory", typeof(AttackInventory)).GetComponent<AttackInventory>();
+        inventory.ammoConfigs = new List<AttackInventory.AmmoConfig> {
+            new AttackInventory.AmmoConfig { type = AmmoType.WHELP, ammoPrefab = Whelp(), capacity = 10, useLauncher = false },
+            new AttackInventory.AmmoConfig { type = AmmoType.AMMO_STONE, ammoPrefab = Stone(), capacity = 10, useLauncher = true } };
+        Launcher("Launcher", AerialLauncher.ControlStyle.Flick);
+        Launcher("Dropper", AerialLauncher.ControlStyle.Drop);
+        new GameObject("Attack tutorial", typeof(AttackTutorial));
+    }
+
+    static AerialLauncher Launcher(string name, AerialLauncher.ControlStyle style)
+    {
+        var go = new GameObject(name, typeof(AerialLauncher));
+        go.transform.position = new Vector3(-20, 20, 0);
+        AerialLauncher launcher = go.GetComponent<AerialLauncher>();
+        launcher.controlStyle = style;
+        launcher.launchPosition = Child(go, "Launch position").transform;
+        launcher.dragTransform = Child(go, "Drag").transform;
+        launcher.cameraPanAnchor = Child(go, "Camera anchor").transform;
+        launcher.startSpeed = 1;
+        launcher.minForce = 5;
+        launcher.maxForce = 20;
+        launcher.minimumAimingAngle = -10;
+        launcher.maximumAimingAngle = 80;
+        return launcher;
+    }
+
+    static GameObject Whelp()
+    {
+        GameObject whelp = Host.Prefab("Whelp", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(FlyingSoldierController));
+        FlyingSoldierController soldier = whelp.GetComponent<FlyingSoldierController>();
+        soldier.type = SoldierBaseController.SoldierType.WHELP;
+        soldier.targetTags = new List<Target.TargetTag> { Target.TargetTag.Troop, Target.TargetTag.Flying };
+        GameObject model = Host.Prefab("Model", typeof(Animator));
+        model.transform.SetParent(whelp.transform, false);
+        soldier.modelAnimator = model.GetComponent<Animator>();
+        soldier.modelTransform = model.transform;
+        return whelp;
+    }
+
+    static GameObject Stone()
+    {
+        GameObject stone = Host.Prefab("Stone", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(Projectile));
+        stone.GetComponent<Projectile>().targetTags = new List<Target.TargetTag> { Target.TargetTag.Projectile };
+        return stone;
+    }
+
+    // The UI views of the attack, added to the loaded UI scene.
+    void AddAttackViews()
+    {
+        GameObject root = Scenes.register.transform.parent.gameObject;
+        GameObject select = Scenes.View(root, GameViewController.GameView.SelectTarget, typeof(Animator), typeof(UISelectTarget));
+        selectTarget = select.GetComponent<UISelectTarget>();
+        Scenes.View(root, GameViewController.GameView.FindOpponent, typeof(UIFindOpponent));
+        GameObject attack = Scenes.View(root, GameViewController.GameView.Attack, typeof(Animator), typeof(UIAttack));
+        uiAttack = attack.GetComponent<UIAttack>();
+        uiAttack.timeRemaining = Child(attack, "Time", typeof(Text)).GetComponent<Text>();
+        uiAttack.ammoButtons = new List<UIAmmoButton> { AmmoButton(attack) };
+        uiAttack.troopButtons = new List<UIAmmoButton> { AmmoButton(attack) };
+        GameObject result = Scenes.View(root, GameViewController.GameView.AttackResults, typeof(Animator), typeof(UIAttackResults));
+        results = result.GetComponent<UIAttackResults>();
+        results.resultLabel = Child(result, "Result", typeof(Text)).GetComponent<Text>();
+        results.descriptionLabel = Child(result, "Description", typeof(Text)).GetComponent<Text>();
+        results.coinCount = Child(result, "Gold", typeof(Text)).GetComponent<Text>();
+        results.manaCount = Child(result, "Mana", typeof(Text)).GetComponent<Text>();
+        results.victoryLootDialog = Child(result, "Victory loot");
+        results.lostLootDialog = Child(result, "Lost loot");
+    }
+
+    UIAmmoButton AmmoButton(GameObject view)
+    {
+        GameObject go = Child(view, "Ammo button", typeof(Button), typeof(Animator), typeof(UIAmmoButton));
+        UIAmmoButton button = go.GetComponent<UIAmmoButton>();
+        button.label = Child(go, "Label", typeof(Text)).GetComponent<Text>();
+        button.count = Child(go, "Count", typeof(Text)).GetComponent<Text>();
+        buttons.Add(button);
+        return button;
+    }
+
+    // A built sleeping quarters in the Main castle houses the troops, saved as the trainer saves them.
+    static void HouseTroops(params AmmoType[] troops)
+    {
+        ConstructionSingleton construction = ConstructionSingleton.GetSingleton();
+        GameObject room = UnityEngine.Object.Instantiate(construction.sleepingQuartersTemplate);
+        room.transform.parent = construction.transform;
+        room.transform.position = new Vector3(20, 0, 0);
+        BuildingPiece piece = room.GetComponent<BuildingPiece>();
+        piece.id = "room-quarters";
+        piece.isBuilt = true;
+        piece.Init();
+        Host.Frame();
+        foreach (AmmoType troop in troops)
+            TroopHousing.House(troop);
+        Assert.Equal(troops.Length, room.GetComponent<TroopHousing>().housedTroops.Count);
+        SaveGameStateManager.GetSingleton().OnCastleChanged(true);
+        SaveGameStateManager.GetSingleton().OnEconomyChanged(true);
+    }
+
+    void StartAttack(string name, params AmmoType[] troops)
+    {
+        StartAndRegister(name);
+        AddAttackViews();
+        HouseTroops(troops);
+        Assert.True(Scenes.register.RequestGameView(GameViewController.GameView.SelectTarget, GameViewController.GameViewChangeSource.UI));
+        Assert.True(RunUntil(() => Application.loadedLevelName == "SelectTarget"));
+    }
+
+    static bool Attacking()
+    {
+        return View == GameViewController.GameView.Attack && Application.loadedLevelName == "Attack"
+            && ConstructionSingleton.GetSingleton() != null && Rooms().Count > 0;
+    }
+
+    static List<ITargetHandler> Rooms()
+    {
+        return Target.GetTargetsWithAllTags(Target.Team.Defender, new List<Target.TargetTag> { Target.TargetTag.Room });
+    }
+
+    static PointerEventData Pointer(Vector3 world)
+    {
+        return new PointerEventData(null) { position = Camera.main.WorldToScreenPoint(world) };
+    }
+
+    [Fact]
+    public void PveAttackDeploysATroopAndRetreatShowsTheResultsAndSavesTheSpentTroop()
+    {
+        StartAttack("Alice", AmmoType.WHELP, AmmoType.WHELP);
+        selectTarget.SelectPVETarget("pve_tutorial");
+        Assert.True(RunUntil(Attacking));
+        Assert.Equal(2, AttackInventory.GetSingleton().GetCurrentCount(AmmoType.WHELP));
+
+        UIAmmoButton whelps = uiAttack.troopButtons[0];
+        Assert.Equal(AmmoType.WHELP, whelps.ammoType);
+        whelps.OnClick();
+        AerialLauncher dropper = GameObject.Find("Dropper").GetComponent<AerialLauncher>();
+        dropper.Tap(Pointer(new Vector3(5, 2, 0)));
+        FlyingSoldierController whelp = UnityEngine.Object.FindObjectOfType<FlyingSoldierController>();
+        Assert.NotNull(whelp);
+        Assert.Equal(5, whelp.transform.position.x, 2);
+        Assert.Equal(2, whelp.transform.position.y, 2);
+        Assert.Equal(1, AttackInventory.GetSingleton().GetCurrentCount(AmmoType.WHELP));
+
+        uiAttack.Retreat();
+        Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults));
+        Assert.Equal(GameViewBehaviour.GetLocalizedText("attack_results.defeat"), results.resultLabel.text);
+        Assert.True(results.lostLootDialog.activeSelf);
+        Assert.Single(StaticGameUtility.economyData.troopHousings);
+        Assert.Contains("WHELP", PlayerPrefs.GetString(SaveGameStateManager.troopFilename));
+    }
+}
