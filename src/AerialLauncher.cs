@@ -237,8 +237,6 @@ public class AerialLauncher : GameViewBehaviour, ISelectAmmoHandler {
             guide.gameObject.SetActive(false);
         dragTransform.position = launchPosition.position;
 
-        CheckAmmoAfterLaunch();
-
         if (selected.type == AmmoType.AMMO_FIRE_BALL) {  
             BroadcastToAllGameObjectsWithInterface<IPlaySoundHandler>((x, y) => {
                 x.OnPlayWorldSoundEvent("fireball.launch", transform.position, 1);
@@ -262,6 +260,8 @@ public class AerialLauncher : GameViewBehaviour, ISelectAmmoHandler {
                 });
             }
         }
+
+        CheckAmmoAfterLaunch();
     }
 
     private Vector3 dragStartPoint;

@@ -46,7 +46,7 @@ public class AttackTests : GameWorld
     static void BuildAttack()
     {
         Gui<AttackGUIView>(GUIViewController.ViewMode.ATTACK);
-        var camera = new GameObject("Main camera", typeof(Camera));
+        var camera = new GameObject("Main camera", typeof(Camera), typeof(PinchZoom));
         camera.tag = "MainCamera";
         camera.transform.position = new Vector3(0, 0, -10);
         camera.GetComponent<Camera>().orthographic = true;
@@ -187,6 +187,20 @@ public class AttackTests : GameWorld
         return Target.GetTargetsWithAllTags(Target.Team.Defender, new List<Target.TargetTag> { Target.TargetTag.Room });
     }
 
+    static AerialLauncher Launcher(string name) { return GameObject.Find(name).GetComponent<AerialLauncher>(); }
+
+    // Every remaining room of the target takes a troop's blow of more than it endures.
+    static void DestroyRooms(Func<BuildingPiece, bool> which)
+    {
+        foreach (ITargetHandler room in Rooms())
+        {
+            BuildingPiece piece = room.GetGameObject().GetComponent<BuildingPiece>();
+            if (which(piece))
+                room.ApplyDamage(piece.forceToEndure - piece.forceTaken + 1);
+        }
+        Host.Frame();
+    }
+
     static PointerEventData Pointer(Vector3 world)
     {
         return new PointerEventData(null) { position = Camera.main.WorldToScreenPoint(world) };
@@ -217,5 +231,107 @@ public class AttackTests : GameWorld
         Assert.True(results.lostLootDialog.activeSelf);
         Assert.Single(StaticGameUtility.economyData.troopHousings);
         Assert.Contains("WHELP", PlayerPrefs.GetString(SaveGameStateManager.troopFilename));
+    }
+
+    [Fact]
+    public void WithoutHousedTroopsNeitherTargetIsAttacked()
+    {
+        StartAndRegister("Alice");
+        AddAttackViews();
+        Assert.True(Scenes.register.RequestGameView(GameViewController.GameView.SelectTarget, GameViewController.GameViewChangeSource.UI));
+        Assert.True(RunUntil(() => Application.loadedLevelName == "SelectTarget"));
+        Animator animator = selectTarget.GetComponent<Animator>();
+        selectTarget.SelectPVETarget("pve_tutorial");
+        Assert.True(animator.GetBool("no_ammo"));
+        animator.SetBool("no_ammo", false);
+        selectTarget.SelectPVPTarget();
+        Assert.True(animator.GetBool("no_ammo"));
+        Host.RunFor(2);
+        Assert.Equal(GameViewController.GameView.SelectTarget, View);
+        Assert.Null(StaticGameUtility.targetCastle);
+    }
+
+    [Fact]
+    public void LaunchedAmmoIsSpentWithTheDragVelocityAndTheAttackEndsFiveSecondsAfterForcesAreSpent()
+    {
+        StartAttack("Alice", AmmoType.AMMO_STONE);
+        selectTarget.SelectPVETarget("pve_tutorial");
+        Assert.True(RunUntil(Attacking));
+        AerialLauncher launcher = Launcher("Launcher");
+        Animator attackAnimator = uiAttack.GetComponent<Animator>();
+        uiAttack.ammoButtons[0].OnClick();
+        Vector3 start = new Vector3(640, 360, 0);
+        launcher.BeginDrag(new PointerEventData(null) { position = start });
+        launcher.Drag(new PointerEventData(null) { position = start + new Vector3(-40, -40, 0) });
+        launcher.EndDrag(new PointerEventData(null) { position = start + new Vector3(-40, -40, 0) });
+        Projectile stone = UnityEngine.Object.FindObjectOfType<Projectile>();
+        Assert.NotNull(stone);
+        Assert.Equal(launcher.launchPosition.position, stone.transform.position);
+        Vector2 velocity = stone.GetComponent<Rigidbody2D>().velocity;
+        Assert.Equal(6.25f, velocity.x, 3);
+        Assert.Equal(6.25f, velocity.y, 3);
+        Assert.Equal(0, AttackInventory.GetSingleton().GetCurrentCount(AmmoType.AMMO_STONE));
+        Assert.False(attackAnimator.GetBool("no_ammo"));
+        launcher.BeginDrag(new PointerEventData(null) { position = start });
+        Assert.True(attackAnimator.GetBool("no_ammo"));
+
+        stone.OnHit();
+        Host.RunFor(3);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<Projectile>());
+        Assert.Equal(GameViewController.GameView.Attack, View);
+        Helper.debugJumpedTime += 6;
+        Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults, 3));
+        Assert.False(results.victoryLootDialog.activeSelf);
+        Assert.Empty(StaticGameUtility.economyData.troopHousings);
+    }
+
+    [Fact]
+    public void TheAttackEndsInDefeatWhenTimeRunsOut()
+    {
+        StartAttack("Alice", AmmoType.WHELP);
+        selectTarget.SelectPVETarget("pve_tutorial");
+        Assert.True(RunUntil(Attacking));
+        Host.RunFor(1);
+        Assert.Equal(GameViewController.GameView.Attack, View);
+        Helper.debugJumpedTime += 181;
+        Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults, 3));
+        Assert.Equal(GameViewBehaviour.GetLocalizedText("attack_results.defeat"), results.resultLabel.text);
+        Assert.Single(StaticGameUtility.economyData.troopHousings);
+    }
+
+    [Fact]
+    public void StarsFollowTheRoomsDestroyedAndTheThroneRoomAndDestroyingAllIsAVictory()
+    {
+        StartAttack("Alice", AmmoType.WHELP);
+        selectTarget.SelectPVETarget("pve_tutorial");
+        Assert.True(RunUntil(Attacking));
+        Animator stars = uiAttack.GetComponent<Animator>();
+        DestroyRooms(room => room.type == BuildingPiece.BuildingType.GOLD_STORAGE);
+        Host.Frame();
+        Assert.False(stars.GetBool("bronze"));
+        DestroyRooms(room => room.type == BuildingPiece.BuildingType.MANA_STORAGE);
+        Host.Frame();
+        Assert.True(stars.GetBool("bronze"));
+        Assert.False(stars.GetBool("silver"));
+        Assert.Equal(GameViewController.GameView.Attack, View);
+        DestroyRooms(room => true);
+        Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults, 3));
+        Assert.True(results.GetComponent<Animator>().GetBool("gold"));
+        Assert.Equal(GameViewBehaviour.GetLocalizedText("attack_results.victory"), results.resultLabel.text);
+        Assert.True(results.victoryLootDialog.activeSelf);
+    }
+
+    [Fact]
+    public void RetreatAfterTheThroneRoomFellIsAVictory()
+    {
+        StartAttack("Alice", AmmoType.WHELP);
+        selectTarget.SelectPVETarget("pve_tutorial");
+        Assert.True(RunUntil(Attacking));
+        DestroyRooms(room => room.type == BuildingPiece.BuildingType.THRONE_ROOM);
+        Host.Frame();
+        Assert.True(uiAttack.GetComponent<Animator>().GetBool("bronze"));
+        uiAttack.Retreat();
+        Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults, 3));
+        Assert.True(results.victoryLootDialog.activeSelf);
     }
 }
