@@ -72,8 +72,7 @@ public class AttackManager : GameViewBehaviour, IRoomDamagedHandler {
 					manaInRoom [roomGenerator.gameObject] = 0;
 				}
 			}
-			var roomStorage = roomTarget.GetGameObject ().GetComponent<ResourceStorage> ();
-			if (roomStorage != null) {
+			foreach (var roomStorage in roomTarget.GetGameObject ().GetComponents<ResourceStorage> ()) {
 				if (roomStorage.resourceType == ResourceManager.ResourceType.GOLD) {
 					goldInRoom [roomStorage.gameObject] = 0;
 				} else if (roomStorage.resourceType == ResourceManager.ResourceType.MANA) {

@@ -334,4 +334,47 @@ public class AttackTests : GameWorld
         Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults, 3));
         Assert.True(results.victoryLootDialog.activeSelf);
     }
+
+    [Fact]
+    public void PvpAttackOnAnotherPlayersCastleIsReportedToTheDefendersBattleLog()
+    {
+        StartAndRegister("Bob");
+        Restart();
+        AddAttackScenes();
+        Application.persistentDataPath = System.IO.Path.Combine(dataFolder, "attacker");
+        StartAttack("Alice", AmmoType.WHELP);
+        int gold = StaticGameUtility.GetResource(ResourceManager.ResourceType.GOLD);
+        selectTarget.SelectPVPTarget();
+        Assert.True(RunUntil(Attacking));
+        var target = Assert.IsType<StaticGameUtility.PlayerCastleToAttack>(StaticGameUtility.targetCastle);
+        Assert.Equal("Bob", target.playerName);
+        Assert.Equal(90, target.gold);
+        DestroyRooms(room => true);
+        Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults, 3));
+        Assert.Equal("90", results.coinCount.text);
+        Assert.Equal("60", results.manaCount.text);
+        Assert.Equal(gold + 90, StaticGameUtility.GetResource(ResourceManager.ResourceType.GOLD));
+        Host.RunFor(1);
+
+        Restart();
+        Application.LoadLevel(Scenes.First);
+        Assert.True(RunUntil(CastleShown));
+        StaticGameUtility.BattleLogLine line = Assert.Single(StaticGameUtility.battleLog);
+        Assert.Equal("Alice", line.attackerName);
+        Assert.Equal(gameConfig.GameConfigs.Outcome.VICTORY, line.outcome);
+        Assert.Equal(90, line.stolenGold);
+        Assert.Equal(60, line.stolenMana);
+        Assert.True(line.isNew);
+        Assert.True(StaticGameUtility.newBattleLog);
+    }
+
+    [Fact]
+    public void WithNoOtherCastleTheSearchGoesBackToMain()
+    {
+        StartAttack("Alice", AmmoType.WHELP);
+        selectTarget.SelectPVPTarget();
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Main && Application.loadedLevelName == "Main" && CastleShown(), 10));
+        Assert.Null(StaticGameUtility.targetCastle);
+        Assert.Single(StaticGameUtility.economyData.troopHousings);
+    }
 }
