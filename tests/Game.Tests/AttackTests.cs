@@ -231,6 +231,10 @@ public class AttackTests : GameWorld
         Assert.True(results.lostLootDialog.activeSelf);
         Assert.Single(StaticGameUtility.economyData.troopHousings);
         Assert.Contains("WHELP", PlayerPrefs.GetString(SaveGameStateManager.troopFilename));
+
+        results.RequestGameViewByName("Main");
+        Assert.True(RunUntil(() => Application.loadedLevelName == "Main" && CastleShown(), 5));
+        Assert.Single(UnityEngine.Object.FindObjectOfType<TroopHousing>().housedTroops);
     }
 
     [Fact]
