@@ -1,7 +1,6 @@
 // Jobs 11 and 12: attacking a PvE level and a random player, from the target choice to the results.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -14,7 +13,6 @@ public class AttackTests : GameWorld
     UISelectTarget selectTarget;
     UIAttack uiAttack;
     UIAttackResults results;
-    readonly List<UIAmmoButton> buttons = new List<UIAmmoButton>();
 
     public AttackTests()
     {
@@ -138,13 +136,12 @@ public class AttackTests : GameWorld
         results.lostLootDialog = Child(result, "Lost loot");
     }
 
-    UIAmmoButton AmmoButton(GameObject view)
+    static UIAmmoButton AmmoButton(GameObject view)
     {
         GameObject go = Child(view, "Ammo button", typeof(Button), typeof(Animator), typeof(UIAmmoButton));
         UIAmmoButton button = go.GetComponent<UIAmmoButton>();
         button.label = Child(go, "Label", typeof(Text)).GetComponent<Text>();
         button.count = Child(go, "Count", typeof(Text)).GetComponent<Text>();
-        buttons.Add(button);
         return button;
     }
 
@@ -217,8 +214,7 @@ public class AttackTests : GameWorld
         UIAmmoButton whelps = uiAttack.troopButtons[0];
         Assert.Equal(AmmoType.WHELP, whelps.ammoType);
         whelps.OnClick();
-        AerialLauncher dropper = GameObject.Find("Dropper").GetComponent<AerialLauncher>();
-        dropper.Tap(Pointer(new Vector3(5, 2, 0)));
+        Launcher("Dropper").Tap(Pointer(new Vector3(5, 2, 0)));
         FlyingSoldierController whelp = UnityEngine.Object.FindObjectOfType<FlyingSoldierController>();
         Assert.NotNull(whelp);
         Assert.Equal(5, whelp.transform.position.x, 2);
