@@ -213,6 +213,8 @@ public class AttackTests : GameWorld
 
         UIAmmoButton whelps = uiAttack.troopButtons[0];
         Assert.Equal(AmmoType.WHELP, whelps.ammoType);
+        Host.Frame();
+        Assert.Equal("2", whelps.count.text);
         whelps.OnClick();
         Launcher("Dropper").Tap(Pointer(new Vector3(5, 2, 0)));
         FlyingSoldierController whelp = UnityEngine.Object.FindObjectOfType<FlyingSoldierController>();
