@@ -323,7 +323,10 @@ public class RoomsTests : GameWorld
         Assert.Equal(200, Gold);
         Assert.Equal(0, Builder.GetCurrentBuilderCount());
 
-        Helper.debugJumpedTime += 11;
+        Helper.debugJumpedTime += 8;
+        Host.RunFor(0.5f);
+        Assert.Equal(1, nest.buildingLevel);
+        Helper.debugJumpedTime += 3;
         Assert.True(RunUntil(() => nest.buildingLevel == 2, 5));
         Assert.False(nest.isUpgrading);
         Assert.Equal(12, nest.GetComponent<TroopHousing>().capacity);
@@ -397,6 +400,8 @@ public class RoomsTests : GameWorld
         Assert.Equal("1/6", train.queueCapacityLabel.text);
 
         TroopHousing housing = Room(BuildingPiece.BuildingType.NEST).GetComponent<TroopHousing>();
+        Host.RunFor(0.5f);
+        Assert.Empty(housing.housedTroops);
         Helper.debugJumpedTime += 4;
         Assert.True(RunUntil(() => housing.housedTroops.Count == 1, 5));
         Assert.Empty(Room(BuildingPiece.BuildingType.NEST).GetComponent<TroopTrainer>().trainingQueue);
@@ -530,6 +535,8 @@ public class RoomsTests : GameWorld
         Assert.Equal(100, Mana);
 
         bool? paid = null;
+        ResourceManager.GetSingleton().BuyCrystals(x => paid = x);
+        Assert.False(paid);
         ResourceManager.GetSingleton().BuyCrystals(x => paid = x);
         Assert.False(paid);
         Assert.Equal(5, Crystals);
