@@ -229,7 +229,8 @@ public class RoomsTests : GameWorld
 
     static void Tap(GameObject target)
     {
-        var data = new PointerEventData(EventSystem.current);
+        Input.SetMouse(Camera.main.WorldToScreenPoint(target.transform.position));
+        var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
         Input.PressMouse();
         ExecuteEvents.Execute<IPointerDownHandler>(target, data, (h, d) => h.OnPointerDown((PointerEventData)d));
         Host.Frame();
