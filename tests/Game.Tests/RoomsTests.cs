@@ -439,6 +439,22 @@ public class RoomsTests : GameWorld
         Assert.Equal("6/6", inspect.housingCapacity.text);
     }
 
+    [Fact]
+    public void QueuedTrainingGoesOnAfterARestart()
+    {
+        StartWithNest("Tina");
+        AddRoomWindows();
+        OpenTrainWindow(Room(BuildingPiece.BuildingType.NEST));
+        train.units[0].Train();
+        Host.RunFor(2.5f);
+
+        LogIn();
+        BuildingPiece nest = Room(BuildingPiece.BuildingType.NEST);
+        Assert.Equal(new[] { AerialLauncher.AmmoType.WHELP }, nest.GetComponent<TroopTrainer>().trainingQueue);
+        Helper.debugJumpedTime += 4;
+        Assert.True(RunUntil(() => nest.GetComponent<TroopHousing>().housedTroops.Count == 1, 5));
+    }
+
     // ---- Crystals ----
 
     UIPromptyCrystalUse prompt;
