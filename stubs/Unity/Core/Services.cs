@@ -138,6 +138,7 @@ namespace UnityEngine
             try
             {
                 var message = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+                message.Headers.ConnectionClose = true;
                 if (postData != null)
                     message.Content = new ByteArrayContent(postData);
                 foreach (KeyValuePair<string, string> header in headers ?? new Dictionary<string, string>())
