@@ -42,13 +42,30 @@ public class ArchersTower : BuildingFeature {
 
 	private float sinceLastFire = float.PositiveInfinity;
 
+	void Awake(){
+		base.Awake();
+		SetConfigs();
+	}
+
 	void Start(){
 		
 	}
 	
 	public override void OnUpgradeFinished(){
 		base.OnUpgradeFinished();
+		SetConfigs();
 
+	}
+
+	// The tower's stats for its level, as DefensiveConfigurations gives the other towers theirs.
+	private void SetConfigs(){
+		Configurations.DefensiveConfiguration configs = Configurations.GetSingleton().GetDefensiveTowerConfigurations(GetBuilding().type, GetBuilding().buildingLevel);
+		reloadTime = configs.reloadTime;
+		maxRange = configs.maxRange;
+		minRange = configs.minRange;
+		damage = configs.damage;
+		supportInDirect = configs.supportInDirect;
+		supportDirect = configs.supportDirect;
 	}
 
 	private void Update () {
