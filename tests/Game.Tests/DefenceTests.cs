@@ -85,11 +85,11 @@ public class DefenceTests : GameWorld
         flier.projectile = Part(whelp, "Spit", Vector3.zero, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
     }
 
-    /// <summary>The player's castle, with the towers given added, under attack; the castle holds 1000 gold.</summary>
+    /// <summary>The castle of a player past the tutorial, with the towers given added, under attack by five housed whelps; it holds 1000 gold.</summary>
     void Attack(params BuildingModel[] towers)
     {
         StartAndRegister("Defender");
-        NetworkManager.GetSingleton().SaveTutorialProgress(TutorialManager.TutorialState.Done);   // a player past the tutorial
+        NetworkManager.GetSingleton().SaveTutorialProgress(TutorialManager.TutorialState.Done);
         Host.RunFor(0.5f);
         Restart();
         Application.LoadLevel(Scenes.First);
@@ -97,6 +97,8 @@ public class DefenceTests : GameWorld
         Host.AddScene("Attack", BuildAttack);
         var data = (SaveGameStateManager.ConstructionData)StaticGameUtility.castleData.Clone();
         data.buildings.AddRange(towers);
+        for (int i = 0; i < 5; i++)
+            StaticGameUtility.economyData.troopHousings.Add(new TroopHousingModel { buildingId = "room-throne", type = AerialLauncher.AmmoType.WHELP });
         StaticGameUtility.targetCastle = new StaticGameUtility.PveCastleToAttack { data = data, gold = 1000 };
         Time.fixedDeltaTime = Host.frameTime;   // a physics step a frame, as the project may set it
         GUIViewController.GetSingleton().ToAttack();
@@ -120,30 +122,118 @@ public class DefenceTests : GameWorld
         return troop.GetComponent<FlyingSoldierController>();
     }
 
+    // The next ball a tower fires, once it has set off from the launch point.
+    static T Shot<T>() where T : PosTargetAmmoBase
+    {
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<T>() != null, 5));
+        T ball = UnityEngine.Object.FindObjectOfType<T>();
+        Host.Frame();
+        return ball;
+    }
+
+    // The ball reaches its target, where the engine would have moved it.
+    static void Land(PosTargetAmmoBase ball)
+    {
+        ball.transform.position = ball.target;
+        Host.Frame();
+        Assert.True(ball == null);
+    }
+
+    static float Frozen(SoldierBaseController troop)
+    {
+        return (float)typeof(SoldierBaseController).GetField("freezedFor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(troop);
+    }
+
     [Fact]
     public void FireTowerBallDamagesTheTroopsAroundItsTargetAndKillsThemReported()
     {
         Attack();   // the castle's fire tower stands at (4, 2), its launch point 2 above
         FlyingSoldierController target = Deploy(-4, 20), neighbour = Deploy(-5, 21), far = Deploy(40, 20);
-        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<FireBall>() != null, 2));
-        FireBall ball = UnityEngine.Object.FindObjectOfType<FireBall>();
+        FireBall ball = Shot<FireBall>();
         Assert.Equal(new Vector2(-4, 20), ball.target);
         Assert.Equal(new Vector3(4, 4, 0), ball.transform.position);
-
-        Host.Frame();   // it sets off
-        ball.transform.position = new Vector3(-4, 20, 0);   // where the engine would have moved it
-        Host.Frame();
-        Assert.True(ball == null);
+        Land(ball);
         Assert.Equal(30, target.forceTaken);
         Assert.Equal(30, neighbour.forceTaken);
         Assert.Equal(0, far.forceTaken);
         Assert.Empty(reports.destroyed);
 
-        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<FireBall>() != null, 4));
-        Host.Frame();
-        UnityEngine.Object.FindObjectOfType<FireBall>().transform.position = new Vector3(-4, 20, 0);
-        Host.Frame();
+        Land(Shot<FireBall>());
         Assert.True(target == null && neighbour == null && far != null);
         Assert.Equal(2, reports.destroyed.Count);
+    }
+
+    [Fact]
+    public void IceTowerShootsTheClosestTroopBetweenItsRangesAndItsBallFreezesThoseAround()
+    {
+        Attack(Tower(BuildingPiece.BuildingType.ICE_DEF, 40, 2));   // launch point (40, 4); ranges 3 to 18, splash 4
+        FlyingSoldierController tooClose = Deploy(41, 5), tooFar = Deploy(40, 22.5f), further = Deploy(35, 14), closest = Deploy(40, 14);
+        IceBall ball = Shot<IceBall>();
+        Assert.Equal(new Vector2(40, 14), ball.target);
+        Land(ball);
+        Assert.Equal(15, closest.forceTaken);
+        Assert.Equal(2, Frozen(closest));
+        foreach (FlyingSoldierController other in new[] { tooClose, tooFar, further })
+        {
+            Assert.Equal(0, other.forceTaken);
+            Assert.Equal(0, Frozen(other));
+        }
+    }
+
+    [Fact]
+    public void LightningStrikesAtOnceAtItsReloadRateAndKillsOnlyPastTheHitPoints()
+    {
+        Attack(Tower(BuildingPiece.BuildingType.LIGHTNING_DEF, 40, 2));   // damage 40 every 2.5 s; a whelp has 40 hit points
+        FlyingSoldierController troop = Deploy(40, 10);
+        Assert.True(RunUntil(() => troop.forceTaken > 0, 1));
+        float first = Time.time;
+        Assert.Equal(40, troop.forceTaken);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<LineRenderer>());
+        Assert.True(troop != null);
+        Assert.Empty(reports.destroyed);
+
+        Assert.True(RunUntil(() => troop == null, 3));
+        Assert.InRange(Time.time - first, 2.5f, 2.6f);
+        Assert.Single(reports.destroyed);
+    }
+
+    [Fact]
+    public void ArchersTowerShootsStraightAtAnOpenTroopAndLobsOverAWallOntoAnother()
+    {
+        Attack(Tower(BuildingPiece.BuildingType.ARCHERS_TOWER, 40, -2));   // launch point (40, 0); shoots to the left
+        var wall = new GameObject("Wall", typeof(BoxCollider2D));
+        wall.layer = LayerMask.NameToLayer("Pieces");
+        wall.transform.position = new Vector3(35, -1.5f, 0);
+        wall.GetComponent<BoxCollider2D>().size = new Vector2(1, 3);
+        Deploy(30, -3);   // behind the wall, open from above
+        Deploy(50, 0);    // behind the tower
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<Arrow>() != null, 1));
+        Vector2 lob = UnityEngine.Object.FindObjectOfType<Arrow>().GetComponent<Rigidbody2D>().velocity;
+        Assert.Equal(15, lob.magnitude, 3);
+        Assert.True(lob.x < 0 && lob.y > 2 * -lob.x);
+
+        UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<Arrow>().gameObject);
+        Deploy(30, 1);    // in the open
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<Arrow>() != null, 2));
+        Vector2 direct = UnityEngine.Object.FindObjectOfType<Arrow>().GetComponent<Rigidbody2D>().velocity;
+        Assert.Equal(30, direct.magnitude, 3);
+        Assert.True(direct.x < 0 && Math.Abs(direct.y) < -direct.x);
+    }
+
+    [Fact]
+    public void TroopHittingARoomTakesItsShareOfLootAndDestroysItPastWhatItEndures()
+    {
+        Attack();
+        BuildingPiece generator = Room(BuildingPiece.BuildingType.GOLD_GENERATOR);   // at (-4, -2), 4 by 4; endures 360
+        AttackManager attack = UnityEngine.Object.FindObjectOfType<AttackManager>();
+        Deploy(-4, 1.5f);   // its spit hits for 6 a second, landing up to 1.4 s after it leaves
+        Assert.True(RunUntil(() => generator.forceTaken > 0, 2));
+        Assert.Equal(6, generator.forceTaken);
+        Assert.Equal(500f * 6 / 360, attack.raidedGold, 3);   // 1000 gold shared by the generator and the throne room
+
+        generator.forceTaken = 357;
+        Assert.True(RunUntil(() => generator == null, 2.5f));
+        Assert.Equal(500f * (6 + 3) / 360, attack.raidedGold, 3);
+        Assert.DoesNotContain(Rooms(), r => r.type == BuildingPiece.BuildingType.GOLD_GENERATOR);
     }
 }
