@@ -346,7 +346,7 @@ namespace GameServerStandIn
                 stolenGold = gold,
                 stolenMana = mana,
                 timestamp = Now(),
-                outcome = dto.outcome,
+                outcome = victory ? GameConfigs.Outcome.LOSS : GameConfigs.Outcome.VICTORY,   // the defender's side of it
             });
             return new BaseToClientDTO();
         }

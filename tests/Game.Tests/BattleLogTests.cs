@@ -1,0 +1,127 @@
+// Job 14, read the battle log: the server's attacks on the player, shown newest first, and the notification of new ones.
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using networkConfig;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class BattleLogTests : GameWorld
+{
+    UIBattleLogList log;
+    GameObject badge;
+
+    // Another player, talking to the server as its client would.
+    class Attacker
+    {
+        long uid, sessionId;
+
+        static JsonElement Post(string path, object dto)
+        {
+            using (var http = new HttpClient())
+            {
+                HttpResponseMessage reply = http.PostAsync(Server.Url + path, new StringContent(JsonSerializer.Serialize(dto), Encoding.UTF8, "application/json")).Result;
+                return JsonDocument.Parse(reply.Content.ReadAsStringAsync().Result).RootElement.GetProperty("content");
+            }
+        }
+
+        public Attacker(string name)
+        {
+            uid = Post(ServiceURIs.registerPath, new { username = name, clientVersion = 5 }).GetProperty("uid").GetInt64();
+            sessionId = Post(ServiceURIs.loginPath, new { uid, clientVersion = 5 }).GetProperty("sessionId").GetInt64();
+        }
+
+        public void Attack(string outcome)
+        {
+            Thread.Sleep(20);   // later than the defender's last login, to the millisecond
+            long castleId = Post(ServiceURIs.attackStartPath, new { uid, sessionId, clientVersion = 5 }).GetProperty("castleId").GetInt64();
+            Post(ServiceURIs.attackEndPath, new { uid, sessionId, clientVersion = 5, castleId, outcome, stars = outcome == "VICTORY" ? 3 : 0 });
+        }
+    }
+
+    static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name, components);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static GameObject Part(GameObject template, string name, params Type[] components)
+    {
+        GameObject go = Host.Prefab(name, components);
+        go.transform.SetParent(template.transform, false);
+        return go;
+    }
+
+    /// <summary>Starts the game as the stored player, with the battle log window and notification the UI scene holds.</summary>
+    void LogIn()
+    {
+        Application.LoadLevel(Scenes.First);
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<UITester>() != null));
+        GameObject ui = UnityEngine.Object.FindObjectOfType<UITester>().gameObject;
+        badge = Child(Child(ui, "Battle log button", typeof(UIBattleLogNotification)), "Badge", typeof(Image));
+        badge.SetActive(false);
+        badge.transform.parent.GetComponent<UIBattleLogNotification>().image = badge.GetComponent<Image>();
+
+        log = Child(ui, "Battle log", typeof(Animator), typeof(UIBattleLogList)).GetComponent<UIBattleLogList>();
+        log.list = Child(log.gameObject, "List", typeof(RectTransform), typeof(GridLayoutGroup)).GetComponent<RectTransform>();
+        GameObject row = Host.Prefab("Row", typeof(RectTransform), typeof(UIBattleLogRow));
+        UIBattleLogRow template = row.GetComponent<UIBattleLogRow>();
+        template.attackerName = Part(row, "Name", typeof(Text)).GetComponent<Text>();
+        template.stolenGold = Part(row, "Gold", typeof(Text)).GetComponent<Text>();
+        template.stolenMana = Part(row, "Mana", typeof(Text)).GetComponent<Text>();
+        template.attackHappenedAgo = Part(row, "Ago", typeof(Text)).GetComponent<Text>();
+        template.signVictory = Part(row, "Won", typeof(Image)).GetComponent<Image>();
+        template.signLost = Part(row, "Lost", typeof(Image)).GetComponent<Image>();
+        template.notification = Part(row, "New", typeof(Image));
+        log.battlelogRowPrefab = row;
+        Assert.True(RunUntil(CastleShown));
+        Host.Frame();
+    }
+
+    UIBattleLogRow[] Show()
+    {
+        log.OnBattleLogShow();
+        Host.Frame();
+        return log.list.GetComponentsInChildren<UIBattleLogRow>();
+    }
+
+    [Fact]
+    public void LogShowsTheServersAttacksNewestFirstAndShowingItClearsTheNotification()
+    {
+        StartAndRegister("Dana");
+        int gold = StaticGameUtility.GetResource(ResourceManager.ResourceType.GOLD), mana = StaticGameUtility.GetResource(ResourceManager.ResourceType.MANA);
+        var carol = new Attacker("Carol");
+        carol.Attack("RETREAT");
+        Restart();
+        LogIn();
+        Assert.True(badge.activeSelf);
+        Assert.Single(Show());
+        Assert.False(badge.activeSelf);
+
+        carol.Attack("VICTORY");
+        Restart();
+        LogIn();
+        Assert.True(badge.activeSelf);
+        UIBattleLogRow[] rows = Show();
+        Assert.Equal(2, rows.Length);
+        Assert.All(rows, r => Assert.Equal("Carol", r.attackerName.text));
+        Assert.All(rows, r => Assert.Equal(GameViewBehaviour.GetLocalizedText("time.just_now"), r.attackHappenedAgo.text));
+        Assert.NotEqual("time.just_now", rows[0].attackHappenedAgo.text);
+
+        // newest first: the won raid, new since the last login, took 15% of the gold and mana
+        Assert.Equal(((int)(gold * 0.15f)).ToString(), rows[0].stolenGold.text);
+        Assert.Equal(((int)(mana * 0.15f)).ToString(), rows[0].stolenMana.text);
+        Assert.True(rows[0].signLost.gameObject.activeSelf && !rows[0].signVictory.gameObject.activeSelf);
+        Assert.True(rows[0].notification.activeSelf);
+        // the retreat, seen before, took nothing and was held
+        Assert.Equal("0", rows[1].stolenGold.text);
+        Assert.True(rows[1].signVictory.gameObject.activeSelf && !rows[1].signLost.gameObject.activeSelf);
+        Assert.False(rows[1].notification.activeSelf);
+        Assert.False(badge.activeSelf);
+    }
+}
