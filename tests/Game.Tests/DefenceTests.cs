@@ -100,7 +100,7 @@ public class DefenceTests : GameWorld
         for (int i = 0; i < 5; i++)
             StaticGameUtility.economyData.troopHousings.Add(new TroopHousingModel { buildingId = "room-throne", type = AerialLauncher.AmmoType.WHELP });
         StaticGameUtility.targetCastle = new StaticGameUtility.PveCastleToAttack { data = data, gold = 1000 };
-        Time.fixedDeltaTime = Host.frameTime;   // a physics step a frame, as the project may set it
+        Time.fixedDeltaTime = Host.frameTime;   // one physics step a frame: with two, a landed ball could hit twice before it is gone
         GUIViewController.GetSingleton().ToAttack();
         Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<AttackManager>() != null && Rooms().Length > 0));
         Host.Frame();
