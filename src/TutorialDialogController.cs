@@ -89,6 +89,7 @@ public class TutorialDialogController : GameViewBehaviour, IDisplayTutorialDialo
 
 		tapToContinue.SetActive(!requireTaskCompletionToContinue);
 		characterTop = displayOnTopLeft;
+		continued = false;
 	}
 
 	public void OnHideTutorialDialog()
