@@ -71,7 +71,7 @@ public class MessageQueue : GameViewBehaviour {
 			Dictionary<string, fsData> dict = data.AsDictionary;
 
 			// Check if response is from zentalor.
-			if (dict ["is_zentalor"].AsBool) {
+			if (dict.ContainsKey ("is_zentalor") && dict ["is_zentalor"].AsBool) {
 
 				// Handle server side error
 				if (dict.ContainsKey ("failed") && dict ["failed"].AsBool) {

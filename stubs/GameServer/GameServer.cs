@@ -77,6 +77,9 @@ namespace GameServerStandIn
             Converters = { new JsonStringEnumConverter() },
         };
 
+        // The oldest client version served (code 7 below it); an operator raises it when a newer client is out.
+        public int minClientVersion = NetworkConfig.minAllowedVersion;
+
         private readonly object gate = new object();
         private readonly List<Player> players = new List<Player>();
         private readonly List<string> logEvents = new List<string>();
@@ -369,15 +372,15 @@ namespace GameServerStandIn
             return new BaseToClientDTO();
         }
 
-        private static T Read<T>(string body) where T : VersionedToServerDTO
+        private T Read<T>(string body) where T : VersionedToServerDTO
         {
             T dto = null;
             try { dto = JsonSerializer.Deserialize<T>(body, json); }
             catch (JsonException) { }
             if (dto == null)
                 throw new Refused("2:bad request");
-            if (dto.clientVersion < NetworkConfig.minAllowedVersion)
-                throw new Refused("7:client version " + dto.clientVersion + " below " + NetworkConfig.minAllowedVersion);
+            if (dto.clientVersion < minClientVersion)
+                throw new Refused("7:client version " + dto.clientVersion + " below " + minClientVersion);
             return dto;
         }
 

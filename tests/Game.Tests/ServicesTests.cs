@@ -1,0 +1,204 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using GameView = GameViewController.GameView;
+
+// Server trouble: the sync error and server blocks views, reconnect, focus and ping.
+public class ServerTroubleTests : GameWorld
+{
+    // The UI scene's out-of-sync panel with the fields the scene sets.
+    static UIOutOfSync AddOutOfSyncPanel()
+    {
+        var go = new GameObject("Out of sync", typeof(UIOutOfSync));
+        go.transform.SetParent(GameObject.Find("UI").transform, false);
+        UIOutOfSync panel = go.GetComponent<UIOutOfSync>();
+        panel.title = Child(go, "Title").GetComponent<Text>();
+        panel.description = Child(go, "Description").GetComponent<Text>();
+        panel.timeRemaining = Child(go, "Time remaining").GetComponent<Text>();
+        return panel;
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        var go = new GameObject(name, typeof(Text));
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static string Text(string key) { return GameViewBehaviour.GetLocalizedText(key); }
+
+    public ServerTroubleTests()
+    {
+        Host.AddScene("SyncError", () => new GameObject("GUI", typeof(GUIViewController)).GetComponent<GUIViewController>().currentViewMode = GUIViewController.ViewMode.SERVER_SYNC_ERROR);
+        Host.AddScene("ServerBlocks", () => new GameObject("GUI", typeof(GUIViewController)).GetComponent<GUIViewController>().currentViewMode = GUIViewController.ViewMode.SERVER_BLOCKS);
+    }
+
+    // Another client of the same server, speaking its protocol.
+    static JsonElement Post(string path, string json)
+    {
+        using (var client = new HttpClient())
+        {
+            string reply = client.PostAsync(Server.Url + path, new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+            return JsonDocument.Parse(reply).RootElement.GetProperty("content");
+        }
+    }
+
+    static string LoginAs(long uid)
+    {
+        long session = Post("/player/login", "{\"uid\":" + uid + ",\"clientVersion\":5}").GetProperty("sessionId").GetInt64();
+        return "\"uid\":" + uid + ",\"sessionId\":" + session + ",\"clientVersion\":5";
+    }
+
+    static void SaveEconomyNow() { SaveGameStateManager.GetSingleton().OnEconomyChanged(true); }
+
+    // Runs with longer frames, for waits of many seconds.
+    static bool RunLong(Func<bool> until, float seconds, float frame = 0.25f)
+    {
+        float old = Host.frameTime;
+        Host.frameTime = frame;
+        try { return Host.RunUntil(until, seconds); }
+        finally { Host.frameTime = old; }
+    }
+
+    static void Away(float seconds)
+    {
+        Host.SetFocus(false);
+        RunLong(() => false, seconds, 1);
+        Host.SetFocus(true);
+    }
+
+    static void RestartsAtInitAndLogsIn()
+    {
+        Assert.True(RunUntil(() => View == GameView.Start, 1));    // Init loads the UI anew, which shows Start
+        Assert.True(RunUntil(CastleShown));
+    }
+
+    [Fact]
+    public void NoReplyForFiveSecondsShowsSyncErrorAndContinueRestartsTheGame()
+    {
+        StartAndRegister("Hal");
+        UIOutOfSync panel = AddOutOfSyncPanel();
+        int port = new Uri(Server.Url).Port;
+        Server.Stop();
+        SaveEconomyNow();
+        Host.RunFor(1);
+        Assert.Equal(GameView.Main, View);  // retried until five seconds have passed
+        Helper.debugJumpedTime += 5;
+        Assert.True(RunUntil(() => View == GameView.ServerSyncError, 1));
+        Assert.Equal(Text("errors.out_of_sync.title"), panel.title.text);
+        Assert.Equal(Text("errors.out_of_sync.description"), panel.description.text);
+
+        Server.Start(port);
+        panel.Continue();
+        RestartsAtInitAndLogsIn();
+        Assert.Equal("Hal", StaticGameUtility.username);
+    }
+
+    [Fact]
+    public void AReplyNotFromTheGameServerCountsAsNoReply()
+    {
+        StartAndRegister("Ivy");
+        AddOutOfSyncPanel();
+        string url = Server.Url + "/";
+        Server.Stop();
+        using (var foreign = new HttpListener())
+        {
+            foreign.Prefixes.Add(url);
+            foreign.Start();
+            new Thread(() => {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = foreign.GetContext();
+                        byte[] page = Encoding.UTF8.GetBytes("{\"status\":\"ok\"}");
+                        context.Response.ContentLength64 = page.Length;
+                        context.Response.OutputStream.Write(page, 0, page.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            SaveEconomyNow();
+            Host.RunFrames(5);
+            Assert.Equal(GameView.Main, View);
+            Helper.debugJumpedTime += 5;
+            Assert.True(RunUntil(() => View == GameView.ServerSyncError, 1));
+        }
+    }
+
+    [Fact]
+    public void CastleUnderAttackBlocksForThreeMinutesThenReconnects()
+    {
+        StartAndRegister("Dan");
+        UIOutOfSync panel = AddOutOfSyncPanel();
+        string eve = LoginAs(Post("/player/register", "{\"username\":\"Eve\",\"clientVersion\":5}").GetProperty("uid").GetInt64());
+        long castle = Post("/attack/start", "{" + eve + "}").GetProperty("castleId").GetInt64();
+
+        Assert.True(RunLong(() => View == GameView.ServerBlocks, 25));   // the next ping finds it
+        Assert.Equal(Text("errors.player_under_attack.title"), panel.title.text);
+        Assert.True(panel.timeRemaining.enabled);
+        Assert.NotEqual(Text("errors.tap_to_reconnect"), panel.timeRemaining.text);
+        panel.Continue();
+        Host.RunFor(1);
+        Assert.Equal(GameView.ServerBlocks, View);
+
+        Post("/attack/end", "{" + eve + ",\"castleId\":" + castle + ",\"outcome\":\"LOSS\"}");
+        RunLong(() => false, 180, 1);
+        Assert.Equal(Text("errors.tap_to_reconnect"), panel.timeRemaining.text);
+        panel.Continue();
+        RestartsAtInitAndLogsIn();
+    }
+
+    [Fact]
+    public void ClientTooOldStopsTheNetworkAndContinueQuits()
+    {
+        StartAndRegister("Fay");
+        UIOutOfSync panel = AddOutOfSyncPanel();
+        Server.minClientVersion = 6;
+        SaveEconomyNow();
+        Assert.True(RunUntil(() => View == GameView.ServerBlocks, 1));
+        Assert.Equal(Text("errors.client_too_old.title"), panel.title.text);
+        Assert.True(NetworkManager.blockNetwork);
+        Assert.False(panel.timeRemaining.enabled);
+        panel.Continue();
+        Assert.True(Host.quitRequested);
+    }
+
+    [Fact]
+    public void PingGoesEveryTwentySecondsOnlyWhenLoggedIn()
+    {
+        Application.LoadLevel(Scenes.First);
+        Assert.True(RunUntil(() => View == GameView.Register));
+        RunLong(() => false, 25);    // a ping without a session would be refused and show the sync error
+        Assert.Equal(GameView.Register, View);
+        Scenes.register.OnUserNameChanged("Gil");
+        Scenes.register.OnRegisterClicked();
+        Assert.True(RunUntil(CastleShown));
+        Host.RunFor(1);
+
+        LoginAs(ClientConfig.uid);  // logged in elsewhere: the next request gets an error code the game has no case for
+        float since = Time.realtimeSinceStartup;
+        Assert.True(RunLong(() => View == GameView.ServerSyncError, 25));
+        Assert.InRange(Time.realtimeSinceStartup - since, 15f, 20.3f);
+    }
+
+    [Fact]
+    public void ComingBackAfterMoreThanThirtySecondsRestarts()
+    {
+        StartAndRegister("Ned");
+        ConstructionSingleton castle = ConstructionSingleton.GetSingleton();
+        Away(10);
+        Host.Frame();
+        Assert.True(castle != null && View == GameView.Main);    // not restarted
+
+        Away(31);
+        RestartsAtInitAndLogsIn();
+    }
+}
