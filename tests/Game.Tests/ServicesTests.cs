@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -200,5 +202,85 @@ public class ServerTroubleTests : GameWorld
 
         Away(31);
         RestartsAtInitAndLogsIn();
+    }
+}
+
+// Telemetry: each event to Unity Analytics, GameAnalytics and the logging server.
+public class TelemetryTests : GameWorld
+{
+    public TelemetryTests()
+    {
+        UnityEngine.Cloud.Analytics.UnityAnalytics.events.Clear();
+        GameAnalyticsSDK.GameAnalytics.designEvents.Clear();
+    }
+
+    static JsonElement[] Received(string message)
+    {
+        return Server.LogEvents.Select(e => JsonDocument.Parse(e).RootElement).Where(e => message == null || e.GetProperty("_tf_msg").GetString() == message).ToArray();
+    }
+
+    [Fact]
+    public void EachEventGoesToTheAnalyticsAndTheLoggingServerWithItsContext()
+    {
+        StartAndRegister("Tess");
+        LoggingHelper.Logger.Log("resources_collected", new Dictionary<string, object> { { "type", "GOLD" } });
+        Assert.True(RunUntil(() => Received("resources_collected").Length == 1, 1));
+
+        JsonElement logged = Received("resources_collected")[0];
+        Assert.Equal("GOLD", logged.GetProperty("type").GetString());
+        Assert.Equal(ClientConfig.uid.ToString(), logged.GetProperty("_tf_uid").GetString());
+        Assert.Equal(LoggingHelper.GetSessionId(), logged.GetProperty("_tf_session").GetString());
+        Assert.Equal(LoggingHelper.GetVersion(), logged.GetProperty("_tf_ver").GetString());
+        Assert.EndsWith(SystemInfo.deviceUniqueIdentifier, logged.GetProperty("_tf_device").GetString());
+        Assert.InRange(double.Parse(logged.GetProperty("_tf_ts").GetString()), Helper.GetTimestamp() - 60, Helper.GetTimestamp() + 1);
+
+        var unity = UnityEngine.Cloud.Analytics.UnityAnalytics.events.Single(e => e.Key == "resources_collected").Value;
+        Assert.Equal("GOLD", unity["type"]);
+        Assert.Equal(ClientConfig.uid, unity["user_id"]);
+        Assert.Equal(LoggingHelper.GetSessionId(), unity["session_id"]);
+        Assert.Contains("client_version", unity.Keys);
+        Assert.Contains("device_id", unity.Keys);
+        Assert.Contains("timestamp", unity.Keys);
+        string design = GameAnalyticsSDK.GameAnalytics.designEvents.Single(e => e.StartsWith("resources_collected:"));
+        Assert.Contains("type=GOLD", design);
+        Assert.Contains("user_id=" + ClientConfig.uid, design);
+        Assert.Contains("session_id=" + LoggingHelper.GetSessionId(), design);
+    }
+
+    [Fact]
+    public void UnsentEventsSurviveARestartAndAreSentInOrderWithTheirNumbers()
+    {
+        StartAndRegister("Uma");
+        Host.RunFor(1);
+        int last = Received(null).Max(e => int.Parse(e.GetProperty("_tf_nr").GetString()));
+        int port = new Uri(Server.Url).Port;
+        Server.Stop();
+        LoggingHelper.Logger.Log("first_unsent");
+        LoggingHelper.Logger.Log("second_unsent");
+        Host.RunFor(1);
+
+        Restart();
+        Server.Start(port);
+        Application.LoadLevel(Scenes.First);
+        Assert.True(RunUntil(() => Received("second_unsent").Length == 1, 5));
+        int[] numbers = Received(null).Select(e => int.Parse(e.GetProperty("_tf_nr").GetString())).ToArray();
+        Assert.Equal(Enumerable.Range(1, numbers.Length), numbers);  // numbered in order, none lost or sent twice
+        Assert.Equal(last + 1, int.Parse(Received("first_unsent")[0].GetProperty("_tf_nr").GetString()));
+        Assert.Equal(last + 2, int.Parse(Received("second_unsent")[0].GetProperty("_tf_nr").GetString()));
+    }
+
+    [Fact]
+    public void AfterAFailedSendItWaitsBeforeTryingAgain()
+    {
+        StartAndRegister("Val");
+        Host.RunFor(1);
+        int port = new Uri(Server.Url).Port;
+        Server.Stop();
+        LoggingHelper.Logger.Log("retried");
+        Host.RunFrames(2);
+        Server.Start(port);
+        Host.RunFor(4.5f);
+        Assert.Empty(Received("retried"));
+        Assert.True(RunUntil(() => Received("retried").Length == 1, 1));
     }
 }
