@@ -284,3 +284,118 @@ public class TelemetryTests : GameWorld
         Assert.True(RunUntil(() => Received("retried").Length == 1, 1));
     }
 }
+
+// Sounds, effects and lighting.
+public class SoundAndEffectTests : GameWorld
+{
+    static AudioSource[] Playing() { return AudioManager.GetSingleton().GetComponents<AudioSource>().Where(s => s.isPlaying).ToArray(); }
+
+    static void PlayUISound(string key) { GameViewBehaviour.BroadcastToAllGameObjectsWithInterface<IPlaySoundHandler>(x => x.OnPlayUISoundEvent(key)); }
+
+    static void AssertPlayedAsConfigured(AudioSource source, Configurations.AudioEventConfiguration configured)
+    {
+        Assert.Contains(source.clip.name, configured.clipNames);
+        Assert.InRange(source.volume, (configured.volume - configured.volumeVariation) * AudioManager.effectVolume - 1e-4f, (configured.volume + configured.volumeVariation) * AudioManager.effectVolume + 1e-4f);
+        Assert.InRange(source.pitch, 1 + configured.pitchMod - configured.pitchVariation - 1e-4f, 1 + configured.pitchMod + configured.pitchVariation + 1e-4f);
+    }
+
+    static Configurations.AudioEventConfiguration Configured(string key)
+    {
+        return Configurations.GetSingleton().GetAudioEventConfigurations().Single(c => c.eventKey == key);
+    }
+
+    [Fact]
+    public void CollectingGoldPlaysItsConfiguredSound()
+    {
+        StartAndRegister("Abe");
+        AudioManager.effectVolume = 0.5f;
+        Helper.debugJumpedTime += 3600;
+        ResourceGenerator gold = UnityEngine.Object.FindObjectsOfType<ResourceGenerator>().First(g => g.resourceType == ResourceManager.ResourceType.GOLD);
+        Assert.True(gold.OnClick());
+        AssertPlayedAsConfigured(Playing().Single(), Configured("gold.collect"));
+    }
+
+    [Fact]
+    public void EachEventPlaysOneOfItsClipsOnAFreeSourceUpToForty()
+    {
+        new GameObject("Audio", typeof(AudioManager));
+        AudioManager.effectVolume = 0.5f;
+        List<Configurations.AudioEventConfiguration> configured = Configurations.GetSingleton().GetAudioEventConfigurations();
+        foreach (Configurations.AudioEventConfiguration c in configured)
+            PlayUISound(c.eventKey);
+        AudioSource[] sources = AudioManager.GetSingleton().GetComponents<AudioSource>();
+        Assert.Equal(configured.Count, sources.Length);
+        for (int i = 0; i < sources.Length; i++)
+            AssertPlayedAsConfigured(sources[i], configured[i]);
+
+        PlayUISound("no.such.event");
+        Assert.Equal(configured.Count, Playing().Length);
+
+        for (int i = configured.Count; i < 41; i++)
+            PlayUISound("ui.click");
+        Assert.Equal(40, AudioManager.GetSingleton().GetComponents<AudioSource>().Length);
+        Assert.Equal(40, Playing().Length);
+
+        Host.Frame();   // the clips have ended: their sources are free again
+        PlayUISound("ui.click");
+        Assert.Equal(40, AudioManager.GetSingleton().GetComponents<AudioSource>().Length);
+        Assert.Same(sources[0], Playing().Single());
+    }
+
+    [Fact]
+    public void EffectPoolIsPrewarmedSpawnsTheFirstFreeInstanceAndGrows()
+    {
+        GameObject prefab = Host.Prefab("Soldier death", typeof(Animator), typeof(EffectInstance));
+        var pool = new EffectManager.EffectPrefab { effectType = EffectManager.EffectType.SoldierDeath, prefab = prefab, prewarm = 2 };
+        var manager = new GameObject("Effects", typeof(EffectManager)).GetComponent<EffectManager>();
+        manager.effectPrefabs = new List<EffectManager.EffectPrefab> { pool };
+        Host.Frame();
+        Assert.Equal(2, pool.instances.Count);
+        Assert.All(pool.instances, e => Assert.False(e.inUse));
+
+        Action spawn = () => GameViewBehaviour.BroadcastToAllGameObjectsWithInterface<ISpawnEffectHandler>(
+            x => x.SpawnEffect(EffectManager.EffectType.SoldierDeath, new Vector3(3, 4, 0), 2, 0.5f));
+        spawn();
+        Host.RunFor(0.3f);
+        Assert.False(pool.instances[0].inUse);  // not before its delay
+        Host.RunFor(0.3f);
+        Assert.True(pool.instances[0].inUse);
+        Assert.Equal(new Vector3(3, 4, 0), pool.instances[0].transform.position);
+        Assert.Equal(Vector3.one * 2, pool.instances[0].transform.localScale);
+        Assert.True(pool.instances[0].GetComponent<Animator>().GetBool("spawn"));
+
+        spawn();
+        spawn();
+        Host.RunFor(0.6f);
+        Assert.Equal(3, pool.instances.Count);
+        Assert.All(pool.instances, e => Assert.True(e.inUse));
+        Assert.Equal(manager.transform, pool.instances[2].transform.parent);
+
+        Host.RunFor(5);
+        spawn();
+        Host.RunFor(0.6f);
+        Assert.Equal(3, pool.instances.Count);
+        Assert.Equal(new[] { true, false, false }, pool.instances.Select(e => e.inUse));
+    }
+
+    [Fact]
+    public void LightingCrossfadesToANamedProfileOverTheGivenTime()
+    {
+        var camera = new GameObject("Background camera", typeof(Camera)).GetComponent<Camera>();
+        var lighting = new GameObject("Lighting", typeof(LightingController)).GetComponent<LightingController>();
+        lighting.backgroundSolidCamera = camera;
+        lighting.lightingProfiles = new List<LightingController.LightingProfile> {
+            new LightingController.LightingProfile { name = "day", zFadeColor = new Color(0, 0, 0, 1) },
+            new LightingController.LightingProfile { name = "night", zFadeColor = Color.white } };
+        Host.Frame();
+        Assert.Equal(new Color(0, 0, 0, 1), camera.backgroundColor);
+
+        lighting.CrossfadeToLightingProfile("night", 2);
+        Host.RunFor(1);
+        Assert.InRange(camera.backgroundColor.r, 0.45f, 0.55f);
+        Host.RunFor(1.1f);
+        Assert.Equal(Color.white, camera.backgroundColor);
+        Host.RunFor(0.5f);
+        Assert.Equal(Color.white, camera.backgroundColor);
+    }
+}
