@@ -77,13 +77,18 @@ public class TutorialTests : GameWorld
         Assert.True(RunUntil(() => Shows(State.Welcome, 1), 2));
         Assert.Equal(State.Welcome, TutorialManager.tutorialState);
         Assert.StartsWith("Welcome, Ann!", dialog.dialogLabel.text);
+        Assert.True(dialog.characters[0].activeSelf && dialog.tapToContinue.activeSelf && dialog.interactionBlocker.gameObject.activeSelf);
         dialog.Continue();
+        dialog.Continue();  // a second tap on the same line is not counted
         Assert.True(dialog.GetComponent<Animator>().GetBool("hide"));
         Assert.True(RunUntil(() => Shows(State.Welcome, 2), 2));
+        Host.RunFor(1);
+        Assert.True(Shows(State.Welcome, 2));
         dialog.Continue();
         Assert.True(RunUntil(() => Shows(State.GoldGeneratorIntroduction, 1), 2));
         Assert.Equal(State.GoldGeneratorIntroduction, TutorialManager.tutorialState);
 
+        Assert.False(dialog.tapToContinue.activeSelf);
         dialog.Continue();  // a line that waits for its task does not advance on a tap
         Host.RunFor(1);
         Assert.Equal(State.GoldGeneratorIntroduction, TutorialManager.tutorialState);
