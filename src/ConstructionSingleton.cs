@@ -151,6 +151,16 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 				jointToJoint.connectedBodyId = (jtj.connectedBody).gameObject.GetComponent<ConnectionPoint>().id;
 				point.jointToJoints.Add(jointToJoint);
 			}
+			foreach (BreakableBuildingJointController buildingJointScript in connectionPoint.GetComponents<BreakableBuildingJointController>()) {
+				ConnectionPointModel.BuildingJointModel buildingJoint = new ConnectionPointModel.BuildingJointModel ();
+				HingeJoint2D bj = (HingeJoint2D)buildingJointScript.controlledJoint;
+				buildingJoint.jointAnchorX = bj.anchor.x;
+				buildingJoint.jointAnchorY = bj.anchor.y;
+				buildingJoint.jointConnectedAnchorX = bj.connectedAnchor.x;
+				buildingJoint.jointConnectedAnchorY = bj.connectedAnchor.y;
+				buildingJoint.connectedBodyId = (bj.connectedBody).gameObject.GetComponent<DestroyablePiece>().id;
+				point.buildingJoints.Add (buildingJoint);
+			}
 			foreach (ConstructionPiece piece in connectionPoint.pieces) {
 				if (piece != null) {
 					point.pieces.Add (piece.id);
@@ -198,6 +208,11 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 			rModel.buildingStartedTimestamp = building.buildingStartedTimestamp;
 			rModel.upgradeStartedTimestamp = building.upgradeStartedTimestamp;
 			rModel.isUpgrading = building.isUpgrading;
+			foreach (ConnectionPoint buildingPoint in building.points) {
+				if (buildingPoint != null) {
+					rModel.points.Add (buildingPoint.id);
+				}
+			}
 			foreach (UnbreakableRoomToPieceJointController rtpJointsScript in building.GetComponents<UnbreakableRoomToPieceJointController>())
 			{
 				BuildingModel.UnbreakableJointModel rtpJoint = new BuildingModel.UnbreakableJointModel ();
@@ -358,6 +373,9 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 				r.GetComponent<Rigidbody2D>().isKinematic = true;
 				r.GetComponent<BuildingPiece>().Init();
 				buildingPiece.points.Clear ();
+				foreach (string pointId in buildingModel.points) {
+					buildingPiece.points.Add (points [pointId]);
+				}
 				if (buildingModel.unbreakableJoints != null) {
 					foreach (BuildingModel.UnbreakableJointModel jointModel in buildingModel.unbreakableJoints) {
 						DestroyablePiece cP = pieces [jointModel.connectedBodyId];

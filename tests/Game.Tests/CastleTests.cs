@@ -1,0 +1,115 @@
+// Jobs 4 and 5: the castle in the Main view and collecting resources.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+using Resource = GameViewData.Resource;
+
+public class CastleTests : GameWorld
+{
+    /// <summary>Loads the first scene and runs until the UI scene is loaded, before its objects start; returns the UI root.</summary>
+    protected static GameObject LoadUI()
+    {
+        Application.LoadLevel(Scenes.First);
+        Assert.True(RunUntil(() => Application.loadedLevelName == "UI"));
+        return GameObject.Find("UI");
+    }
+
+    protected static void Register(string name)
+    {
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Register));
+        Scenes.register.OnUserNameChanged(name);
+        Scenes.register.OnRegisterClicked();
+        Assert.True(RunUntil(CastleShown));
+    }
+
+    static T Label<T>(GameObject parent, string name) where T : Component
+    {
+        var go = new GameObject(name, typeof(Text));
+        go.transform.SetParent(parent.transform, false);
+        return go.AddComponent<T>();
+    }
+
+    static ResourceManager Resources { get { return ResourceManager.GetSingleton(); } }
+
+    static string F(float value) { return value.ToString("0.##", CultureInfo.InvariantCulture); }
+
+    // What a castle's data says, one line per point, piece and room, with their joints.
+    static IEnumerable<string> Describe(SaveGameStateManager.ConstructionData data)
+    {
+        foreach (ConnectionPointModel p in data.connectionPoints)
+            yield return "point " + p.id + " " + F(p.posX) + "," + F(p.posY) + " foundation " + p.isFoundation + " pieces " + string.Join("/", p.pieces)
+                + " hinge " + p.hingeJoints.Select(j => j.connectedBodyId).FirstOrDefault() // outside Build the others become piece-to-piece joints
+                + " rooms " + string.Join("/", p.buildingJoints.Select(j => j.connectedBodyId + "@" + F(j.jointConnectedAnchorX) + "," + F(j.jointConnectedAnchorY)))
+                + " points " + string.Join("/", p.jointToJoints.Select(j => j.connectedBodyId));
+        foreach (PieceModel p in data.pieces)
+            yield return "piece " + p.id + " " + p.pieceType + " level " + p.level + " " + F(p.posX) + "," + F(p.posY) + " length " + F(p.scaleY) + " " + p.startPointId + "-" + p.endPointId;
+        foreach (BuildingModel b in data.buildings)
+            yield return "room " + b.id + " " + b.buildingType + " level " + b.level + " " + F(b.posX) + "," + F(b.posY) + " built " + b.isBuilt
+                + " points " + string.Join("/", b.points) + " joints " + string.Join("/", b.unbreakableJoints.Select(j => j.connectedBodyId));
+    }
+
+    static IEnumerable<string> Describe(SaveGameStateManager.EconomyData data)
+    {
+        foreach (GeneratorModel g in data.generators)
+            yield return "generator " + g.buildingId + " " + g.resourceType + " " + g.gatherTimestamp;
+        foreach (StorageModel s in data.storages)
+            yield return "storage " + s.buildingId + " " + s.resourceType;
+        foreach (TroopHousingModel h in data.troopHousings)
+            yield return "housing " + h.buildingId + " " + h.type;
+        foreach (TroopTrainingModel t in data.troopTrainings)
+            yield return "training " + t.buildingId + " " + t.trainingStarted + " " + string.Join("/", t.queuedTroops);
+    }
+
+    [Fact]
+    public void MainShowsTheLoadedCastleResourcesAndPlayerInfo()
+    {
+        GameObject ui = LoadUI();
+        GameObject main = Scenes.View(ui, GameViewController.GameView.Main);
+        var labels = new Dictionary<Resource, UIResourceLabel>();
+        foreach (Resource r in new[] { Resource.Gold, Resource.GoldCap, Resource.Mana, Resource.ManaCap, Resource.Crystal, Resource.CastleLevel })
+        {
+            labels[r] = Label<UIResourceLabel>(main, r + " label");
+            labels[r].resource = r;
+            labels[r].maxDeltaPerSecond = 10000;
+        }
+        UIPlayerInfoLabel nameLabel = Label<UIPlayerInfoLabel>(main, "Name label");
+        nameLabel.infoType = GameViewData.PlayerInfo.PlayerName;
+        Register("Carol");
+        Host.RunFor(1);
+
+        ConstructionSingleton castle = ConstructionSingleton.GetSingleton();
+        SaveGameStateManager.ConstructionData loaded = StaticGameUtility.castleData;
+        Assert.Equal(loaded.connectionPoints.Count, castle.GetComponentsInChildren<ConnectionPoint>().Length);
+        Assert.Equal(loaded.pieces.Count, castle.GetComponentsInChildren<ConstructionPiece>().Length);
+        Assert.Equal(loaded.buildings.Count, castle.GetComponentsInChildren<BuildingPiece>().Length);
+        BuildingPiece generator = castle.GetComponentsInChildren<BuildingPiece>().Single(b => b.id == "room-gold-generator");
+        Assert.Equal(new Vector3(-4, -2, 0), generator.transform.localPosition);
+        Assert.Equal(BuildingPiece.BuildingType.GOLD_GENERATOR, generator.type);
+        ConnectionPoint corner = castle.GetComponentsInChildren<ConnectionPoint>().Single(p => p.id == "point-4");
+        Assert.Equal(generator.GetComponent<Rigidbody2D>(), corner.GetComponent<BreakableBuildingJointController>().controlledJoint.connectedBody);
+        Assert.Contains(corner, generator.points);
+        castle.transform.position = Vector3.zero; // the tutorial's first dialog lifts the castle out of sight
+        Assert.Equal(Describe(loaded), Describe(castle.SerializeConstruction()));
+        Assert.Equal(Describe(StaticGameUtility.economyData), Describe(castle.SerializeEconomy()));
+
+        int storageCap = Configurations.GetSingleton().GetStorageConfigurations(BuildingPiece.BuildingType.THRONE_ROOM, 1).capacity;
+        Assert.Equal(storageCap, Resources.GetResourceCap(ResourceManager.ResourceType.GOLD));
+        Assert.Equal(storageCap, Resources.GetResourceCap(ResourceManager.ResourceType.MANA));
+        Assert.Equal(new[] { 600, 400, 100 }, new[] { ResourceManager.ResourceType.GOLD, ResourceManager.ResourceType.MANA, ResourceManager.ResourceType.CRYSTAL }.Select(Resources.GetAmount));
+
+        Assert.Equal("Carol", nameLabel.label.text);
+        Assert.Equal("600", labels[Resource.Gold].label.text);
+        Assert.Equal(storageCap.ToString(), labels[Resource.GoldCap].label.text);
+        Assert.Equal("400", labels[Resource.Mana].label.text);
+        Assert.Equal(storageCap.ToString(), labels[Resource.ManaCap].label.text);
+        Assert.Equal("100", labels[Resource.Crystal].label.text);
+        Assert.Equal(StaticGameUtility.castleLevel.ToString(), labels[Resource.CastleLevel].label.text);
+        Assert.Equal(1, StaticGameUtility.castleLevel);
+    }
+}
