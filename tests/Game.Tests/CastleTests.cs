@@ -25,7 +25,28 @@ public class CastleTests : GameWorld
         Assert.True(RunUntil(() => View == GameViewController.GameView.Register));
         Scenes.register.OnUserNameChanged(name);
         Scenes.register.OnRegisterClicked();
+        ReachMain();
+    }
+
+    /// <summary>Runs until the Main scene is loaded, gives its camera the camera control the scene holds, and runs until the castle shows.</summary>
+    protected static void ReachMain()
+    {
+        Assert.True(RunUntil(() => Application.loadedLevelName == "Main"));
+        Camera.main.gameObject.AddComponent<PinchZoom>();
         Assert.True(RunUntil(CastleShown));
+    }
+
+    /// <summary>Presses and releases the pointer on the object, as the event system delivers it.</summary>
+    protected static void Tap(GameObject target)
+    {
+        Input.SetMouse(Camera.main.WorldToScreenPoint(target.transform.position));
+        var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
+        Input.PressMouse();
+        ExecuteEvents.Execute<IPointerDownHandler>(target, data, (h, d) => h.OnPointerDown((PointerEventData)d));
+        Host.Frame();
+        Input.ReleaseMouse();
+        ExecuteEvents.Execute<IPointerUpHandler>(target, data, (h, d) => h.OnPointerUp((PointerEventData)d));
+        Host.RunFor(0.5f);
     }
 
     static T Label<T>(GameObject parent, string name) where T : Component
@@ -111,5 +132,58 @@ public class CastleTests : GameWorld
         Assert.Equal("100", labels[Resource.Crystal].label.text);
         Assert.Equal(StaticGameUtility.castleLevel.ToString(), labels[Resource.CastleLevel].label.text);
         Assert.Equal(1, StaticGameUtility.castleLevel);
+        float[] xs = castle.GetComponentsInChildren<DestroyablePiece>().Select(p => p.transform.position.x).ToArray();
+        Assert.Equal((xs.Min() + xs.Max()) / 2, Camera.main.transform.position.x, 2);
+    }
+
+    static int Gold { get { return Resources.GetAmount(ResourceManager.ResourceType.GOLD); } }
+
+    static ResourceGenerator GoldGenerator()
+    {
+        return ConstructionSingleton.GetSingleton().GetComponentsInChildren<ResourceGenerator>().Single(g => g.resourceType == ResourceManager.ResourceType.GOLD);
+    }
+
+    [Fact]
+    public void TappingAGeneratorCollectsItsIncomeAndTheServerKeepsIt()
+    {
+        LoadUI();
+        Register("Dave");
+        Tap(GoldGenerator().gameObject);
+        Assert.Equal(600 + GoldGenerator().capacity, Gold); // never gathered: full
+        Host.RunFor(2.5f);
+
+        Restart();
+        Application.LoadLevel(Scenes.First);
+        ReachMain();
+        Assert.Equal(600 + GoldGenerator().capacity, Gold);
+        Assert.InRange(GoldGenerator().Count(), 0, 9);
+    }
+
+    [Fact]
+    public void IncomeIsRateTimesTimeCappedByCapacityAndStorageAndNoneBelowTen()
+    {
+        LoadUI();
+        Register("Erin");
+        ResourceGenerator generator = GoldGenerator();
+        Tap(generator.gameObject);
+        int gold = Gold;
+        int perHour = generator.resourcesPerHour, capacity = generator.capacity, cap = Resources.GetResourceCap(ResourceManager.ResourceType.GOLD);
+
+        Helper.debugJumpedTime += 5 * 3600.0 / perHour;
+        Tap(generator.gameObject);
+        Assert.Equal(gold, Gold);
+
+        Helper.debugJumpedTime += 195 * 3600.0 / perHour;
+        Tap(generator.gameObject);
+        Assert.InRange(Gold - gold, 200, 202);
+
+        gold = Gold;
+        Helper.debugJumpedTime += 3600.0 * 10;
+        Tap(generator.gameObject);
+        Assert.Equal(gold + capacity, Gold);
+        Assert.True(Gold + capacity > cap);
+        Helper.debugJumpedTime += 3600.0 * 10;
+        Tap(generator.gameObject);
+        Assert.Equal(cap, Gold);
     }
 }
