@@ -13,14 +13,14 @@ using Resource = GameViewData.Resource;
 public class CastleTests : GameWorld
 {
     /// <summary>Loads the first scene and runs until the UI scene is loaded, before its objects start; returns the UI root.</summary>
-    protected static GameObject LoadUI()
+    internal static GameObject LoadUI()
     {
         Application.LoadLevel(Scenes.First);
         Assert.True(RunUntil(() => Application.loadedLevelName == "UI"));
         return GameObject.Find("UI");
     }
 
-    protected static void Register(string name)
+    internal static void Register(string name)
     {
         Assert.True(RunUntil(() => View == GameViewController.GameView.Register));
         Scenes.register.OnUserNameChanged(name);
@@ -29,7 +29,7 @@ public class CastleTests : GameWorld
     }
 
     /// <summary>Runs until the Main scene is loaded, gives its camera the camera control the scene holds, and runs until the castle shows.</summary>
-    protected static void ReachMain()
+    internal static void ReachMain()
     {
         Assert.True(RunUntil(() => Application.loadedLevelName == "Main"));
         Camera.main.gameObject.AddComponent<PinchZoom>();
@@ -37,7 +37,7 @@ public class CastleTests : GameWorld
     }
 
     /// <summary>Presses and releases the pointer on the object, as the event system delivers it.</summary>
-    protected static void Tap(GameObject target)
+    internal static void Tap(GameObject target)
     {
         Input.SetMouse(Camera.main.WorldToScreenPoint(target.transform.position));
         var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
