@@ -186,4 +186,45 @@ public class CastleTests : GameWorld
         Tap(generator.gameObject);
         Assert.Equal(cap, Gold);
     }
+    // Offline: the start with networking off, with the views an attack passes through.
+    static UISelectTarget StartOffline()
+    {
+        NetworkManager.NETWORKING_ENABLED = false;
+        GameObject ui = LoadUI();
+        Scenes.View(ui, GameViewController.GameView.FindOpponent, typeof(UIFindOpponent));
+        UISelectTarget select = Scenes.View(ui, GameViewController.GameView.SelectTarget, typeof(UISelectTarget), typeof(Animator)).GetComponent<UISelectTarget>();
+        ReachMain();
+        return select;
+    }
+
+    [Fact]
+    public void OfflineTheCastleComesFromTheShippedDataAndIsKeptInPlayerPrefs()
+    {
+        StartOffline();
+        Assert.Equal(600, Gold);
+        Assert.Equal(Describe(SaveGameStateManager.ParseXMLData<SaveGameStateManager.ConstructionData>(((TextAsset)UnityEngine.Resources.Load("InitialConstructionData")).text)),
+            Describe(SaveGameStateManager.ParseXMLData<SaveGameStateManager.ConstructionData>(PlayerPrefs.GetString(SaveGameStateManager.constructionFilename))));
+        Assert.Equal(ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length, StaticGameUtility.castleData.buildings.Count);
+        Tap(GoldGenerator().gameObject);
+        Host.RunFor(2.5f);
+
+        Restart();
+        StartOffline();
+        Assert.Equal(600 + GoldGenerator().capacity, Gold);
+        Assert.Equal(0, ClientConfig.uid);
+    }
+
+    [Fact]
+    public void OfflineAnAttackTargetsThePlayersOwnCastle()
+    {
+        PlayerPrefs.SetString(SaveGameStateManager.troopFilename, "<TroopData><troopHousings><TroopHousingModel><buildingId>room-throne</buildingId>"
+            + "<type>WARRIOR</type></TroopHousingModel></troopHousings></TroopData>");
+        UISelectTarget select = StartOffline();
+        select.RequestGameViewByName("SelectTarget");
+        Assert.True(RunUntil(() => View == GameViewController.GameView.SelectTarget));
+        select.SelectPVPTarget();
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Attack));
+        Assert.True(StaticGameUtility.targetCastle.isPve());
+        Assert.Same(StaticGameUtility.castleData, StaticGameUtility.targetCastle.data);
+    }
 }
