@@ -37,13 +37,18 @@ public class CastleTests : GameWorld
     }
 
     /// <summary>Presses and releases the pointer on the object, as the event system delivers it.</summary>
-    internal static void Tap(GameObject target)
+    internal static void Tap(GameObject target, float drag = 0)
     {
         Input.SetMouse(Camera.main.WorldToScreenPoint(target.transform.position));
         var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
         Input.PressMouse();
         ExecuteEvents.Execute<IPointerDownHandler>(target, data, (h, d) => h.OnPointerDown((PointerEventData)d));
         Host.Frame();
+        for (int step = 0; step < 2; step++)
+        {
+            Input.SetMouse(Input.mousePosition + new Vector3(drag / 2, 0, 0));
+            Host.Frame();
+        }
         Input.ReleaseMouse();
         ExecuteEvents.Execute<IPointerUpHandler>(target, data, (h, d) => h.OnPointerUp((PointerEventData)d));
         Host.RunFor(0.5f);
@@ -172,8 +177,10 @@ public class CastleTests : GameWorld
         Helper.debugJumpedTime += 5 * 3600.0 / perHour;
         Tap(generator.gameObject);
         Assert.Equal(gold, Gold);
-
         Helper.debugJumpedTime += 195 * 3600.0 / perHour;
+        Tap(generator.gameObject, Screen.width / 4); // a drag moves the camera and collects nothing
+        Assert.Equal(gold, Gold);
+
         Tap(generator.gameObject);
         Assert.InRange(Gold - gold, 200, 202);
 
