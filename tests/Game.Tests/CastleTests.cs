@@ -234,4 +234,31 @@ public class CastleTests : GameWorld
         Assert.True(StaticGameUtility.targetCastle.isPve());
         Assert.Same(StaticGameUtility.castleData, StaticGameUtility.targetCastle.data);
     }
+    static string Xml<T>(T data)
+    {
+        var stream = new System.IO.MemoryStream();
+        new System.Xml.Serialization.XmlSerializer(typeof(T)).Serialize(stream, data);
+        return System.Text.Encoding.UTF8.GetString(stream.ToArray());
+    }
+
+    [Fact]
+    public void OnlyBuiltStoragesRaiseTheCapsAndAmountsAboveTheCapAreCut()
+    {
+        var castle = SaveGameStateManager.ParseXMLData<SaveGameStateManager.ConstructionData>(((TextAsset)UnityEngine.Resources.Load("InitialConstructionData")).text);
+        var economy = SaveGameStateManager.ParseXMLData<SaveGameStateManager.EconomyData>(((TextAsset)UnityEngine.Resources.Load("InitialEconomyData")).text);
+        castle.buildings.Add(new BuildingModel { id = "room-gold-storage", buildingType = BuildingPiece.BuildingType.GOLD_STORAGE, posX = 20, posY = -2, buildingStartedTimestamp = Helper.GetTimestamp() });
+        economy.storages.Add(new StorageModel { buildingId = "room-gold-storage", resourceType = ResourceManager.ResourceType.GOLD });
+        economy.resourceMaterialModel.goldAmount = 2500;
+        PlayerPrefs.SetString(SaveGameStateManager.constructionFilename, Xml(castle));
+        PlayerPrefs.SetString(SaveGameStateManager.economyFilename, Xml(economy));
+        StartOffline();
+        int throneCap = Configurations.GetSingleton().GetStorageConfigurations(BuildingPiece.BuildingType.THRONE_ROOM, 1).capacity;
+        Assert.Equal(throneCap, Resources.GetResourceCap(ResourceManager.ResourceType.GOLD));
+        Assert.Equal(throneCap, Gold);
+
+        Helper.debugJumpedTime += 24 * 3600;
+        Host.Frame();
+        Assert.Equal(throneCap + Configurations.GetSingleton().GetStorageConfigurations(BuildingPiece.BuildingType.GOLD_STORAGE, 1).capacity,
+            Resources.GetResourceCap(ResourceManager.ResourceType.GOLD));
+    }
 }
