@@ -104,6 +104,9 @@ public class CastleTests : GameWorld
             labels[r].resource = r;
             labels[r].maxDeltaPerSecond = 10000;
         }
+        var bar = new GameObject("Gold bar", typeof(Image));
+        bar.transform.SetParent(main.transform, false);
+        bar.AddComponent<UIResourceBar>().resource = Resource.Gold;
         UIPlayerInfoLabel nameLabel = Label<UIPlayerInfoLabel>(main, "Name label");
         nameLabel.infoType = GameViewData.PlayerInfo.PlayerName;
         Register("Carol");
@@ -131,6 +134,8 @@ public class CastleTests : GameWorld
 
         Assert.Equal("Carol", nameLabel.label.text);
         Assert.Equal("600", labels[Resource.Gold].label.text);
+        Assert.Equal(600f / storageCap, bar.GetComponent<Image>().fillAmount, 3);
+        Assert.Equal(600, ui.GetComponentInChildren<GameViewData>().currentGold);
         Assert.Equal(storageCap.ToString(), labels[Resource.GoldCap].label.text);
         Assert.Equal("400", labels[Resource.Mana].label.text);
         Assert.Equal(storageCap.ToString(), labels[Resource.ManaCap].label.text);
