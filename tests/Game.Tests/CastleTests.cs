@@ -1,4 +1,5 @@
-// Jobs 4 and 5: the castle in the Main view and collecting resources.
+// Jobs 4, 5 and 22: the castle in the Main view, collecting resources and playing offline.
+extern alias server;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -198,10 +199,11 @@ public class CastleTests : GameWorld
         Tap(generator.gameObject);
         Assert.Equal(cap, Gold);
     }
-    // Offline: the start with networking off, with the views an attack passes through.
+    // Offline: the start with networking off and no server, with the views an attack passes through.
     static UISelectTarget StartOffline()
     {
         NetworkManager.NETWORKING_ENABLED = false;
+        server::GameServerStandIn.GameServerHost.Stop();
         GameObject ui = LoadUI();
         Scenes.View(ui, GameViewController.GameView.FindOpponent, typeof(UIFindOpponent));
         UISelectTarget select = Scenes.View(ui, GameViewController.GameView.SelectTarget, typeof(UISelectTarget), typeof(Animator)).GetComponent<UISelectTarget>();
