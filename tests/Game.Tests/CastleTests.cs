@@ -147,6 +147,24 @@ public class CastleTests : GameWorld
         Assert.Equal((xs.Min() + xs.Max()) / 2, Camera.main.transform.position.x, 2);
     }
 
+    [Fact]
+    public void ACastleSavedFromMainComesBackWithItsRoomsPointsAndJoints()
+    {
+        LoadUI();
+        Register("Hank");
+        List<string> loaded = Describe(StaticGameUtility.castleData).ToList();
+        ConstructionSingleton.GetSingleton().transform.position = Vector3.zero; // the tutorial's first dialog lifts the castle out of sight
+        SaveGameStateManager.GetSingleton().OnCastleChanged(true);
+        Host.Frame();
+
+        Restart();
+        Application.LoadLevel(Scenes.First);
+        ReachMain();
+        Assert.Equal(loaded, Describe(StaticGameUtility.castleData));
+        BuildingPiece throne = ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Single(b => b.id == "room-throne");
+        Assert.Equal(4, throne.points.Count(p => p.GetComponent<BreakableBuildingJointController>().controlledJoint.connectedBody == throne.GetComponent<Rigidbody2D>()));
+    }
+
     static int Gold { get { return Resources.GetAmount(ResourceManager.ResourceType.GOLD); } }
 
     static ResourceGenerator GoldGenerator()
