@@ -363,7 +363,7 @@ public class AttackTests : GameWorld
         Assert.True(RunUntil(CastleShown));
         StaticGameUtility.BattleLogLine line = Assert.Single(StaticGameUtility.battleLog);
         Assert.Equal("Alice", line.attackerName);
-        Assert.Equal(gameConfig.GameConfigs.Outcome.VICTORY, line.outcome);
+        Assert.Equal(gameConfig.GameConfigs.Outcome.LOSS, line.outcome);
         Assert.Equal(90, line.stolenGold);
         Assert.Equal(60, line.stolenMana);
         Assert.True(line.isNew);
