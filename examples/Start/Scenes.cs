@@ -62,10 +62,11 @@ public static class Scenes
         root.AddComponent<UITester>().canvasRoot = root;
     }
 
-    static void BuildMain()
+    /// <summary>The castle objects the Main, Build, Validate and Attack scenes hold, under the scene's view controller.</summary>
+    public static ConstructionSingleton Castle(Type gui, GUIViewController.ViewMode mode)
     {
-        new GameObject("GUI", typeof(MainGUIView)).GetComponent<MainGUIView>().currentViewMode = GUIViewController.ViewMode.MAIN;
-        var camera = new GameObject("Main camera", typeof(Camera));
+        ((GUIViewController)new GameObject("GUI", gui).GetComponent(gui)).currentViewMode = mode;
+        var camera = new GameObject("Main camera", typeof(Camera), typeof(PinchZoom));
         camera.tag = "MainCamera";
         camera.transform.position = new Vector3(0, 0, -10);
         camera.GetComponent<Camera>().orthographic = true;
@@ -80,7 +81,13 @@ public static class Scenes
         new GameObject("Resources", typeof(ResourceManager));
         new GameObject("Inventory", typeof(ConstructionInventory));
         new GameObject("Upgrades", typeof(UpgradeManager));
-        var construction = new GameObject("Construction", typeof(ConstructionSingleton));
-        Templates.Fill(construction.GetComponent<ConstructionSingleton>());
+        var construction = new GameObject("Construction", typeof(ConstructionSingleton)).GetComponent<ConstructionSingleton>();
+        Templates.Fill(construction);
+        return construction;
+    }
+
+    static void BuildMain()
+    {
+        Castle(typeof(MainGUIView), GUIViewController.ViewMode.MAIN);
     }
 }

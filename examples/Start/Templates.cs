@@ -1,5 +1,6 @@
 // The prefab templates a scene hands to ConstructionSingleton, as the host would load them.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class Templates
@@ -8,8 +9,10 @@ public static class Templates
     {
         GameObject room = Host.Prefab(type.ToString(), typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(BuildingPiece), typeof(SnappingMovableObject));
         room.GetComponent<BoxCollider2D>().size = new Vector2(4, 4);
+        room.layer = LayerMask.NameToLayer("Rooms");
         BuildingPiece piece = room.GetComponent<BuildingPiece>();
         piece.type = type;
+        piece.targetTags = new List<Target.TargetTag> { Target.TargetTag.Room };
         piece.attackCollider = room.GetComponent<BoxCollider2D>();
         piece.buildModeCollider = Part(room, "Build mode collider", typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
         piece.buildModeCollider.size = new Vector2(4, 4);
@@ -77,6 +80,7 @@ public static class Templates
         construction.stonePieceTemplate = Piece(ConstructionPiece.PieceType.STONE);
         construction.throneRoomTemplate = Storage(Storage(Room(BuildingPiece.BuildingType.THRONE_ROOM, typeof(BuildingConstructionEnabler), typeof(HQRoom)),
             ResourceManager.ResourceType.GOLD), ResourceManager.ResourceType.MANA);
+        construction.throneRoomTemplate.GetComponent<BuildingPiece>().targetTags.Add(Target.TargetTag.Room_HQ);
         construction.builderTemplate = Room(BuildingPiece.BuildingType.BUILDER, typeof(Builder));
         construction.goldGeneratorTemplate = Generator(Room(BuildingPiece.BuildingType.GOLD_GENERATOR, typeof(ResourceGenerator)), ResourceManager.ResourceType.GOLD);
         construction.manaGeneratorTemplate = Generator(Room(BuildingPiece.BuildingType.MANA_GENERATOR, typeof(ResourceGenerator)), ResourceManager.ResourceType.MANA);

@@ -43,29 +43,7 @@ public class AttackTests : GameWorld
 
     static void BuildAttack()
     {
-        Gui<AttackGUIView>(GUIViewController.ViewMode.ATTACK);
-        var camera = new GameObject("Main camera", typeof(Camera), typeof(PinchZoom));
-        camera.tag = "MainCamera";
-        camera.transform.position = new Vector3(0, 0, -10);
-        camera.GetComponent<Camera>().orthographic = true;
-        camera.GetComponent<Camera>().orthographicSize = 10;
-        new GameObject("Save game", typeof(SaveGameStateManager));
-        var ground = new GameObject("Ground", typeof(GroundPiece), typeof(Rigidbody2D), typeof(BoxCollider2D));
-        ground.transform.position = new Vector3(0, -4, 0);
-        ground.GetComponent<GroundPiece>().id = "ground";
-        ground.GetComponent<Rigidbody2D>().isKinematic = true;
-        new GameObject("Physics", typeof(TogglePhysics));
-        new GameObject("Resources", typeof(ResourceManager));
-        new GameObject("Inventory", typeof(ConstructionInventory));
-        new GameObject("Upgrades", typeof(UpgradeManager));
-        var construction = new GameObject("Construction", typeof(ConstructionSingleton)).GetComponent<ConstructionSingleton>();
-        Templates.Fill(construction);
-        foreach (GameObject room in new[] { construction.throneRoomTemplate, construction.builderTemplate, construction.goldGeneratorTemplate,
-            construction.manaGeneratorTemplate, construction.goldStorageTemplate, construction.manaStorageTemplate, construction.sleepingQuartersTemplate,
-            construction.nestTemplate, construction.armoryTemplate, construction.mageRoomTemplate, construction.workshopTemplate, construction.alchemistTemplate,
-            construction.archersTowerTemplate, construction.fireDefTemplate, construction.iceDefTemplate, construction.lightningDefTemplate })
-            room.GetComponent<BuildingPiece>().targetTags = new List<Target.TargetTag> { Target.TargetTag.Room };
-        construction.throneRoomTemplate.GetComponent<BuildingPiece>().targetTags.Add(Target.TargetTag.Room_HQ);
+        Scenes.Castle(typeof(AttackGUIView), GUIViewController.ViewMode.ATTACK);
 
         new GameObject("Attack manager", typeof(AttackManager)).GetComponent<AttackManager>().battleLastsSeconds = 180;
         var inventory = new GameObject("Attack inventory", typeof(AttackInventory)).GetComponent<AttackInventory>();

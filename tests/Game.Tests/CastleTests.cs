@@ -29,11 +29,10 @@ public class CastleTests : GameWorld
         ReachMain();
     }
 
-    /// <summary>Runs until the Main scene is loaded, gives its camera the camera control the scene holds, and runs until the castle shows.</summary>
+    /// <summary>Runs until the Main scene is loaded and the castle shows.</summary>
     internal static void ReachMain()
     {
         Assert.True(RunUntil(() => Application.loadedLevelName == "Main"));
-        Camera.main.gameObject.AddComponent<PinchZoom>();
         Assert.True(RunUntil(CastleShown));
     }
 

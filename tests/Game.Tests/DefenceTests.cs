@@ -29,27 +29,7 @@ public class DefenceTests : GameWorld
     // The Attack scene: the castle under attack with its towers, the attack's managers and a whelp template.
     void BuildAttack()
     {
-        new GameObject("GUI", typeof(AttackGUIView)).GetComponent<AttackGUIView>().currentViewMode = GUIViewController.ViewMode.ATTACK;
-        var camera = new GameObject("Main camera", typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.transform.position = new Vector3(0, 0, -10);
-        new GameObject("Save game", typeof(SaveGameStateManager));
-        var ground = new GameObject("Ground", typeof(GroundPiece), typeof(Rigidbody2D), typeof(BoxCollider2D));
-        ground.transform.position = new Vector3(0, -4, 0);
-        ground.GetComponent<GroundPiece>().id = "ground";
-        ground.GetComponent<Rigidbody2D>().isKinematic = true;
-        new GameObject("Physics", typeof(TogglePhysics));
-        new GameObject("Upgrades", typeof(UpgradeManager));
-        new GameObject("Materials", typeof(ConstructionInventory));
-        var construction = new GameObject("Construction", typeof(ConstructionSingleton)).GetComponent<ConstructionSingleton>();
-        Templates.Fill(construction);
-        foreach (GameObject room in new[] { construction.throneRoomTemplate, construction.goldGeneratorTemplate, construction.builderTemplate,
-            construction.fireDefTemplate, construction.iceDefTemplate, construction.lightningDefTemplate, construction.archersTowerTemplate })
-        {
-            room.layer = LayerMask.NameToLayer("Rooms");
-            room.GetComponent<BuildingPiece>().targetTags = new List<Target.TargetTag> { Target.TargetTag.Room };
-        }
-        construction.throneRoomTemplate.GetComponent<BuildingPiece>().targetTags.Add(Target.TargetTag.Room_HQ);
+        ConstructionSingleton construction = Scenes.Castle(typeof(AttackGUIView), GUIViewController.ViewMode.ATTACK);
         FireDef fire = construction.fireDefTemplate.GetComponent<FireDef>();
         fire.ammo = Host.Prefab("Fire ball", typeof(Rigidbody2D), typeof(FireBall));
         fire.ammo.GetComponent<FireBall>().hitEffectTemplate = Host.Prefab("Fire hit");

@@ -17,36 +17,15 @@ public class RoomsTests : GameWorld
 
     public RoomsTests()
     {
-        Host.AddScene("Build", () => Castle(typeof(BuildGUIView), GUIViewController.ViewMode.BUILD));
+        Host.AddScene("Build", () => Scenes.Castle(typeof(BuildGUIView), GUIViewController.ViewMode.BUILD));
         Host.AddScene("Validate", () => {
-            Castle(typeof(GUIViewController), GUIViewController.ViewMode.VALIDATE);
+            Scenes.Castle(typeof(GUIViewController), GUIViewController.ViewMode.VALIDATE);
             validator = new GameObject("Validator", typeof(ConstructionValidator)).GetComponent<ConstructionValidator>();
             validator.posErrorAllowed = 0.5f;
             validator.rotErrorAllowed = 10;
             validator.secondsToWait = 2;
             validator.timeScaleForValidation = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1));
         });
-    }
-
-    // The castle objects a scene holds (as Scenes.BuildMain does for Main), under the given view controller.
-    static void Castle(Type gui, GUIViewController.ViewMode mode)
-    {
-        ((GUIViewController)new GameObject("GUI", gui).GetComponent(gui)).currentViewMode = mode;
-        var camera = new GameObject("Main camera", typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.transform.position = new Vector3(0, 0, -10);
-        camera.GetComponent<Camera>().orthographic = true;
-        new GameObject("Save game", typeof(SaveGameStateManager));
-        var ground = new GameObject("Ground", typeof(GroundPiece), typeof(Rigidbody2D), typeof(BoxCollider2D));
-        ground.transform.position = new Vector3(0, -4, 0);
-        ground.GetComponent<GroundPiece>().id = "ground";
-        ground.GetComponent<Rigidbody2D>().isKinematic = true;
-        ground.GetComponent<BoxCollider2D>().size = new Vector2(200, 0.1f);
-        new GameObject("Physics", typeof(TogglePhysics));
-        new GameObject("Resources", typeof(ResourceManager));
-        new GameObject("Inventory", typeof(ConstructionInventory));
-        new GameObject("Upgrades", typeof(UpgradeManager));
-        Templates.Fill(new GameObject("Construction", typeof(ConstructionSingleton)).GetComponent<ConstructionSingleton>());
     }
 
     static GameObject UIRoot { get { return UnityEngine.Object.FindObjectOfType<UITester>().gameObject; } }
@@ -216,7 +195,6 @@ public class RoomsTests : GameWorld
         NetworkManager.GetSingleton().SaveTutorialProgress(TutorialManager.TutorialState.Done);
         Host.RunFor(0.5f);
         LogIn();
-        Camera.main.gameObject.AddComponent<PinchZoom>();
     }
 
     void LogIn()
