@@ -1,0 +1,158 @@
+// Jobs 6 and 7: build a room and draw walls in the Build view, with the Build scene and the UI Build view objects.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class BuildTests : GameWorld
+{
+    UIRoomButton button;
+    UIRoomSpecsWindow specs;
+    UIPromptyCrystalUse prompt;
+
+    public BuildTests()
+    {
+        Host.AddScene("Build", BuildScene);
+    }
+
+    // The Build scene as Main's, with the Build view's controller, a grid under the pointer and the layers the prefabs use.
+    static void BuildScene()
+    {
+        new GameObject("GUI", typeof(BuildGUIView)).GetComponent<BuildGUIView>().currentViewMode = GUIViewController.ViewMode.BUILD;
+        var camera = new GameObject("Main camera", typeof(Camera));
+        camera.tag = "MainCamera";
+        camera.transform.position = new Vector3(0, 0, -10);
+        camera.GetComponent<Camera>().orthographic = true;
+        camera.GetComponent<Camera>().orthographicSize = 10;
+        var grid = new GameObject("Grid", typeof(BoxCollider2D));
+        grid.layer = LayerMask.NameToLayer("Grid");
+        grid.GetComponent<BoxCollider2D>().size = new Vector2(400, 400);
+        new GameObject("Save game", typeof(SaveGameStateManager));
+        var ground = new GameObject("Ground", typeof(GroundPiece), typeof(Rigidbody2D), typeof(BoxCollider2D));
+        ground.layer = LayerMask.NameToLayer("Ground");
+        ground.transform.position = new Vector3(0, -4, 0);
+        ground.GetComponent<GroundPiece>().id = "ground";
+        ground.GetComponent<Rigidbody2D>().isKinematic = true;
+        ground.GetComponent<BoxCollider2D>().size = new Vector2(200, 0.1f);
+        var physics = new GameObject("Physics", typeof(TogglePhysics)).GetComponent<TogglePhysics>();
+        physics.showConnectionPoints = true;
+        physics.defaultPhysicsEnabled = false;
+        new GameObject("Resources", typeof(ResourceManager));
+        new GameObject("Inventory", typeof(ConstructionInventory));
+        new GameObject("Upgrades", typeof(UpgradeManager));
+        var construction = new GameObject("Construction", typeof(ConstructionSingleton)).GetComponent<ConstructionSingleton>();
+        Templates.Fill(construction);
+        construction.woodPieceTemplate.layer = construction.stonePieceTemplate.layer = LayerMask.NameToLayer("Pieces");
+        foreach (var room in new[] { construction.throneRoomTemplate, construction.builderTemplate, construction.goldGeneratorTemplate, construction.manaGeneratorTemplate,
+            construction.goldStorageTemplate, construction.manaStorageTemplate, construction.sleepingQuartersTemplate, construction.nestTemplate, construction.armoryTemplate,
+            construction.mageRoomTemplate, construction.workshopTemplate, construction.alchemistTemplate, construction.archersTowerTemplate, construction.fireDefTemplate,
+            construction.iceDefTemplate, construction.lightningDefTemplate })
+        {
+            room.layer = LayerMask.NameToLayer("Rooms");
+            BuildingPiece piece = room.GetComponent<BuildingPiece>();
+            piece.buildModeCollider.gameObject.layer = LayerMask.NameToLayer("Rooms");
+            piece.buildModeCollider.size = new Vector2(3.8f, 3.8f);
+            room.AddComponent<BuildingMoveObserver>();
+        }
+    }
+
+    static T Part<T>(GameObject parent, string name, params Type[] more) where T : Component
+    {
+        var go = new GameObject(name, more);
+        go.transform.SetParent(parent.transform, false);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    // The UI scene's Build view: a room button, the buy panel and the crystal prompt, with the fields the scene sets.
+    void AddBuildViewUI(BuildingPiece.BuildingType type)
+    {
+        GameObject view = Scenes.View(GameObject.Find("UI"), GameViewController.GameView.Build);
+        button = Part<UIRoomButton>(view, "Room button", typeof(Animator), typeof(CanvasGroup));
+        button.buildingType = type;
+        button.roomName = Part<Text>(button.gameObject, "Name");
+        button.price = Part<Text>(button.gameObject, "Price");
+        button.available = Part<Text>(button.gameObject, "Available");
+        button.goldIcon = Part<Image>(button.gameObject, "Gold");
+        button.manaIcon = Part<Image>(button.gameObject, "Mana");
+        specs = Part<UIRoomSpecsWindow>(view, "Buy panel", typeof(Animator));
+        specs.roomName = Part<Text>(specs.gameObject, "Name");
+        specs.roomDescription = Part<Text>(specs.gameObject, "Description");
+        specs.roomPrice = Part<Text>(specs.gameObject, "Price");
+        specs.roomTime = Part<Text>(specs.gameObject, "Time");
+        specs.roomSprite = Part<Image>(specs.gameObject, "Sprite");
+        specs.buyButton = Part<Button>(specs.gameObject, "Buy");
+        specs.availableCount = Part<Text>(specs.gameObject, "Available");
+        specs.goldIcon = Part<Image>(specs.gameObject, "Gold");
+        specs.manaIcon = Part<Image>(specs.gameObject, "Mana");
+        specs.roomIcons = new System.Collections.Generic.List<UIRoomSpecsWindow.RoomIcon>();
+        prompt = Part<UIPromptyCrystalUse>(GameObject.Find("UI"), "Crystal prompt", typeof(Animator));
+        prompt.coinObject = Part<Transform>(prompt.gameObject, "Coin").gameObject;
+        prompt.manaObject = Part<Transform>(prompt.gameObject, "Mana").gameObject;
+        prompt.coinCount = Part<Text>(prompt.coinObject, "Count");
+        prompt.manaCount = Part<Text>(prompt.manaObject, "Count");
+        prompt.crystalCountText = Part<Text>(prompt.gameObject, "Crystals");
+        // A screen-space canvas: one UI unit is one pixel of the 720-pixel-high screen.
+        UnityEngine.Object.FindObjectOfType<UICameraController>().cam.orthographicSize = Screen.height / 2f;
+    }
+
+    void EnterBuild(BuildingPiece.BuildingType type = BuildingPiece.BuildingType.SLEEPING_QUARTERS)
+    {
+        StartAndRegister("Builder");
+        AddBuildViewUI(type);
+        button.RequestGameViewByName("Build");
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Build && button.available.text != ""
+            && GUIViewController.GetSingleton() is BuildGUIView && ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length > 0));
+        Host.RunFrames(2);
+    }
+
+    static int Gold { get { return ResourceManager.GetSingleton().GetAmount(ResourceManager.ResourceType.GOLD); } }
+    static BuildingPiece[] Rooms(BuildingPiece.BuildingType type)
+    {
+        return ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Where(b => b.type == type).ToArray();
+    }
+
+    static Vector3 ToScreen(Camera camera, Vector3 world) { return camera.WorldToScreenPoint(world); }
+
+    // Drags the room button out into the castle and lets go over a world spot, as the event system and the pointer do.
+    void DragRoom(Vector3 target)
+    {
+        Camera ui = UnityEngine.Object.FindObjectOfType<UICameraController>().cam;
+        Vector3 start = ToScreen(ui, button.transform.position);
+        var data = new PointerEventData(EventSystem.current) { position = start };
+        Input.SetMouse(start);
+        Input.PressMouse();
+        Host.Frame();
+        ExecuteEvents.Execute<IBeginDragHandler>(button.gameObject, data, (x, y) => x.OnBeginDrag((PointerEventData)y));
+        Vector3 over = ToScreen(Camera.main, target);
+        foreach (Vector3 p in new[] { start + new Vector3(0, 60, 0), start + new Vector3(0, 150, 0), over, over })
+        {
+            data.position = p;
+            Input.SetMouse(p);
+            ExecuteEvents.Execute<IDragHandler>(button.gameObject, data, (x, y) => x.OnDrag((PointerEventData)y));
+            Host.Frame();
+        }
+        Input.ReleaseMouse();
+        ExecuteEvents.Execute<IEndDragHandler>(button.gameObject, data, (x, y) => x.OnEndDrag((PointerEventData)y));
+        Host.RunFrames(3);
+    }
+
+    [Fact]
+    public void DraggingARoomButtonBuildsTheRoomAndPaysItsCost()
+    {
+        EnterBuild();
+        Assert.Equal("0/1", button.available.text);
+        Assert.Equal("200", button.price.text);
+        Assert.True(button.goldIcon.enabled);
+        Assert.True(button.GetComponent<Animator>().GetBool("buildable"));
+        button.DisplayRoomInfo();
+        Assert.True(specs.GetComponent<Animator>().GetBool("showing"));
+        Assert.True(specs.buyButton.interactable);
+
+        DragRoom(new Vector3(-10, -2, 0));
+        BuildingPiece room = Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single();
+        Assert.True(Vector3.Distance(new Vector3(-10, -2, 0), room.transform.position) < 0.01f);
+        Assert.Equal(400, Gold);
+    }
+}
