@@ -1,6 +1,6 @@
 /*
  * Sets the construction singleton's selected piece type: wood on Start, and afterwards wood or
- * stone through the two select methods.
+ * stone through the two select methods. Leaving the view stores the castle and economy as the sketch.
  */
 using UnityEngine;
 
@@ -18,5 +18,10 @@ public class BuildGUIView : GUIViewController {
 
 	public void SelectStone(){
 		ConstructionSingleton.GetSingleton().selectedPieceType = ConstructionPiece.PieceType.STONE;
+	}
+
+	protected override void OnLeaveView(){
+		SaveGameStateManager.GetSingleton ().SaveConstructionData (true);
+		SaveGameStateManager.GetSingleton ().SaveEconomyData (true);
 	}
 }

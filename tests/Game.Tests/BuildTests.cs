@@ -15,12 +15,16 @@ public class BuildTests : GameWorld
     public BuildTests()
     {
         Host.AddScene("Build", BuildScene);
+        Helper.debugJumpedTime = 0;
     }
 
     // The Build scene as Main's, with the Build view's controller, a grid under the pointer and the layers the prefabs use.
-    static void BuildScene()
+    static void BuildScene() { BuildScene(GUIViewController.ViewMode.BUILD); }
+
+    static void BuildScene(GUIViewController.ViewMode mode)
     {
-        new GameObject("GUI", typeof(BuildGUIView)).GetComponent<BuildGUIView>().currentViewMode = GUIViewController.ViewMode.BUILD;
+        Type gui = mode == GUIViewController.ViewMode.BUILD ? typeof(BuildGUIView) : typeof(GUIViewController);
+        ((GUIViewController)new GameObject("GUI", gui).GetComponent(gui)).currentViewMode = mode;
         var camera = new GameObject("Main camera", typeof(Camera));
         camera.tag = "MainCamera";
         camera.transform.position = new Vector3(0, 0, -10);
@@ -66,16 +70,19 @@ public class BuildTests : GameWorld
     }
 
     // The UI scene's Build view: a room button, the buy panel and the crystal prompt, with the fields the scene sets.
-    void AddBuildViewUI(BuildingPiece.BuildingType type)
+    void AddBuildViewUI(BuildingPiece.BuildingType[] types)
     {
         GameObject view = Scenes.View(GameObject.Find("UI"), GameViewController.GameView.Build);
-        button = Part<UIRoomButton>(view, "Room button", typeof(Animator), typeof(CanvasGroup));
-        button.buildingType = type;
-        button.roomName = Part<Text>(button.gameObject, "Name");
-        button.price = Part<Text>(button.gameObject, "Price");
-        button.available = Part<Text>(button.gameObject, "Available");
-        button.goldIcon = Part<Image>(button.gameObject, "Gold");
-        button.manaIcon = Part<Image>(button.gameObject, "Mana");
+        foreach (BuildingPiece.BuildingType type in types.Reverse())
+        {
+            button = Part<UIRoomButton>(view, type + " button", typeof(Animator), typeof(CanvasGroup));
+            button.buildingType = type;
+            button.roomName = Part<Text>(button.gameObject, "Name");
+            button.price = Part<Text>(button.gameObject, "Price");
+            button.available = Part<Text>(button.gameObject, "Available");
+            button.goldIcon = Part<Image>(button.gameObject, "Gold");
+            button.manaIcon = Part<Image>(button.gameObject, "Mana");
+        }
         specs = Part<UIRoomSpecsWindow>(view, "Buy panel", typeof(Animator));
         specs.roomName = Part<Text>(specs.gameObject, "Name");
         specs.roomDescription = Part<Text>(specs.gameObject, "Description");
@@ -97,10 +104,18 @@ public class BuildTests : GameWorld
         UnityEngine.Object.FindObjectOfType<UICameraController>().cam.orthographicSize = Screen.height / 2f;
     }
 
-    void EnterBuild(BuildingPiece.BuildingType type = BuildingPiece.BuildingType.SLEEPING_QUARTERS)
+    void EnterBuild(params BuildingPiece.BuildingType[] types)
     {
+        // A returning player past the tutorial (whose first dialog lifts the castle out of sight).
         StartAndRegister("Builder");
-        AddBuildViewUI(type);
+        NetworkManager.GetSingleton().SaveTutorialProgress(TutorialManager.TutorialState.Done);
+        Host.RunFor(0.5f);
+        Restart();
+        Host.AddScene("Build", BuildScene);
+        Application.LoadLevel(Scenes.First);
+        Assert.True(RunUntil(CastleShown));
+        Assert.Equal(Vector3.zero, ConstructionSingleton.GetSingleton().transform.position);
+        AddBuildViewUI(types.Length > 0 ? types : new[] { BuildingPiece.BuildingType.SLEEPING_QUARTERS });
         button.RequestGameViewByName("Build");
         Assert.True(RunUntil(() => View == GameViewController.GameView.Build && button.available.text != ""
             && GUIViewController.GetSingleton() is BuildGUIView && ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length > 0));
@@ -116,7 +131,9 @@ public class BuildTests : GameWorld
     static Vector3 ToScreen(Camera camera, Vector3 world) { return camera.WorldToScreenPoint(world); }
 
     // Drags the room button out into the castle and lets go over a world spot, as the event system and the pointer do.
-    void DragRoom(Vector3 target)
+    void DragRoom(Vector3 target) { DragRoom(button, target); }
+
+    static void DragRoom(UIRoomButton button, Vector3 target)
     {
         Camera ui = UnityEngine.Object.FindObjectOfType<UICameraController>().cam;
         Vector3 start = ToScreen(ui, button.transform.position);
@@ -153,6 +170,90 @@ public class BuildTests : GameWorld
         DragRoom(new Vector3(-10, -2, 0));
         BuildingPiece room = Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single();
         Assert.True(Vector3.Distance(new Vector3(-10, -2, 0), room.transform.position) < 0.01f);
+        Assert.Equal(400, Gold);
+    }
+
+    static UIRoomButton Button(BuildingPiece.BuildingType type)
+    {
+        return UnityEngine.Object.FindObjectsOfType<UIRoomButton>().Single(b => b.buildingType == type);
+    }
+
+    [Fact]
+    public void ShortOfGoldTheCrystalPromptPaysOrCancellingRemovesTheRoom()
+    {
+        EnterBuild();
+        ResourceManager.GetSingleton().AddToResource(ResourceManager.ResourceType.GOLD, -500);
+        DragRoom(new Vector3(-10, -2, 0));
+        Assert.True(prompt.GetComponent<Animator>().GetBool("showing"));
+        Assert.Equal("100", prompt.coinCount.text);
+        Assert.Equal("10", prompt.crystalCountText.text);
+        prompt.OnHideCrystalPrompt();
+        Assert.Empty(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS));
+        Assert.Equal(100, Gold);
+        Assert.True(Builder.HasBuilderFree());
+
+        DragRoom(new Vector3(-10, -2, 0));
+        prompt.SpendCrystals();
+        Host.Frame();
+        Assert.Single(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS));
+        Assert.Equal(0, Gold);
+        Assert.Equal(90, ResourceManager.GetSingleton().GetAmount(ResourceManager.ResourceType.CRYSTAL));
+    }
+
+    [Fact]
+    public void TooManyOfATypeOrNoFreeBuilderRefusesTheRoom()
+    {
+        EnterBuild(BuildingPiece.BuildingType.FIRE_DEF, BuildingPiece.BuildingType.SLEEPING_QUARTERS, BuildingPiece.BuildingType.NEST);
+        UIRoomButton fire = Button(BuildingPiece.BuildingType.FIRE_DEF);
+        Assert.Equal("1/1", fire.available.text);
+        Assert.False(fire.GetComponent<Animator>().GetBool("buildable"));
+        DragRoom(fire, new Vector3(-10, -2, 0));
+        Assert.Single(Rooms(BuildingPiece.BuildingType.FIRE_DEF));
+
+        DragRoom(Button(BuildingPiece.BuildingType.SLEEPING_QUARTERS), new Vector3(-10, -2, 0));
+        Assert.Single(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS));
+        DragRoom(Button(BuildingPiece.BuildingType.NEST), new Vector3(-18, -2, 0));
+        Assert.Empty(Rooms(BuildingPiece.BuildingType.NEST));
+        Assert.Equal(ConstructionSingleton.BuildAttemptResult.NoBuilders, ConstructionSingleton.GetSingleton().CanIBuild(BuildingPiece.BuildingType.NEST));
+        Assert.Equal(400, Gold);
+    }
+
+    [Fact]
+    public void ARoomOnAnOccupiedSpotIsRemovedUnpaid()
+    {
+        EnterBuild();
+        DragRoom(new Vector3(4, -2, 0));
+        Assert.Empty(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS));
+        Assert.Equal(600, Gold);
+    }
+
+    [Fact]
+    public void TheConfirmedRoomIsBuiltInMainAfterItsTimeAndSaved()
+    {
+        EnterBuild();
+        Host.AddScene("Validate", () => BuildScene(GUIViewController.ViewMode.VALIDATE));
+        GameObject view = Scenes.View(GameObject.Find("UI"), GameViewController.GameView.Validate, typeof(Animator), typeof(UIValidate));
+        UIValidate validate = view.GetComponent<UIValidate>();
+        validate.progressSlider = Part<Image>(view, "Progress");
+        validate.waitingLabel = Part<Text>(view, "Waiting");
+        validate.successBackButton = Part<Button>(view, "Back");
+        DragRoom(new Vector3(-10, -2, 0));
+        button.RequestGameViewByName("Validate");
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Validate && Application.loadedLevelName == "Validate"));
+        validate.ConfirmCastle();
+        Assert.True(RunUntil(() => CastleShown() && Application.loadedLevelName == "Main"));
+        BuildingPiece room = Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single();
+        Assert.False(room.isBuilt);
+        Host.RunFor(1);
+        Assert.False(room.isBuilt);
+        Helper.debugJumpedTime += 5;
+        Host.RunFor(1);
+        Assert.True(room.isBuilt);
+
+        Restart();
+        Application.LoadLevel(Scenes.First);
+        Assert.True(RunUntil(CastleShown));
+        Assert.True(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single().isBuilt);
         Assert.Equal(400, Gold);
     }
 }
