@@ -120,6 +120,8 @@ public partial class GUIViewController : MonoBehaviour {
 		if (currentViewMode != ViewMode.VALIDATE) {
 			StaticGameUtility.castleData = ConstructionSingleton.GetSingleton ().SerializeConstruction ();
 			StaticGameUtility.economyData = ConstructionSingleton.GetSingleton ().SerializeEconomy ();
+			StaticGameUtility.economyData.resourceMaterialModel.woodCount = ConstructionInventory.GetSingleton ().GetFreeMaterialCount (ConstructionPiece.PieceType.WOOD);
+			StaticGameUtility.economyData.resourceMaterialModel.stoneCount = ConstructionInventory.GetSingleton ().GetFreeMaterialCount (ConstructionPiece.PieceType.STONE);
 			StaticGameUtility.CopyCastleToSketch ();
 			StaticGameUtility.useSketch = true;
 		}

@@ -55,8 +55,8 @@ public class BuildTests : GameWorld
             construction.iceDefTemplate, construction.lightningDefTemplate })
         {
             room.layer = LayerMask.NameToLayer("Rooms");
+            room.GetComponent<BoxCollider2D>().size = new Vector2(3.4f, 3.4f);
             BuildingPiece piece = room.GetComponent<BuildingPiece>();
-            piece.buildModeCollider.gameObject.layer = LayerMask.NameToLayer("Rooms");
             piece.buildModeCollider.size = new Vector2(3.8f, 3.8f);
             room.AddComponent<BuildingMoveObserver>();
         }
@@ -227,21 +227,27 @@ public class BuildTests : GameWorld
         Assert.Equal(600, Gold);
     }
 
-    [Fact]
-    public void TheConfirmedRoomIsBuiltInMainAfterItsTimeAndSaved()
+    // Leaves Build through the Validate view and confirms the castle, back to Main.
+    void ConfirmToMain()
     {
-        EnterBuild();
         Host.AddScene("Validate", () => BuildScene(GUIViewController.ViewMode.VALIDATE));
         GameObject view = Scenes.View(GameObject.Find("UI"), GameViewController.GameView.Validate, typeof(Animator), typeof(UIValidate));
         UIValidate validate = view.GetComponent<UIValidate>();
         validate.progressSlider = Part<Image>(view, "Progress");
         validate.waitingLabel = Part<Text>(view, "Waiting");
         validate.successBackButton = Part<Button>(view, "Back");
-        DragRoom(new Vector3(-10, -2, 0));
         button.RequestGameViewByName("Validate");
         Assert.True(RunUntil(() => View == GameViewController.GameView.Validate && Application.loadedLevelName == "Validate"));
         validate.ConfirmCastle();
         Assert.True(RunUntil(() => CastleShown() && Application.loadedLevelName == "Main"));
+    }
+
+    [Fact]
+    public void TheConfirmedRoomIsBuiltInMainAfterItsTimeAndSaved()
+    {
+        EnterBuild();
+        DragRoom(new Vector3(-10, -2, 0));
+        ConfirmToMain();
         BuildingPiece room = Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single();
         Assert.False(room.isBuilt);
         Host.RunFor(1);
@@ -255,5 +261,141 @@ public class BuildTests : GameWorld
         Assert.True(RunUntil(CastleShown));
         Assert.True(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single().isBuilt);
         Assert.Equal(400, Gold);
+    }
+
+    static ConnectionPoint PointAt(float x, float y)
+    {
+        return UnityEngine.Object.FindObjectsOfType<ConnectionPoint>().First(p => p.primaryPoint == null && Vector2.Distance(p.transform.position, new Vector2(x, y)) < 0.1f);
+    }
+
+    static ConstructionPiece[] Walls() { return ConstructionSingleton.GetSingleton().GetComponentsInChildren<ConstructionPiece>(); }
+
+    static ConstructionPiece WallBetween(float x1, float y1, float x2, float y2)
+    {
+        return Walls().SingleOrDefault(w => w.startPoint != null && w.endPoint != null
+            && new[] { (Vector2)w.startPoint.transform.position, (Vector2)w.endPoint.transform.position }.OrderBy(v => v.x).ThenBy(v => v.y)
+                .SequenceEqual(new[] { new Vector2(x1, y1), new Vector2(x2, y2) }.OrderBy(v => v.x).ThenBy(v => v.y)));
+    }
+
+    static void PointerEvent<T>(GameObject target, ExecuteEvents.EventFunction<T> f) where T : IEventSystemHandler
+    {
+        ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { position = Input.mousePosition }, f);
+    }
+
+    // Presses on the point at from, moves the pointer to to and lets go there.
+    static void Draw(float x1, float y1, float x2, float y2)
+    {
+        GameObject point = PointAt(x1, y1).gameObject;
+        Input.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(x1, y1, 0)));
+        Input.PressMouse();
+        PointerEvent<IPointerDownHandler>(point, (h, d) => h.OnPointerDown((PointerEventData)d));
+        Host.Frame();
+        Input.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(x2, y2, 0)));
+        Host.RunFrames(2);
+        Input.ReleaseMouse();
+        PointerEvent<IPointerUpHandler>(point, (h, d) => h.OnPointerUp((PointerEventData)d));
+        Host.RunFor(0.5f);
+    }
+
+    static int FreeWood { get { return ConstructionInventory.GetSingleton().GetFreeMaterialCount(ConstructionPiece.PieceType.WOOD); } }
+
+    [Fact]
+    public void DrawingFromAPointToAFreeSpotBuildsAWallFromFreeMaterial()
+    {
+        EnterBuild();
+        int walls = Walls().Length;
+        Draw(0, 0, 0, 4);
+        ConstructionPiece wall = WallBetween(0, 0, 0, 4);
+        Assert.NotNull(wall);
+        Assert.Equal(ConstructionPiece.PieceType.WOOD, wall.type);
+        Assert.Equal(4, wall.pieceLength, 3);
+        Assert.Equal(walls + 1, Walls().Length);
+        Assert.Equal(4, FreeWood);
+        Assert.Equal(10, ConstructionInventory.GetSingleton().GetCount(ConstructionPiece.PieceType.WOOD));
+        Assert.Equal(600, Gold);
+    }
+
+    [Fact]
+    public void WithoutFreeStoneAStoneWallCostsGold()
+    {
+        EnterBuild();
+        UnityEngine.Object.FindObjectOfType<BuildGUIView>().SelectStone();
+        Draw(-6, 0, -6, 4);
+        Assert.Equal(ConstructionPiece.PieceType.STONE, WallBetween(-6, 0, -6, 4).type);
+        Assert.Equal(575, Gold);
+        Assert.Equal(5, FreeWood);
+    }
+
+    [Fact]
+    public void ShortBelowGroundAlongGroundCrossingOrThroughARoomWallsAreCancelled()
+    {
+        EnterBuild();
+        int walls = Walls().Length;
+        Draw(0, 0, 0.4f, 0.4f);    // too short
+        Draw(-6, 0, -8, -6);       // ends below the ground
+        Draw(-2, -4, 2, -2);       // crosses the wall from (0, -4) to (0, 0)
+        Draw(0, 0, 4, -4);         // through the throne room
+        Draw(0, -4, -2, -4);       // along the ground
+        Assert.Equal(walls, Walls().Length);
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<ConnectionPoint>(), p => p.transform.position.y == -2 || p.transform.position.y < -4);
+        Assert.Equal(5, FreeWood);
+        Assert.Equal(600, Gold);
+    }
+
+    [Fact]
+    public void AWallLongerThanTheLimitIsCutToIt()
+    {
+        EnterBuild();
+        Draw(0, 0, 0, 14);
+        Assert.Equal(8, WallBetween(0, 0, 0, 8).pieceLength, 3);
+    }
+
+    [Fact]
+    public void RedrawingOverAWallOfTheSameTypeUpgradesItUpToItsLimit()
+    {
+        EnterBuild();
+        int walls = Walls().Length;
+        Draw(0, 0, 2, 0);
+        ConstructionPiece wall = WallBetween(0, 0, 2, 0);
+        Assert.Equal(2, wall.pieceLevel);
+        Assert.Equal(4, FreeWood);
+        Draw(0, 0, 2, 0);
+        Assert.Equal(2, wall.pieceLevel);
+        UnityEngine.Object.FindObjectOfType<BuildGUIView>().SelectStone();
+        Draw(-2, 0, 0, 0);
+        Assert.Equal(1, WallBetween(-2, 0, 0, 0).pieceLevel);
+        Assert.Equal(walls, Walls().Length);
+        Assert.Equal(4, FreeWood);
+        Assert.Equal(600, Gold);
+    }
+
+    [Fact]
+    public void DoubleTapOnAPointDeletesItsWallAndGivesTheMaterialBack()
+    {
+        EnterBuild();
+        Draw(0, 0, 0, 4);
+        GameObject end = PointAt(0, 4).gameObject;
+        PointerEvent<IPointerDownHandler>(end, (h, d) => h.OnPointerDown((PointerEventData)d));
+        PointerEvent<IPointerUpHandler>(end, (h, d) => h.OnPointerUp((PointerEventData)d));
+        Host.Frame();
+        PointerEvent<IPointerDownHandler>(end, (h, d) => h.OnPointerDown((PointerEventData)d));
+        PointerEvent<IPointerUpHandler>(end, (h, d) => h.OnPointerUp((PointerEventData)d));
+        Host.RunFrames(2);
+        Assert.Null(WallBetween(0, 0, 0, 4));
+        Assert.True(end == null);
+        Assert.Equal(5, FreeWood);
+    }
+
+    [Fact]
+    public void WallsClosingALoopBecomeARoomInMain()
+    {
+        EnterBuild();
+        Draw(-6, 0, -6, 4);
+        Draw(-2, 0, -2, 4);
+        Draw(-6, 4, -2, 4);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<Room>().Where(r => r.points.Any(p => p.transform.position.y > 3)));
+        ConfirmToMain();
+        Room room = UnityEngine.Object.FindObjectsOfType<Room>().Single(r => r.points.Any(p => p.transform.position.y > 3));
+        Assert.Equal(4, room.points.Length);
     }
 }
