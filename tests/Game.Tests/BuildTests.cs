@@ -159,6 +159,9 @@ public class BuildTests : GameWorld
     public void DraggingARoomButtonBuildsTheRoomAndPaysItsCost()
     {
         EnterBuild();
+        Assert.True(StaticGameUtility.useSketch);
+        Assert.Equal(StaticGameUtility.castleData.buildings.Count, StaticGameUtility.sketchData.buildings.Count);
+        Assert.Equal(StaticGameUtility.castleData.buildings.Count, ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length);
         Assert.Equal("0/1", button.available.text);
         Assert.Equal("200", button.price.text);
         Assert.True(button.goldIcon.enabled);
@@ -324,6 +327,20 @@ public class BuildTests : GameWorld
         Assert.Equal(ConstructionPiece.PieceType.STONE, WallBetween(-6, 0, -6, 4).type);
         Assert.Equal(575, Gold);
         Assert.Equal(5, FreeWood);
+    }
+
+    [Fact]
+    public void StoneWallsStopAtTheCap()
+    {
+        EnterBuild();
+        UnityEngine.Object.FindObjectOfType<BuildGUIView>().SelectStone();
+        Assert.Equal(10, ConstructionInventory.GetSingleton().GetCapacity(ConstructionPiece.PieceType.STONE));
+        for (int y = 0; y < 40; y += 4)
+            Draw(-6, y, -6, y + 4);
+        Assert.Equal(10, ConstructionInventory.GetSingleton().GetCount(ConstructionPiece.PieceType.STONE));
+        Assert.NotNull(WallBetween(-6, 32, -6, 36));
+        Assert.Null(WallBetween(-6, 36, -6, 40));
+        Assert.Equal(600 - 9 * 25, Gold);
     }
 
     [Fact]
