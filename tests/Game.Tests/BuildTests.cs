@@ -319,7 +319,7 @@ public class BuildTests : GameWorld
     }
 
     [Fact]
-    public void WithoutFreeStoneAStoneWallCostsGold()
+    public void WithoutFreeStoneAStoneWallCostsGoldAndWhenShortCancellingTheCrystalsRemovesIt()
     {
         EnterBuild();
         UnityEngine.Object.FindObjectOfType<BuildGUIView>().SelectStone();
@@ -327,6 +327,17 @@ public class BuildTests : GameWorld
         Assert.Equal(ConstructionPiece.PieceType.STONE, WallBetween(-6, 0, -6, 4).type);
         Assert.Equal(575, Gold);
         Assert.Equal(5, FreeWood);
+
+        ResourceManager.GetSingleton().AddToResource(ResourceManager.ResourceType.GOLD, -565);
+        Draw(-2, 0, -2, 4);
+        Assert.True(prompt.GetComponent<Animator>().GetBool("showing"));
+        Assert.Equal("15", prompt.coinCount.text);
+        prompt.OnHideCrystalPrompt();
+        Host.RunFrames(2);
+        Assert.Null(WallBetween(-2, 0, -2, 4));
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<ConnectionPoint>(), p => Vector2.Distance(p.transform.position, new Vector2(-2, 4)) < 0.1f);
+        Assert.Equal(2, ConstructionInventory.GetSingleton().GetCount(ConstructionPiece.PieceType.STONE));
+        Assert.Equal(10, Gold);
     }
 
     [Fact]
