@@ -14,7 +14,6 @@ public class BuildTests : GameWorld
 
     public BuildTests()
     {
-        Host.AddScene("Build", BuildScene);
         Helper.debugJumpedTime = 0;
     }
 
