@@ -1,0 +1,428 @@
+// Jobs 6 and 7: build a room and draw walls in the Build view, with the Build scene and the UI Build view objects.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class BuildTests : GameWorld
+{
+    UIRoomButton button;
+    UIRoomSpecsWindow specs;
+    UIPromptyCrystalUse prompt;
+
+    public BuildTests()
+    {
+        Helper.debugJumpedTime = 0;
+    }
+
+    // The Build scene as Main's, with the Build view's controller, a grid under the pointer and the layers the prefabs use.
+    static void BuildScene() { BuildScene(GUIViewController.ViewMode.BUILD); }
+
+    static void BuildScene(GUIViewController.ViewMode mode)
+    {
+        Type gui = mode == GUIViewController.ViewMode.BUILD ? typeof(BuildGUIView) : typeof(GUIViewController);
+        ((GUIViewController)new GameObject("GUI", gui).GetComponent(gui)).currentViewMode = mode;
+        var camera = new GameObject("Main camera", typeof(Camera));
+        camera.tag = "MainCamera";
+        camera.transform.position = new Vector3(0, 0, -10);
+        camera.GetComponent<Camera>().orthographic = true;
+        camera.GetComponent<Camera>().orthographicSize = 10;
+        var grid = new GameObject("Grid", typeof(BoxCollider2D));
+        grid.layer = LayerMask.NameToLayer("Grid");
+        grid.GetComponent<BoxCollider2D>().size = new Vector2(400, 400);
+        new GameObject("Save game", typeof(SaveGameStateManager));
+        var ground = new GameObject("Ground", typeof(GroundPiece), typeof(Rigidbody2D), typeof(BoxCollider2D));
+        ground.layer = LayerMask.NameToLayer("Ground");
+        ground.transform.position = new Vector3(0, -4, 0);
+        ground.GetComponent<GroundPiece>().id = "ground";
+        ground.GetComponent<Rigidbody2D>().isKinematic = true;
+        ground.GetComponent<BoxCollider2D>().size = new Vector2(200, 0.1f);
+        var physics = new GameObject("Physics", typeof(TogglePhysics)).GetComponent<TogglePhysics>();
+        physics.showConnectionPoints = true;
+        physics.defaultPhysicsEnabled = false;
+        new GameObject("Resources", typeof(ResourceManager));
+        new GameObject("Inventory", typeof(ConstructionInventory));
+        new GameObject("Upgrades", typeof(UpgradeManager));
+        var construction = new GameObject("Construction", typeof(ConstructionSingleton)).GetComponent<ConstructionSingleton>();
+        Templates.Fill(construction);
+        construction.woodPieceTemplate.layer = construction.stonePieceTemplate.layer = LayerMask.NameToLayer("Pieces");
+        foreach (var room in new[] { construction.throneRoomTemplate, construction.builderTemplate, construction.goldGeneratorTemplate, construction.manaGeneratorTemplate,
+            construction.goldStorageTemplate, construction.manaStorageTemplate, construction.sleepingQuartersTemplate, construction.nestTemplate, construction.armoryTemplate,
+            construction.mageRoomTemplate, construction.workshopTemplate, construction.alchemistTemplate, construction.archersTowerTemplate, construction.fireDefTemplate,
+            construction.iceDefTemplate, construction.lightningDefTemplate })
+        {
+            room.layer = LayerMask.NameToLayer("Rooms");
+            room.GetComponent<BoxCollider2D>().size = new Vector2(3.4f, 3.4f);
+            BuildingPiece piece = room.GetComponent<BuildingPiece>();
+            piece.buildModeCollider.size = new Vector2(3.8f, 3.8f);
+            room.AddComponent<BuildingMoveObserver>();
+        }
+    }
+
+    static T Part<T>(GameObject parent, string name, params Type[] more) where T : Component
+    {
+        var go = new GameObject(name, more);
+        go.transform.SetParent(parent.transform, false);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    // The UI scene's Build view: a room button, the buy panel and the crystal prompt, with the fields the scene sets.
+    void AddBuildViewUI(BuildingPiece.BuildingType[] types)
+    {
+        GameObject view = Scenes.View(GameObject.Find("UI"), GameViewController.GameView.Build);
+        foreach (BuildingPiece.BuildingType type in types.Reverse())
+        {
+            button = Part<UIRoomButton>(view, type + " button", typeof(Animator), typeof(CanvasGroup));
+            button.buildingType = type;
+            button.roomName = Part<Text>(button.gameObject, "Name");
+            button.price = Part<Text>(button.gameObject, "Price");
+            button.available = Part<Text>(button.gameObject, "Available");
+            button.goldIcon = Part<Image>(button.gameObject, "Gold");
+            button.manaIcon = Part<Image>(button.gameObject, "Mana");
+        }
+        specs = Part<UIRoomSpecsWindow>(view, "Buy panel", typeof(Animator));
+        specs.roomName = Part<Text>(specs.gameObject, "Name");
+        specs.roomDescription = Part<Text>(specs.gameObject, "Description");
+        specs.roomPrice = Part<Text>(specs.gameObject, "Price");
+        specs.roomTime = Part<Text>(specs.gameObject, "Time");
+        specs.roomSprite = Part<Image>(specs.gameObject, "Sprite");
+        specs.buyButton = Part<Button>(specs.gameObject, "Buy");
+        specs.availableCount = Part<Text>(specs.gameObject, "Available");
+        specs.goldIcon = Part<Image>(specs.gameObject, "Gold");
+        specs.manaIcon = Part<Image>(specs.gameObject, "Mana");
+        specs.roomIcons = new System.Collections.Generic.List<UIRoomSpecsWindow.RoomIcon>();
+        prompt = Part<UIPromptyCrystalUse>(GameObject.Find("UI"), "Crystal prompt", typeof(Animator));
+        prompt.coinObject = Part<Transform>(prompt.gameObject, "Coin").gameObject;
+        prompt.manaObject = Part<Transform>(prompt.gameObject, "Mana").gameObject;
+        prompt.coinCount = Part<Text>(prompt.coinObject, "Count");
+        prompt.manaCount = Part<Text>(prompt.manaObject, "Count");
+        prompt.crystalCountText = Part<Text>(prompt.gameObject, "Crystals");
+        // A screen-space canvas: one UI unit is one pixel of the 720-pixel-high screen.
+        UnityEngine.Object.FindObjectOfType<UICameraController>().cam.orthographicSize = Screen.height / 2f;
+    }
+
+    void EnterBuild(params BuildingPiece.BuildingType[] types)
+    {
+        // A returning player past the tutorial (whose first dialog lifts the castle out of sight).
+        StartAndRegister("Builder");
+        NetworkManager.GetSingleton().SaveTutorialProgress(TutorialManager.TutorialState.Done);
+        Host.RunFor(0.5f);
+        Restart();
+        Host.AddScene("Build", BuildScene);
+        Application.LoadLevel(Scenes.First);
+        Assert.True(RunUntil(CastleShown));
+        Assert.Equal(Vector3.zero, ConstructionSingleton.GetSingleton().transform.position);
+        AddBuildViewUI(types.Length > 0 ? types : new[] { BuildingPiece.BuildingType.SLEEPING_QUARTERS });
+        button.RequestGameViewByName("Build");
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Build && button.available.text != ""
+            && GUIViewController.GetSingleton() is BuildGUIView && ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length > 0));
+        Host.RunFrames(2);
+    }
+
+    static int Gold { get { return ResourceManager.GetSingleton().GetAmount(ResourceManager.ResourceType.GOLD); } }
+    static BuildingPiece[] Rooms(BuildingPiece.BuildingType type)
+    {
+        return ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Where(b => b.type == type).ToArray();
+    }
+
+    static Vector3 ToScreen(Camera camera, Vector3 world) { return camera.WorldToScreenPoint(world); }
+
+    // Drags the room button out into the castle and lets go over a world spot, as the event system and the pointer do.
+    void DragRoom(Vector3 target) { DragRoom(button, target); }
+
+    static void DragRoom(UIRoomButton button, Vector3 target)
+    {
+        Camera ui = UnityEngine.Object.FindObjectOfType<UICameraController>().cam;
+        Vector3 start = ToScreen(ui, button.transform.position);
+        var data = new PointerEventData(EventSystem.current) { position = start };
+        Input.SetMouse(start);
+        Input.PressMouse();
+        Host.Frame();
+        ExecuteEvents.Execute<IBeginDragHandler>(button.gameObject, data, (x, y) => x.OnBeginDrag((PointerEventData)y));
+        Vector3 over = ToScreen(Camera.main, target);
+        foreach (Vector3 p in new[] { start + new Vector3(0, 60, 0), start + new Vector3(0, 150, 0), over, over })
+        {
+            data.position = p;
+            Input.SetMouse(p);
+            ExecuteEvents.Execute<IDragHandler>(button.gameObject, data, (x, y) => x.OnDrag((PointerEventData)y));
+            Host.Frame();
+        }
+        Input.ReleaseMouse();
+        ExecuteEvents.Execute<IEndDragHandler>(button.gameObject, data, (x, y) => x.OnEndDrag((PointerEventData)y));
+        Host.RunFrames(3);
+    }
+
+    [Fact]
+    public void DraggingARoomButtonBuildsTheRoomAndPaysItsCost()
+    {
+        EnterBuild();
+        Assert.True(StaticGameUtility.useSketch);
+        Assert.Equal(StaticGameUtility.castleData.buildings.Count, StaticGameUtility.sketchData.buildings.Count);
+        Assert.Equal(StaticGameUtility.castleData.buildings.Count, ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length);
+        Assert.Equal("0/1", button.available.text);
+        Assert.Equal("200", button.price.text);
+        Assert.True(button.goldIcon.enabled);
+        Assert.True(button.GetComponent<Animator>().GetBool("buildable"));
+        button.DisplayRoomInfo();
+        Assert.True(specs.GetComponent<Animator>().GetBool("showing"));
+        Assert.True(specs.buyButton.interactable);
+
+        DragRoom(new Vector3(-10, -2, 0));
+        BuildingPiece room = Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single();
+        Assert.True(Vector3.Distance(new Vector3(-10, -2, 0), room.transform.position) < 0.01f);
+        Assert.Equal(400, Gold);
+    }
+
+    static UIRoomButton Button(BuildingPiece.BuildingType type)
+    {
+        return UnityEngine.Object.FindObjectsOfType<UIRoomButton>().Single(b => b.buildingType == type);
+    }
+
+    [Fact]
+    public void ShortOfGoldTheCrystalPromptPaysOrCancellingRemovesTheRoom()
+    {
+        EnterBuild();
+        ResourceManager.GetSingleton().AddToResource(ResourceManager.ResourceType.GOLD, -500);
+        DragRoom(new Vector3(-10, -2, 0));
+        Assert.True(prompt.GetComponent<Animator>().GetBool("showing"));
+        Assert.Equal("100", prompt.coinCount.text);
+        Assert.Equal("10", prompt.crystalCountText.text);
+        prompt.OnHideCrystalPrompt();
+        Assert.Empty(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS));
+        Assert.Equal(100, Gold);
+        Assert.True(Builder.HasBuilderFree());
+
+        DragRoom(new Vector3(-10, -2, 0));
+        prompt.SpendCrystals();
+        Host.Frame();
+        Assert.Single(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS));
+        Assert.Equal(0, Gold);
+        Assert.Equal(90, ResourceManager.GetSingleton().GetAmount(ResourceManager.ResourceType.CRYSTAL));
+    }
+
+    [Fact]
+    public void TooManyOfATypeOrNoFreeBuilderRefusesTheRoom()
+    {
+        EnterBuild(BuildingPiece.BuildingType.FIRE_DEF, BuildingPiece.BuildingType.SLEEPING_QUARTERS, BuildingPiece.BuildingType.NEST);
+        UIRoomButton fire = Button(BuildingPiece.BuildingType.FIRE_DEF);
+        Assert.Equal("1/1", fire.available.text);
+        Assert.False(fire.GetComponent<Animator>().GetBool("buildable"));
+        DragRoom(fire, new Vector3(-10, -2, 0));
+        Assert.Single(Rooms(BuildingPiece.BuildingType.FIRE_DEF));
+
+        DragRoom(Button(BuildingPiece.BuildingType.SLEEPING_QUARTERS), new Vector3(-10, -2, 0));
+        Assert.Single(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS));
+        DragRoom(Button(BuildingPiece.BuildingType.NEST), new Vector3(-18, -2, 0));
+        Assert.Empty(Rooms(BuildingPiece.BuildingType.NEST));
+        Assert.Equal(ConstructionSingleton.BuildAttemptResult.NoBuilders, ConstructionSingleton.GetSingleton().CanIBuild(BuildingPiece.BuildingType.NEST));
+        Assert.Equal(400, Gold);
+    }
+
+    [Fact]
+    public void ARoomOnAnOccupiedSpotIsRemovedUnpaid()
+    {
+        EnterBuild();
+        DragRoom(new Vector3(4, -2, 0));
+        Assert.Empty(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS));
+        Assert.Equal(600, Gold);
+    }
+
+    // Leaves Build through the Validate view and confirms the castle, back to Main.
+    void ConfirmToMain()
+    {
+        Host.AddScene("Validate", () => BuildScene(GUIViewController.ViewMode.VALIDATE));
+        GameObject view = Scenes.View(GameObject.Find("UI"), GameViewController.GameView.Validate, typeof(Animator), typeof(UIValidate));
+        UIValidate validate = view.GetComponent<UIValidate>();
+        validate.progressSlider = Part<Image>(view, "Progress");
+        validate.waitingLabel = Part<Text>(view, "Waiting");
+        validate.successBackButton = Part<Button>(view, "Back");
+        button.RequestGameViewByName("Validate");
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Validate && Application.loadedLevelName == "Validate"));
+        validate.ConfirmCastle();
+        Assert.True(RunUntil(() => CastleShown() && Application.loadedLevelName == "Main"));
+    }
+
+    [Fact]
+    public void TheConfirmedRoomIsBuiltInMainAfterItsTimeAndSaved()
+    {
+        EnterBuild();
+        DragRoom(new Vector3(-10, -2, 0));
+        ConfirmToMain();
+        BuildingPiece room = Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single();
+        Assert.False(room.isBuilt);
+        Host.RunFor(1);
+        Assert.False(room.isBuilt);
+        Helper.debugJumpedTime += 5;
+        Host.RunFor(1);
+        Assert.True(room.isBuilt);
+
+        Restart();
+        Application.LoadLevel(Scenes.First);
+        Assert.True(RunUntil(CastleShown));
+        Assert.True(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single().isBuilt);
+        Assert.Equal(400, Gold);
+    }
+
+    static ConnectionPoint PointAt(float x, float y)
+    {
+        return UnityEngine.Object.FindObjectsOfType<ConnectionPoint>().First(p => p.primaryPoint == null && Vector2.Distance(p.transform.position, new Vector2(x, y)) < 0.1f);
+    }
+
+    static ConstructionPiece[] Walls() { return ConstructionSingleton.GetSingleton().GetComponentsInChildren<ConstructionPiece>(); }
+
+    static ConstructionPiece WallBetween(float x1, float y1, float x2, float y2)
+    {
+        return Walls().SingleOrDefault(w => w.startPoint != null && w.endPoint != null
+            && new[] { (Vector2)w.startPoint.transform.position, (Vector2)w.endPoint.transform.position }.OrderBy(v => v.x).ThenBy(v => v.y)
+                .SequenceEqual(new[] { new Vector2(x1, y1), new Vector2(x2, y2) }.OrderBy(v => v.x).ThenBy(v => v.y)));
+    }
+
+    static void PointerEvent<T>(GameObject target, ExecuteEvents.EventFunction<T> f) where T : IEventSystemHandler
+    {
+        ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { position = Input.mousePosition }, f);
+    }
+
+    // Presses on the point at from, moves the pointer to to and lets go there.
+    static void Draw(float x1, float y1, float x2, float y2)
+    {
+        GameObject point = PointAt(x1, y1).gameObject;
+        Input.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(x1, y1, 0)));
+        Input.PressMouse();
+        PointerEvent<IPointerDownHandler>(point, (h, d) => h.OnPointerDown((PointerEventData)d));
+        Host.Frame();
+        Input.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(x2, y2, 0)));
+        Host.RunFrames(2);
+        Input.ReleaseMouse();
+        PointerEvent<IPointerUpHandler>(point, (h, d) => h.OnPointerUp((PointerEventData)d));
+        Host.RunFor(0.5f);
+    }
+
+    static int FreeWood { get { return ConstructionInventory.GetSingleton().GetFreeMaterialCount(ConstructionPiece.PieceType.WOOD); } }
+
+    [Fact]
+    public void DrawingFromAPointToAFreeSpotBuildsAWallFromFreeMaterial()
+    {
+        EnterBuild();
+        int walls = Walls().Length;
+        Draw(0, 0, 0, 4);
+        ConstructionPiece wall = WallBetween(0, 0, 0, 4);
+        Assert.NotNull(wall);
+        Assert.Equal(ConstructionPiece.PieceType.WOOD, wall.type);
+        Assert.Equal(4, wall.pieceLength, 3);
+        Assert.Equal(walls + 1, Walls().Length);
+        Assert.Equal(4, FreeWood);
+        Assert.Equal(10, ConstructionInventory.GetSingleton().GetCount(ConstructionPiece.PieceType.WOOD));
+        Assert.Equal(600, Gold);
+    }
+
+    [Fact]
+    public void WithoutFreeStoneAStoneWallCostsGoldAndWhenShortCancellingTheCrystalsRemovesIt()
+    {
+        EnterBuild();
+        UnityEngine.Object.FindObjectOfType<BuildGUIView>().SelectStone();
+        Draw(-6, 0, -6, 4);
+        Assert.Equal(ConstructionPiece.PieceType.STONE, WallBetween(-6, 0, -6, 4).type);
+        Assert.Equal(575, Gold);
+        Assert.Equal(5, FreeWood);
+
+        ResourceManager.GetSingleton().AddToResource(ResourceManager.ResourceType.GOLD, -565);
+        Draw(-2, 0, -2, 4);
+        Assert.True(prompt.GetComponent<Animator>().GetBool("showing"));
+        Assert.Equal("15", prompt.coinCount.text);
+        prompt.OnHideCrystalPrompt();
+        Host.RunFrames(2);
+        Assert.Null(WallBetween(-2, 0, -2, 4));
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<ConnectionPoint>(), p => Vector2.Distance(p.transform.position, new Vector2(-2, 4)) < 0.1f);
+        Assert.Equal(2, ConstructionInventory.GetSingleton().GetCount(ConstructionPiece.PieceType.STONE));
+        Assert.Equal(10, Gold);
+    }
+
+    [Fact]
+    public void StoneWallsStopAtTheCap()
+    {
+        EnterBuild();
+        UnityEngine.Object.FindObjectOfType<BuildGUIView>().SelectStone();
+        Assert.Equal(10, ConstructionInventory.GetSingleton().GetCapacity(ConstructionPiece.PieceType.STONE));
+        for (int y = 0; y < 40; y += 4)
+            Draw(-6, y, -6, y + 4);
+        Assert.Equal(10, ConstructionInventory.GetSingleton().GetCount(ConstructionPiece.PieceType.STONE));
+        Assert.NotNull(WallBetween(-6, 32, -6, 36));
+        Assert.Null(WallBetween(-6, 36, -6, 40));
+        Assert.Equal(600 - 9 * 25, Gold);
+    }
+
+    [Fact]
+    public void ShortBelowGroundAlongGroundCrossingOrThroughARoomWallsAreCancelled()
+    {
+        EnterBuild();
+        int walls = Walls().Length;
+        Draw(0, 0, 0.4f, 0.4f);    // too short
+        Draw(-6, 0, -8, -6);       // ends below the ground
+        Draw(-2, -4, 2, -2);       // crosses the wall from (0, -4) to (0, 0)
+        Draw(0, 0, 4, -4);         // through the throne room
+        Draw(0, -4, -2, -4);       // along the ground
+        Assert.Equal(walls, Walls().Length);
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<ConnectionPoint>(), p => p.transform.position.y == -2 || p.transform.position.y < -4);
+        Assert.Equal(5, FreeWood);
+        Assert.Equal(600, Gold);
+    }
+
+    [Fact]
+    public void AWallLongerThanTheLimitIsCutToIt()
+    {
+        EnterBuild();
+        Draw(0, 0, 0, 14);
+        Assert.Equal(8, WallBetween(0, 0, 0, 8).pieceLength, 3);
+    }
+
+    [Fact]
+    public void RedrawingOverAWallOfTheSameTypeUpgradesItUpToItsLimit()
+    {
+        EnterBuild();
+        int walls = Walls().Length;
+        Draw(0, 0, 2, 0);
+        ConstructionPiece wall = WallBetween(0, 0, 2, 0);
+        Assert.Equal(2, wall.pieceLevel);
+        Assert.Equal(4, FreeWood);
+        Draw(0, 0, 2, 0);
+        Assert.Equal(2, wall.pieceLevel);
+        UnityEngine.Object.FindObjectOfType<BuildGUIView>().SelectStone();
+        Draw(-2, 0, 0, 0);
+        Assert.Equal(1, WallBetween(-2, 0, 0, 0).pieceLevel);
+        Assert.Equal(walls, Walls().Length);
+        Assert.Equal(4, FreeWood);
+        Assert.Equal(600, Gold);
+    }
+
+    [Fact]
+    public void DoubleTapOnAPointDeletesItsWallAndGivesTheMaterialBack()
+    {
+        EnterBuild();
+        Draw(0, 0, 0, 4);
+        GameObject end = PointAt(0, 4).gameObject;
+        PointerEvent<IPointerDownHandler>(end, (h, d) => h.OnPointerDown((PointerEventData)d));
+        PointerEvent<IPointerUpHandler>(end, (h, d) => h.OnPointerUp((PointerEventData)d));
+        Host.Frame();
+        PointerEvent<IPointerDownHandler>(end, (h, d) => h.OnPointerDown((PointerEventData)d));
+        PointerEvent<IPointerUpHandler>(end, (h, d) => h.OnPointerUp((PointerEventData)d));
+        Host.RunFrames(2);
+        Assert.Null(WallBetween(0, 0, 0, 4));
+        Assert.True(end == null);
+        Assert.Equal(5, FreeWood);
+    }
+
+    [Fact]
+    public void WallsClosingALoopBecomeARoomInMain()
+    {
+        EnterBuild();
+        Draw(-6, 0, -6, 4);
+        Draw(-2, 0, -2, 4);
+        Draw(-6, 4, -2, 4);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<Room>().Where(r => r.points.Any(p => p.transform.position.y > 3)));
+        ConfirmToMain();
+        Room room = UnityEngine.Object.FindObjectsOfType<Room>().Single(r => r.points.Any(p => p.transform.position.y > 3));
+        Assert.Equal(4, room.points.Length);
+    }
+}
