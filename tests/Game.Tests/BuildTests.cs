@@ -205,7 +205,11 @@ public class BuildTests : GameWorld
     [Fact]
     public void TooManyOfATypeOrNoFreeBuilderRefusesTheRoom()
     {
-        EnterBuild(BuildingPiece.BuildingType.FIRE_DEF, BuildingPiece.BuildingType.SLEEPING_QUARTERS, BuildingPiece.BuildingType.NEST);
+        EnterBuild(BuildingPiece.BuildingType.FIRE_DEF, BuildingPiece.BuildingType.SLEEPING_QUARTERS, BuildingPiece.BuildingType.NEST, BuildingPiece.BuildingType.GOLD_GENERATOR);
+        UIRoomButton generator = Button(BuildingPiece.BuildingType.GOLD_GENERATOR);
+        Assert.Equal("1/2", generator.available.text);
+        Assert.True(generator.manaIcon.enabled);
+        Assert.False(generator.goldIcon.enabled);
         UIRoomButton fire = Button(BuildingPiece.BuildingType.FIRE_DEF);
         Assert.Equal("1/1", fire.available.text);
         Assert.False(fire.GetComponent<Animator>().GetBool("buildable"));
