@@ -135,7 +135,7 @@ namespace GameServerStandIn
         {
             if (listener == null) return;
             listener.Close();
-            loop.Join();
+            loop.Join(TimeSpan.FromSeconds(5));
             listener = null;
         }
 
