@@ -24,7 +24,7 @@ public static class Scenes
         Host.AddScene("Main", BuildMain);
     }
 
-    static GameObject Child(GameObject parent, string name, params Type[] components)
+    public static GameObject Child(GameObject parent, string name, params Type[] components)
     {
         var go = new GameObject(name, components);
         go.transform.SetParent(parent.transform, false);

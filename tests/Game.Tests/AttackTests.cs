@@ -34,13 +34,6 @@ public class AttackTests : GameWorld
         return gui;
     }
 
-    static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        var go = new GameObject(name, components);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
     static void BuildAttack()
     {
         Scenes.Castle(typeof(AttackGUIView), GUIViewController.ViewMode.ATTACK);
@@ -61,9 +54,9 @@ public class AttackTests : GameWorld
         go.transform.position = new Vector3(-20, 20, 0);
         AerialLauncher launcher = go.GetComponent<AerialLauncher>();
         launcher.controlStyle = style;
-        launcher.launchPosition = Child(go, "Launch position").transform;
-        launcher.dragTransform = Child(go, "Drag").transform;
-        launcher.cameraPanAnchor = Child(go, "Camera anchor").transform;
+        launcher.launchPosition = Scenes.Child(go, "Launch position").transform;
+        launcher.dragTransform = Scenes.Child(go, "Drag").transform;
+        launcher.cameraPanAnchor = Scenes.Child(go, "Camera anchor").transform;
         launcher.startSpeed = 1;
         launcher.minForce = 5;
         launcher.maxForce = 20;
@@ -101,25 +94,25 @@ public class AttackTests : GameWorld
         Scenes.View(root, GameViewController.GameView.FindOpponent, typeof(UIFindOpponent));
         GameObject attack = Scenes.View(root, GameViewController.GameView.Attack, typeof(Animator), typeof(UIAttack));
         uiAttack = attack.GetComponent<UIAttack>();
-        uiAttack.timeRemaining = Child(attack, "Time", typeof(Text)).GetComponent<Text>();
+        uiAttack.timeRemaining = Scenes.Child(attack, "Time", typeof(Text)).GetComponent<Text>();
         uiAttack.ammoButtons = new List<UIAmmoButton> { AmmoButton(attack) };
         uiAttack.troopButtons = new List<UIAmmoButton> { AmmoButton(attack) };
         GameObject result = Scenes.View(root, GameViewController.GameView.AttackResults, typeof(Animator), typeof(UIAttackResults));
         results = result.GetComponent<UIAttackResults>();
-        results.resultLabel = Child(result, "Result", typeof(Text)).GetComponent<Text>();
-        results.descriptionLabel = Child(result, "Description", typeof(Text)).GetComponent<Text>();
-        results.coinCount = Child(result, "Gold", typeof(Text)).GetComponent<Text>();
-        results.manaCount = Child(result, "Mana", typeof(Text)).GetComponent<Text>();
-        results.victoryLootDialog = Child(result, "Victory loot");
-        results.lostLootDialog = Child(result, "Lost loot");
+        results.resultLabel = Scenes.Child(result, "Result", typeof(Text)).GetComponent<Text>();
+        results.descriptionLabel = Scenes.Child(result, "Description", typeof(Text)).GetComponent<Text>();
+        results.coinCount = Scenes.Child(result, "Gold", typeof(Text)).GetComponent<Text>();
+        results.manaCount = Scenes.Child(result, "Mana", typeof(Text)).GetComponent<Text>();
+        results.victoryLootDialog = Scenes.Child(result, "Victory loot");
+        results.lostLootDialog = Scenes.Child(result, "Lost loot");
     }
 
     static UIAmmoButton AmmoButton(GameObject view)
     {
-        GameObject go = Child(view, "Ammo button", typeof(Button), typeof(Animator), typeof(UIAmmoButton));
+        GameObject go = Scenes.Child(view, "Ammo button", typeof(Button), typeof(Animator), typeof(UIAmmoButton));
         UIAmmoButton button = go.GetComponent<UIAmmoButton>();
-        button.label = Child(go, "Label", typeof(Text)).GetComponent<Text>();
-        button.count = Child(go, "Count", typeof(Text)).GetComponent<Text>();
+        button.label = Scenes.Child(go, "Label", typeof(Text)).GetComponent<Text>();
+        button.count = Scenes.Child(go, "Count", typeof(Text)).GetComponent<Text>();
         return button;
     }
 

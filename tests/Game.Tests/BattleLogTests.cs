@@ -43,13 +43,6 @@ public class BattleLogTests : GameWorld
         }
     }
 
-    static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        var go = new GameObject(name, components);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
     static GameObject Part(GameObject template, string name, params Type[] components)
     {
         GameObject go = Host.Prefab(name, components);
@@ -63,12 +56,12 @@ public class BattleLogTests : GameWorld
         Application.LoadLevel(Scenes.First);
         Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<UITester>() != null));
         GameObject ui = UnityEngine.Object.FindObjectOfType<UITester>().gameObject;
-        badge = Child(Child(ui, "Battle log button", typeof(UIBattleLogNotification)), "Badge", typeof(Image));
+        badge = Scenes.Child(Scenes.Child(ui, "Battle log button", typeof(UIBattleLogNotification)), "Badge", typeof(Image));
         badge.SetActive(false);
         badge.transform.parent.GetComponent<UIBattleLogNotification>().image = badge.GetComponent<Image>();
 
-        log = Child(ui, "Battle log", typeof(Animator), typeof(UIBattleLogList)).GetComponent<UIBattleLogList>();
-        log.list = Child(log.gameObject, "List", typeof(RectTransform), typeof(GridLayoutGroup)).GetComponent<RectTransform>();
+        log = Scenes.Child(ui, "Battle log", typeof(Animator), typeof(UIBattleLogList)).GetComponent<UIBattleLogList>();
+        log.list = Scenes.Child(log.gameObject, "List", typeof(RectTransform), typeof(GridLayoutGroup)).GetComponent<RectTransform>();
         GameObject row = Host.Prefab("Row", typeof(RectTransform), typeof(UIBattleLogRow));
         UIBattleLogRow template = row.GetComponent<UIBattleLogRow>();
         template.attackerName = Part(row, "Name", typeof(Text)).GetComponent<Text>();

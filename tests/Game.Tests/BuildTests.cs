@@ -105,11 +105,8 @@ public class BuildTests : GameWorld
 
     void EnterBuild(params BuildingPiece.BuildingType[] types)
     {
-        // A returning player past the tutorial (whose first dialog lifts the castle out of sight).
         StartAndRegister("Builder");
-        NetworkManager.GetSingleton().SaveTutorialProgress(TutorialManager.TutorialState.Done);
-        Host.RunFor(0.5f);
-        Restart();
+        FinishTutorialAndRestart();
         Host.AddScene("Build", BuildScene);
         Application.LoadLevel(Scenes.First);
         Assert.True(RunUntil(CastleShown));

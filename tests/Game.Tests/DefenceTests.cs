@@ -69,9 +69,7 @@ public class DefenceTests : GameWorld
     void Attack(params BuildingModel[] towers)
     {
         StartAndRegister("Defender");
-        NetworkManager.GetSingleton().SaveTutorialProgress(TutorialManager.TutorialState.Done);
-        Host.RunFor(0.5f);
-        Restart();
+        FinishTutorialAndRestart();
         Application.LoadLevel(Scenes.First);
         Assert.True(RunUntil(CastleShown));
         Host.AddScene("Attack", BuildAttack);

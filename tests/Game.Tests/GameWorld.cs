@@ -110,6 +110,14 @@ public abstract class GameWorld : IDisposable
             && ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length > 0;
     }
 
+    /// <summary>A returning player past the tutorial (whose first dialog lifts the castle out of sight): the tutorial is saved as done and the program starts anew.</summary>
+    protected void FinishTutorialAndRestart()
+    {
+        NetworkManager.GetSingleton().SaveTutorialProgress(TutorialManager.TutorialState.Done);
+        Host.RunFor(0.5f);
+        Restart();
+    }
+
     /// <summary>Starts the game from the first scene, registers the name on the Register view and reaches Main.</summary>
     protected static void StartAndRegister(string name)
     {

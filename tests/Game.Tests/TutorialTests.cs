@@ -39,17 +39,10 @@ public class TutorialTests : GameWorld
         var go = new GameObject("Tutorial dialog", typeof(RectTransform), typeof(Animator), typeof(TutorialDialogController));
         go.transform.SetParent(GameObject.Find("UI").transform, false);
         dialog = go.GetComponent<TutorialDialogController>();
-        dialog.dialogLabel = Child(go, "Label", typeof(Text)).GetComponent<Text>();
-        dialog.interactionBlocker = Child(go, "Blocker", typeof(Image)).GetComponent<Image>();
-        dialog.tapToContinue = Child(go, "Tap to continue");
-        dialog.characters = new List<GameObject> { Child(go, "Advisor"), Child(go, "EnemyLeader"), Child(go, "Builder") };
-    }
-
-    static GameObject Child(GameObject parent, string name, params Type[] components)
-    {
-        var go = new GameObject(name, components);
-        go.transform.SetParent(parent.transform, false);
-        return go;
+        dialog.dialogLabel = Scenes.Child(go, "Label", typeof(Text)).GetComponent<Text>();
+        dialog.interactionBlocker = Scenes.Child(go, "Blocker", typeof(Image)).GetComponent<Image>();
+        dialog.tapToContinue = Scenes.Child(go, "Tap to continue");
+        dialog.characters = new List<GameObject> { Scenes.Child(go, "Advisor"), Scenes.Child(go, "EnemyLeader"), Scenes.Child(go, "Builder") };
     }
 
     void StartWithTutorial(string name = null)
