@@ -205,18 +205,6 @@ public class RoomsTests : GameWorld
         Assert.True(RunUntil(CastleShown));
     }
 
-    static void Tap(GameObject target)
-    {
-        Input.SetMouse(Camera.main.WorldToScreenPoint(target.transform.position));
-        var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
-        Input.PressMouse();
-        ExecuteEvents.Execute<IPointerDownHandler>(target, data, (h, d) => h.OnPointerDown((PointerEventData)d));
-        Host.Frame();
-        Input.ReleaseMouse();
-        ExecuteEvents.Execute<IPointerUpHandler>(target, data, (h, d) => h.OnPointerUp((PointerEventData)d));
-        Host.Frame();
-    }
-
     static UIQueueUnit QueueUnit(GameObject parent, string name)
     {
         UIQueueUnit unit = Part<UIQueueUnit>(parent, name);
@@ -276,7 +264,7 @@ public class RoomsTests : GameWorld
 
     void OpenTrainWindow(BuildingPiece room)
     {
-        Tap(room.gameObject);
+        CastleTests.Tap(room.gameObject);
         inspect.Train();
     }
 
@@ -289,7 +277,7 @@ public class RoomsTests : GameWorld
         AddRoomWindows();
         BuildingPiece nest = Room(BuildingPiece.BuildingType.NEST);
         Assert.False(Showing(inspect));
-        Tap(nest.gameObject);
+        CastleTests.Tap(nest.gameObject);
         Assert.True(Showing(inspect));
         Assert.True(inspect.upgradeButton.interactable);
         Assert.Equal("400", inspect.upgradeCost.text);
@@ -323,7 +311,7 @@ public class RoomsTests : GameWorld
     {
         StartWithNest("Uwe");
         AddRoomWindows();
-        Tap(Room(BuildingPiece.BuildingType.FIRE_DEF).gameObject);   // at its level limit
+        CastleTests.Tap(Room(BuildingPiece.BuildingType.FIRE_DEF).gameObject);   // at its level limit
         Assert.True(Showing(inspect));
         Assert.False(inspect.upgradeButton.interactable);
         Assert.False(inspect.upgradeRoot.activeSelf);
@@ -332,15 +320,15 @@ public class RoomsTests : GameWorld
         OpenTrainWindow(nest);
         train.units[0].Train();
         Host.Frame();
-        Tap(nest.gameObject);
+        CastleTests.Tap(nest.gameObject);
         Assert.False(inspect.upgradeButton.interactable);
         OpenTrainWindow(nest);
         train.queue[0].DeQueue();
-        Tap(nest.gameObject);
+        CastleTests.Tap(nest.gameObject);
         Assert.True(inspect.upgradeButton.interactable);
         inspect.Upgrade();
         Host.Frame();
-        Tap(nest.gameObject);
+        CastleTests.Tap(nest.gameObject);
         Assert.True(nest.isUpgrading);
         Assert.False(inspect.upgradeButton.interactable);
         Assert.False(inspect.trainButton.interactable);
@@ -358,7 +346,7 @@ public class RoomsTests : GameWorld
     {
         StartWithNest("Tove");
         AddRoomWindows();
-        Tap(Room(BuildingPiece.BuildingType.NEST).gameObject);
+        CastleTests.Tap(Room(BuildingPiece.BuildingType.NEST).gameObject);
         Assert.True(inspect.trainButton.gameObject.activeSelf && inspect.trainButton.interactable);
         inspect.Train();   // as OpenTrainWindow
         Assert.True(Showing(train));
@@ -412,7 +400,7 @@ public class RoomsTests : GameWorld
         Host.RunFor(1);
         Assert.Equal(new[] { AerialLauncher.AmmoType.WHELP }, trainer.trainingQueue);
         Assert.Equal(6, nest.GetComponent<TroopHousing>().GetHousedCount());
-        Tap(nest.gameObject);
+        CastleTests.Tap(nest.gameObject);
         Assert.Equal(GameViewBehaviour.GetLocalizedText("main.inspect.cannot_build_more_troops"), inspect.problemLabel.text);
         Assert.Equal("6/6", inspect.housingCapacity.text);
     }
@@ -473,7 +461,7 @@ public class RoomsTests : GameWorld
         Assert.Equal(5, UnityEngine.Object.FindObjectsOfType<CrystalBunch>().Length);
 
         int crystals = Crystals;
-        Tap(UnityEngine.Object.FindObjectsOfType<CrystalBunch>().First().gameObject);
+        CastleTests.Tap(UnityEngine.Object.FindObjectsOfType<CrystalBunch>().First().gameObject);
         Assert.Equal(4, UnityEngine.Object.FindObjectsOfType<CrystalBunch>().Length);
         int picked = Crystals - crystals;
         Assert.InRange(picked, 1, 4);
@@ -491,7 +479,7 @@ public class RoomsTests : GameWorld
         AddRoomWindows();
         AddCrystalPrompt();
         BuildingPiece throne = Room(BuildingPiece.BuildingType.THRONE_ROOM);
-        Tap(throne.gameObject);
+        CastleTests.Tap(throne.gameObject);
         inspect.Upgrade();   // 1000 gold with 600
         Host.Frame();
         Assert.True(Showing(prompt));
