@@ -41,7 +41,7 @@ public class GameViewController : GameViewBehaviour {
         AddTransition(GameView.Main, GameView.Build, true);
         AddTransition(GameView.Build, GameView.Validate, true);
         AddTransition(GameView.Main, GameView.SelectTarget, true);
-        AddTransition(GameView.SelectTarget, GameView.FindOpponent, false, true, true);
+        AddTransition(GameView.SelectTarget, GameView.FindOpponent, false, true, false);
 		AddTransition (GameView.FindOpponent, GameView.Attack, false, false, true);
 		AddTransition (GameView.Attack, GameView.FindOpponent, false, true, false);
 		AddTransition (GameView.FindOpponent, GameView.Main);

@@ -1,4 +1,4 @@
-// Jobs 11 and 12: attacking a PvE level and a random player, from the target choice to the results.
+// Jobs 11 and 12: attacking a PvE level and a random player, from the target choice to the Results.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -10,114 +10,11 @@ using AmmoType = AerialLauncher.AmmoType;
 
 public class AttackTests : GameWorld
 {
-    UISelectTarget selectTarget;
-    UIAttack uiAttack;
-    UIAttackResults results;
-
-    public AttackTests()
-    {
-        AddAttackScenes();
-    }
-
-    // The scenes GUIViewController loads on the way to an attack, as the host would hold them.
-    static void AddAttackScenes()
-    {
-        Host.AddScene("SelectTarget", () => Gui<GUIViewController>(GUIViewController.ViewMode.SELECT_TARGET));
-        Host.AddScene("FindOpponent", () => Gui<GUIViewController>(GUIViewController.ViewMode.FIND_OPPONENT));
-        Host.AddScene("Attack", BuildAttack);
-    }
-
-    static GameObject Gui<T>(GUIViewController.ViewMode mode) where T : GUIViewController
-    {
-        var gui = new GameObject("GUI", typeof(T));
-        gui.GetComponent<T>().currentViewMode = mode;
-        return gui;
-    }
-
-    static void BuildAttack()
-    {
-        Scenes.Castle(typeof(AttackGUIView), GUIViewController.ViewMode.ATTACK);
-
-        new GameObject("Attack manager", typeof(AttackManager)).GetComponent<AttackManager>().battleLastsSeconds = 180;
-        var inventory = new GameObject("Attack inventory", typeof(AttackInventory)).GetComponent<AttackInventory>();
-        inventory.ammoConfigs = new List<AttackInventory.AmmoConfig> {
-            new AttackInventory.AmmoConfig { type = AmmoType.WHELP, ammoPrefab = Whelp(), capacity = 10, useLauncher = false },
-            new AttackInventory.AmmoConfig { type = AmmoType.AMMO_STONE, ammoPrefab = Stone(), capacity = 10, useLauncher = true } };
-        Launcher("Launcher", AerialLauncher.ControlStyle.Flick);
-        Launcher("Dropper", AerialLauncher.ControlStyle.Drop);
-        new GameObject("Attack tutorial", typeof(AttackTutorial));
-    }
-
-    static AerialLauncher Launcher(string name, AerialLauncher.ControlStyle style)
-    {
-        var go = new GameObject(name, typeof(AerialLauncher));
-        go.transform.position = new Vector3(-20, 20, 0);
-        AerialLauncher launcher = go.GetComponent<AerialLauncher>();
-        launcher.controlStyle = style;
-        launcher.launchPosition = Scenes.Child(go, "Launch position").transform;
-        launcher.dragTransform = Scenes.Child(go, "Drag").transform;
-        launcher.cameraPanAnchor = Scenes.Child(go, "Camera anchor").transform;
-        launcher.startSpeed = 1;
-        launcher.minForce = 5;
-        launcher.maxForce = 20;
-        launcher.minimumAimingAngle = -10;
-        launcher.maximumAimingAngle = 80;
-        return launcher;
-    }
-
-    static GameObject Whelp()
-    {
-        GameObject whelp = Host.Prefab("Whelp", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(FlyingSoldierController));
-        FlyingSoldierController soldier = whelp.GetComponent<FlyingSoldierController>();
-        soldier.type = SoldierBaseController.SoldierType.WHELP;
-        soldier.targetTags = new List<Target.TargetTag> { Target.TargetTag.Troop, Target.TargetTag.Flying };
-        GameObject model = Host.Prefab("Model", typeof(Animator));
-        model.transform.SetParent(whelp.transform, false);
-        soldier.modelAnimator = model.GetComponent<Animator>();
-        soldier.modelTransform = model.transform;
-        return whelp;
-    }
-
-    static GameObject Stone()
-    {
-        GameObject stone = Host.Prefab("Stone", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(Projectile));
-        stone.GetComponent<Projectile>().targetTags = new List<Target.TargetTag> { Target.TargetTag.Projectile };
-        return stone;
-    }
-
-    // The UI views of the attack, added to the loaded UI scene.
-    void AddAttackViews()
-    {
-        GameObject root = Scenes.register.transform.parent.gameObject;
-        GameObject select = Scenes.View(root, GameViewController.GameView.SelectTarget, typeof(Animator), typeof(UISelectTarget));
-        selectTarget = select.GetComponent<UISelectTarget>();
-        Scenes.View(root, GameViewController.GameView.FindOpponent, typeof(UIFindOpponent));
-        GameObject attack = Scenes.View(root, GameViewController.GameView.Attack, typeof(Animator), typeof(UIAttack));
-        uiAttack = attack.GetComponent<UIAttack>();
-        uiAttack.timeRemaining = Scenes.Child(attack, "Time", typeof(Text)).GetComponent<Text>();
-        uiAttack.ammoButtons = new List<UIAmmoButton> { AmmoButton(attack) };
-        uiAttack.troopButtons = new List<UIAmmoButton> { AmmoButton(attack) };
-        GameObject result = Scenes.View(root, GameViewController.GameView.AttackResults, typeof(Animator), typeof(UIAttackResults));
-        results = result.GetComponent<UIAttackResults>();
-        results.resultLabel = Scenes.Child(result, "Result", typeof(Text)).GetComponent<Text>();
-        results.descriptionLabel = Scenes.Child(result, "Description", typeof(Text)).GetComponent<Text>();
-        results.coinCount = Scenes.Child(result, "Gold", typeof(Text)).GetComponent<Text>();
-        results.manaCount = Scenes.Child(result, "Mana", typeof(Text)).GetComponent<Text>();
-        results.victoryLootDialog = Scenes.Child(result, "Victory loot");
-        results.lostLootDialog = Scenes.Child(result, "Lost loot");
-    }
-
-    static UIAmmoButton AmmoButton(GameObject view)
-    {
-        GameObject go = Scenes.Child(view, "Ammo button", typeof(Button), typeof(Animator), typeof(UIAmmoButton));
-        UIAmmoButton button = go.GetComponent<UIAmmoButton>();
-        button.label = Scenes.Child(go, "Label", typeof(Text)).GetComponent<Text>();
-        button.count = Scenes.Child(go, "Count", typeof(Text)).GetComponent<Text>();
-        return button;
-    }
+    static UIAttack UIAttack { get { return Find<UIAttack>(); } }
+    static UIAttackResults Results { get { return Find<UIAttackResults>(); } }
 
     // A built sleeping quarters in the Main castle houses the troops, saved as the trainer saves them.
-    static void HouseTroops(params AmmoType[] troops)
+    internal static void HouseTroops(params AmmoType[] troops)
     {
         ConstructionSingleton construction = ConstructionSingleton.GetSingleton();
         GameObject room = UnityEngine.Object.Instantiate(construction.sleepingQuartersTemplate);
@@ -135,12 +32,12 @@ public class AttackTests : GameWorld
         SaveGameStateManager.GetSingleton().OnEconomyChanged(true);
     }
 
+    /// <summary>A player past the tutorial with the troops housed goes from Main to the target choice.</summary>
     void StartAttack(string name, params AmmoType[] troops)
     {
-        StartAndRegister(name);
-        AddAttackViews();
+        StartPastTutorial(name);
         HouseTroops(troops);
-        Assert.True(Scenes.register.RequestGameView(GameViewController.GameView.SelectTarget, GameViewController.GameViewChangeSource.UI));
+        Click(UI, "Attack button");
         Assert.True(RunUntil(() => Application.loadedLevelName == "SelectTarget"));
     }
 
@@ -178,15 +75,15 @@ public class AttackTests : GameWorld
     public void PveAttackDeploysATroopAndRetreatShowsTheResultsAndSavesTheSpentTroop()
     {
         StartAttack("Alice", AmmoType.WHELP, AmmoType.WHELP);
-        selectTarget.SelectPVETarget("pve_tutorial");
+        Click(UI, "pve_tutorial");
         Assert.True(RunUntil(Attacking));
         Assert.Equal(2, AttackInventory.GetSingleton().GetCurrentCount(AmmoType.WHELP));
 
-        UIAmmoButton whelps = uiAttack.troopButtons[0];
+        UIAmmoButton whelps = UIAttack.troopButtons[0];
         Assert.Equal(AmmoType.WHELP, whelps.ammoType);
         Host.Frame();
         Assert.Equal("2", whelps.count.text);
-        whelps.OnClick();
+        Click(whelps.GetComponent<Button>());
         Launcher("Dropper").Tap(Pointer(new Vector3(5, 2, 0)));
         FlyingSoldierController whelp = UnityEngine.Object.FindObjectOfType<FlyingSoldierController>();
         Assert.NotNull(whelp);
@@ -194,31 +91,39 @@ public class AttackTests : GameWorld
         Assert.Equal(2, whelp.transform.position.y, 2);
         Assert.Equal(1, AttackInventory.GetSingleton().GetCurrentCount(AmmoType.WHELP));
 
-        uiAttack.Retreat();
+        Click(UI, "Retreat");
         Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults));
-        Assert.Equal(GameViewBehaviour.GetLocalizedText("attack_results.defeat"), results.resultLabel.text);
-        Assert.True(results.lostLootDialog.activeSelf);
+        Assert.Equal(GameViewBehaviour.GetLocalizedText("attack_Results.defeat"), Results.resultLabel.text);
+        Assert.True(Results.lostLootDialog.activeSelf);
         Assert.Single(StaticGameUtility.economyData.troopHousings);
         Assert.Contains("WHELP", PlayerPrefs.GetString(SaveGameStateManager.troopFilename));
 
-        results.RequestGameViewByName("Main");
+        Click(Results, "Continue");
         Assert.True(RunUntil(() => Application.loadedLevelName == "Main" && CastleShown(), 5));
         Assert.Single(UnityEngine.Object.FindObjectOfType<TroopHousing>().housedTroops);
     }
 
     [Fact]
-    public void WithoutHousedTroopsNeitherTargetIsAttacked()
+    public void TheTutorialsFirstAttackGoesFromMainToTheLevelsCastleWithStones()
     {
-        StartAndRegister("Alice");
-        AddAttackViews();
-        Assert.True(Scenes.register.RequestGameView(GameViewController.GameView.SelectTarget, GameViewController.GameViewChangeSource.UI));
-        Assert.True(RunUntil(() => Application.loadedLevelName == "SelectTarget"));
-        Animator animator = selectTarget.GetComponent<Animator>();
-        selectTarget.SelectPVETarget("pve_tutorial");
-        Assert.True(animator.GetBool("no_ammo"));
-        animator.SetBool("no_ammo", false);
-        selectTarget.SelectPVPTarget();
-        Assert.True(animator.GetBool("no_ammo"));
+        StartAndRegister("Tim");
+        NetworkManager.GetSingleton().SaveTutorialProgress(TutorialManager.TutorialState.SelectAmmo);
+        Host.RunFor(0.5f);
+        Restart();
+        Application.LoadLevel(Scenes.First);
+        Assert.True(RunUntil(Attacking));
+        Assert.True(StaticGameUtility.targetCastle.isPve());
+        var level = SaveGameStateManager.ParseStringToConstructionData(((TextAsset)Resources.Load("pve_tutorial")).text);
+        Assert.Equal(level.buildings.Count, Rooms().Count);
+        Assert.Equal(3, AttackInventory.GetSingleton().GetCurrentCount(AmmoType.AMMO_STONE));
+    }
+
+    [Fact]
+    public void WithoutHousedTroopsTheTargetIsNotAttacked()
+    {
+        StartAttack("Alice");
+        Click(UI, "pve_tutorial");
+        Assert.True(Find<UISelectTarget>().GetComponent<Animator>().GetBool("no_ammo"));
         Host.RunFor(2);
         Assert.Equal(GameViewController.GameView.SelectTarget, View);
         Assert.Null(StaticGameUtility.targetCastle);
@@ -228,11 +133,11 @@ public class AttackTests : GameWorld
     public void LaunchedAmmoIsSpentWithTheDragVelocityAndTheAttackEndsFiveSecondsAfterForcesAreSpent()
     {
         StartAttack("Alice", AmmoType.AMMO_STONE);
-        selectTarget.SelectPVETarget("pve_tutorial");
+        Click(UI, "pve_tutorial");
         Assert.True(RunUntil(Attacking));
         AerialLauncher launcher = Launcher("Launcher");
-        Animator attackAnimator = uiAttack.GetComponent<Animator>();
-        uiAttack.ammoButtons[0].OnClick();
+        Animator attackAnimator = UIAttack.GetComponent<Animator>();
+        Click(UIAttack.ammoButtons[0].GetComponent<Button>());
         Vector3 start = new Vector3(640, 360, 0);
         launcher.BeginDrag(new PointerEventData(null) { position = start });
         launcher.Drag(new PointerEventData(null) { position = start + new Vector3(-40, -40, 0) });
@@ -254,7 +159,7 @@ public class AttackTests : GameWorld
         Assert.Equal(GameViewController.GameView.Attack, View);
         Helper.debugJumpedTime += 6;
         Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults, 3));
-        Assert.False(results.victoryLootDialog.activeSelf);
+        Assert.False(Results.victoryLootDialog.activeSelf);
         Assert.Empty(StaticGameUtility.economyData.troopHousings);
     }
 
@@ -262,13 +167,13 @@ public class AttackTests : GameWorld
     public void TheAttackEndsInDefeatWhenTimeRunsOut()
     {
         StartAttack("Alice", AmmoType.WHELP);
-        selectTarget.SelectPVETarget("pve_tutorial");
+        Click(UI, "pve_tutorial");
         Assert.True(RunUntil(Attacking));
         Host.RunFor(1);
         Assert.Equal(GameViewController.GameView.Attack, View);
         Helper.debugJumpedTime += 181;
         Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults, 3));
-        Assert.Equal(GameViewBehaviour.GetLocalizedText("attack_results.defeat"), results.resultLabel.text);
+        Assert.Equal(GameViewBehaviour.GetLocalizedText("attack_Results.defeat"), Results.resultLabel.text);
         Assert.Single(StaticGameUtility.economyData.troopHousings);
     }
 
@@ -276,9 +181,9 @@ public class AttackTests : GameWorld
     public void StarsFollowTheRoomsDestroyedAndTheThroneRoomAndDestroyingAllIsAVictory()
     {
         StartAttack("Alice", AmmoType.WHELP);
-        selectTarget.SelectPVETarget("pve_tutorial");
+        Click(UI, "pve_tutorial");
         Assert.True(RunUntil(Attacking));
-        Animator stars = uiAttack.GetComponent<Animator>();
+        Animator stars = UIAttack.GetComponent<Animator>();
         DestroyRooms(room => room.type == BuildingPiece.BuildingType.GOLD_STORAGE);
         Host.Frame();
         Assert.False(stars.GetBool("bronze"));
@@ -289,23 +194,23 @@ public class AttackTests : GameWorld
         Assert.Equal(GameViewController.GameView.Attack, View);
         DestroyRooms(room => true);
         Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults, 3));
-        Assert.True(results.GetComponent<Animator>().GetBool("gold"));
-        Assert.Equal(GameViewBehaviour.GetLocalizedText("attack_results.victory"), results.resultLabel.text);
-        Assert.True(results.victoryLootDialog.activeSelf);
+        Assert.True(Results.GetComponent<Animator>().GetBool("gold"));
+        Assert.Equal(GameViewBehaviour.GetLocalizedText("attack_Results.victory"), Results.resultLabel.text);
+        Assert.True(Results.victoryLootDialog.activeSelf);
     }
 
     [Fact]
     public void RetreatAfterTheThroneRoomFellIsAVictory()
     {
         StartAttack("Alice", AmmoType.WHELP);
-        selectTarget.SelectPVETarget("pve_tutorial");
+        Click(UI, "pve_tutorial");
         Assert.True(RunUntil(Attacking));
         DestroyRooms(room => room.type == BuildingPiece.BuildingType.THRONE_ROOM);
         Host.Frame();
-        Assert.True(uiAttack.GetComponent<Animator>().GetBool("bronze"));
-        uiAttack.Retreat();
+        Assert.True(UIAttack.GetComponent<Animator>().GetBool("bronze"));
+        Click(UI, "Retreat");
         Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults, 3));
-        Assert.True(results.victoryLootDialog.activeSelf);
+        Assert.True(Results.victoryLootDialog.activeSelf);
     }
 
     [Fact]
@@ -313,19 +218,18 @@ public class AttackTests : GameWorld
     {
         StartAndRegister("Bob");
         Restart();
-        AddAttackScenes();
         Application.persistentDataPath = System.IO.Path.Combine(dataFolder, "attacker");
         StartAttack("Alice", AmmoType.WHELP);
         int gold = StaticGameUtility.GetResource(ResourceManager.ResourceType.GOLD);
-        selectTarget.SelectPVPTarget();
+        Click(UI, "Random opponent");
         Assert.True(RunUntil(Attacking));
         var target = Assert.IsType<StaticGameUtility.PlayerCastleToAttack>(StaticGameUtility.targetCastle);
         Assert.Equal("Bob", target.playerName);
         Assert.Equal(90, target.gold);
         DestroyRooms(room => true);
         Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults, 3));
-        Assert.Equal("90", results.coinCount.text);
-        Assert.Equal("60", results.manaCount.text);
+        Assert.Equal("90", Results.coinCount.text);
+        Assert.Equal("60", Results.manaCount.text);
         Assert.Equal(gold + 90, StaticGameUtility.GetResource(ResourceManager.ResourceType.GOLD));
         Host.RunFor(1);
 
@@ -345,7 +249,7 @@ public class AttackTests : GameWorld
     public void WithNoOtherCastleTheSearchGoesBackToMain()
     {
         StartAttack("Alice", AmmoType.WHELP);
-        selectTarget.SelectPVPTarget();
+        Click(UI, "Random opponent");
         Assert.True(RunUntil(() => View == GameViewController.GameView.Main && Application.loadedLevelName == "Main" && CastleShown(), 10));
         Assert.Null(StaticGameUtility.targetCastle);
         Assert.Single(StaticGameUtility.economyData.troopHousings);

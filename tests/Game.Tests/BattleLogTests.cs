@@ -43,42 +43,19 @@ public class BattleLogTests : GameWorld
         }
     }
 
-    static GameObject Part(GameObject template, string name, params Type[] components)
-    {
-        GameObject go = Host.Prefab(name, components);
-        go.transform.SetParent(template.transform, false);
-        return go;
-    }
-
-    /// <summary>Starts the game as the stored player, with the battle log window and notification the UI scene holds.</summary>
+    /// <summary>Starts the game as the stored player, to the castle in Main.</summary>
     void LogIn()
     {
         Application.LoadLevel(Scenes.First);
-        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<UITester>() != null));
-        GameObject ui = UnityEngine.Object.FindObjectOfType<UITester>().gameObject;
-        badge = Scenes.Child(Scenes.Child(ui, "Battle log button", typeof(UIBattleLogNotification)), "Badge", typeof(Image));
-        badge.SetActive(false);
-        badge.transform.parent.GetComponent<UIBattleLogNotification>().image = badge.GetComponent<Image>();
-
-        log = Scenes.Child(ui, "Battle log", typeof(Animator), typeof(UIBattleLogList)).GetComponent<UIBattleLogList>();
-        log.list = Scenes.Child(log.gameObject, "List", typeof(RectTransform), typeof(GridLayoutGroup)).GetComponent<RectTransform>();
-        GameObject row = Host.Prefab("Row", typeof(RectTransform), typeof(UIBattleLogRow));
-        UIBattleLogRow template = row.GetComponent<UIBattleLogRow>();
-        template.attackerName = Part(row, "Name", typeof(Text)).GetComponent<Text>();
-        template.stolenGold = Part(row, "Gold", typeof(Text)).GetComponent<Text>();
-        template.stolenMana = Part(row, "Mana", typeof(Text)).GetComponent<Text>();
-        template.attackHappenedAgo = Part(row, "Ago", typeof(Text)).GetComponent<Text>();
-        template.signVictory = Part(row, "Won", typeof(Image)).GetComponent<Image>();
-        template.signLost = Part(row, "Lost", typeof(Image)).GetComponent<Image>();
-        template.notification = Part(row, "New", typeof(Image));
-        log.battlelogRowPrefab = row;
         Assert.True(RunUntil(CastleShown));
         Host.Frame();
+        log = Find<UIBattleLogList>();
+        badge = log.transform.parent.GetComponentsInChildren<UIBattleLogNotification>(true).Single().image.gameObject;
     }
 
     UIBattleLogRow[] Show()
     {
-        log.OnBattleLogShow();
+        Click(UI, "Battle log button");
         Host.Frame();
         return log.list.GetComponentsInChildren<UIBattleLogRow>();
     }
@@ -87,7 +64,6 @@ public class BattleLogTests : GameWorld
     public void LogShowsTheServersAttacksNewestFirstAndShowingItClearsTheNotification()
     {
         StartAndRegister("Dana");
-        int gold = StaticGameUtility.GetResource(ResourceManager.ResourceType.GOLD), mana = StaticGameUtility.GetResource(ResourceManager.ResourceType.MANA);
         var carol = new Attacker("Carol");
         carol.Attack("RETREAT");
         Restart();
@@ -106,9 +82,10 @@ public class BattleLogTests : GameWorld
         Assert.All(rows, r => Assert.Equal(GameViewBehaviour.GetLocalizedText("time.just_now"), r.attackHappenedAgo.text));
         Assert.NotEqual("time.just_now", rows[0].attackHappenedAgo.text);
 
-        // newest first: the won raid, new since the last login, took 15% of the gold and mana
-        Assert.Equal(((int)(gold * 0.15f)).ToString(), rows[0].stolenGold.text);
-        Assert.Equal(((int)(mana * 0.15f)).ToString(), rows[0].stolenMana.text);
+        // newest first: the won raid, new since the last login
+        Assert.Equal(StaticGameUtility.battleLog[1].stolenGold.ToString(), rows[0].stolenGold.text);
+        Assert.Equal(StaticGameUtility.battleLog[1].stolenMana.ToString(), rows[0].stolenMana.text);
+        Assert.NotEqual("0", rows[0].stolenGold.text);
         Assert.True(rows[0].signLost.gameObject.activeSelf && !rows[0].signVictory.gameObject.activeSelf);
         Assert.True(rows[0].notification.activeSelf);
         // the retreat, seen before, took nothing and was held

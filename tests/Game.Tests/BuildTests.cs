@@ -12,111 +12,26 @@ public class BuildTests : GameWorld
     UIRoomSpecsWindow specs;
     UIPromptyCrystalUse prompt;
 
-    public BuildTests()
+    static UIRoomButton Button(BuildingPiece.BuildingType type)
     {
-        Helper.debugJumpedTime = 0;
+        return UnityEngine.Object.FindObjectsOfType<UIRoomButton>().Single(b => b.buildingType == type);
     }
 
-    // The Build scene as Main's, with the Build view's controller, a grid under the pointer and the layers the prefabs use.
-    static void BuildScene() { BuildScene(GUIViewController.ViewMode.BUILD); }
-
-    static void BuildScene(GUIViewController.ViewMode mode)
+    /// <summary>A player past the tutorial enters the Build view from Main.</summary>
+    void EnterBuild()
     {
-        Type gui = mode == GUIViewController.ViewMode.BUILD ? typeof(BuildGUIView) : typeof(GUIViewController);
-        ((GUIViewController)new GameObject("GUI", gui).GetComponent(gui)).currentViewMode = mode;
-        var camera = new GameObject("Main camera", typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.transform.position = new Vector3(0, 0, -10);
-        camera.GetComponent<Camera>().orthographic = true;
-        camera.GetComponent<Camera>().orthographicSize = 10;
-        var grid = new GameObject("Grid", typeof(BoxCollider2D));
-        grid.layer = LayerMask.NameToLayer("Grid");
-        grid.GetComponent<BoxCollider2D>().size = new Vector2(400, 400);
-        new GameObject("Save game", typeof(SaveGameStateManager));
-        var ground = new GameObject("Ground", typeof(GroundPiece), typeof(Rigidbody2D), typeof(BoxCollider2D));
-        ground.layer = LayerMask.NameToLayer("Ground");
-        ground.transform.position = new Vector3(0, -4, 0);
-        ground.GetComponent<GroundPiece>().id = "ground";
-        ground.GetComponent<Rigidbody2D>().isKinematic = true;
-        ground.GetComponent<BoxCollider2D>().size = new Vector2(200, 0.1f);
-        var physics = new GameObject("Physics", typeof(TogglePhysics)).GetComponent<TogglePhysics>();
-        physics.showConnectionPoints = true;
-        physics.defaultPhysicsEnabled = false;
-        new GameObject("Resources", typeof(ResourceManager));
-        new GameObject("Inventory", typeof(ConstructionInventory));
-        new GameObject("Upgrades", typeof(UpgradeManager));
-        var construction = new GameObject("Construction", typeof(ConstructionSingleton)).GetComponent<ConstructionSingleton>();
-        Templates.Fill(construction);
-        construction.woodPieceTemplate.layer = construction.stonePieceTemplate.layer = LayerMask.NameToLayer("Pieces");
-        foreach (var room in new[] { construction.throneRoomTemplate, construction.builderTemplate, construction.goldGeneratorTemplate, construction.manaGeneratorTemplate,
-            construction.goldStorageTemplate, construction.manaStorageTemplate, construction.sleepingQuartersTemplate, construction.nestTemplate, construction.armoryTemplate,
-            construction.mageRoomTemplate, construction.workshopTemplate, construction.alchemistTemplate, construction.archersTowerTemplate, construction.fireDefTemplate,
-            construction.iceDefTemplate, construction.lightningDefTemplate })
-        {
-            room.layer = LayerMask.NameToLayer("Rooms");
-            room.GetComponent<BoxCollider2D>().size = new Vector2(3.4f, 3.4f);
-            BuildingPiece piece = room.GetComponent<BuildingPiece>();
-            piece.buildModeCollider.size = new Vector2(3.8f, 3.8f);
-            room.AddComponent<BuildingMoveObserver>();
-        }
-    }
-
-    static T Part<T>(GameObject parent, string name, params Type[] more) where T : Component
-    {
-        var go = new GameObject(name, more);
-        go.transform.SetParent(parent.transform, false);
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
-
-    // The UI scene's Build view: a room button, the buy panel and the crystal prompt, with the fields the scene sets.
-    void AddBuildViewUI(BuildingPiece.BuildingType[] types)
-    {
-        GameObject view = Scenes.View(GameObject.Find("UI"), GameViewController.GameView.Build);
-        foreach (BuildingPiece.BuildingType type in types.Reverse())
-        {
-            button = Part<UIRoomButton>(view, type + " button", typeof(Animator), typeof(CanvasGroup));
-            button.buildingType = type;
-            button.roomName = Part<Text>(button.gameObject, "Name");
-            button.price = Part<Text>(button.gameObject, "Price");
-            button.available = Part<Text>(button.gameObject, "Available");
-            button.goldIcon = Part<Image>(button.gameObject, "Gold");
-            button.manaIcon = Part<Image>(button.gameObject, "Mana");
-        }
-        specs = Part<UIRoomSpecsWindow>(view, "Buy panel", typeof(Animator));
-        specs.roomName = Part<Text>(specs.gameObject, "Name");
-        specs.roomDescription = Part<Text>(specs.gameObject, "Description");
-        specs.roomPrice = Part<Text>(specs.gameObject, "Price");
-        specs.roomTime = Part<Text>(specs.gameObject, "Time");
-        specs.roomSprite = Part<Image>(specs.gameObject, "Sprite");
-        specs.buyButton = Part<Button>(specs.gameObject, "Buy");
-        specs.availableCount = Part<Text>(specs.gameObject, "Available");
-        specs.goldIcon = Part<Image>(specs.gameObject, "Gold");
-        specs.manaIcon = Part<Image>(specs.gameObject, "Mana");
-        specs.roomIcons = new System.Collections.Generic.List<UIRoomSpecsWindow.RoomIcon>();
-        prompt = Part<UIPromptyCrystalUse>(GameObject.Find("UI"), "Crystal prompt", typeof(Animator));
-        prompt.coinObject = Part<Transform>(prompt.gameObject, "Coin").gameObject;
-        prompt.manaObject = Part<Transform>(prompt.gameObject, "Mana").gameObject;
-        prompt.coinCount = Part<Text>(prompt.coinObject, "Count");
-        prompt.manaCount = Part<Text>(prompt.manaObject, "Count");
-        prompt.crystalCountText = Part<Text>(prompt.gameObject, "Crystals");
-        // A screen-space canvas: one UI unit is one pixel of the 720-pixel-high screen.
-        UnityEngine.Object.FindObjectOfType<UICameraController>().cam.orthographicSize = Screen.height / 2f;
-    }
-
-    void EnterBuild(params BuildingPiece.BuildingType[] types)
-    {
-        StartAndRegister("Builder");
-        FinishTutorialAndRestart();
-        Host.AddScene("Build", BuildScene);
-        Application.LoadLevel(Scenes.First);
-        Assert.True(RunUntil(CastleShown));
+        StartPastTutorial("Builder");
         Assert.Equal(Vector3.zero, ConstructionSingleton.GetSingleton().transform.position);
-        AddBuildViewUI(types.Length > 0 ? types : new[] { BuildingPiece.BuildingType.SLEEPING_QUARTERS });
-        button.RequestGameViewByName("Build");
+        button = Button(BuildingPiece.BuildingType.SLEEPING_QUARTERS);
+        specs = Find<UIRoomSpecsWindow>();
+        prompt = Find<UIPromptyCrystalUse>();
+        Click(UI, "Build button");
         Assert.True(RunUntil(() => View == GameViewController.GameView.Build && button.available.text != ""
             && GUIViewController.GetSingleton() is BuildGUIView && ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length > 0));
         Host.RunFrames(2);
     }
+
+    static void SelectStone() { Click(GameObject.Find("Materials").transform, "Stone"); }
 
     static int Gold { get { return ResourceManager.GetSingleton().GetAmount(ResourceManager.ResourceType.GOLD); } }
     static BuildingPiece[] Rooms(BuildingPiece.BuildingType type)
@@ -162,7 +77,7 @@ public class BuildTests : GameWorld
         Assert.Equal("200", button.price.text);
         Assert.True(button.goldIcon.enabled);
         Assert.True(button.GetComponent<Animator>().GetBool("buildable"));
-        button.DisplayRoomInfo();
+        Click(button.GetComponent<Button>());
         Assert.True(specs.GetComponent<Animator>().GetBool("showing"));
         Assert.True(specs.buyButton.interactable);
 
@@ -170,11 +85,6 @@ public class BuildTests : GameWorld
         BuildingPiece room = Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single();
         Assert.True(Vector3.Distance(new Vector3(-10, -2, 0), room.transform.position) < 0.01f);
         Assert.Equal(400, Gold);
-    }
-
-    static UIRoomButton Button(BuildingPiece.BuildingType type)
-    {
-        return UnityEngine.Object.FindObjectsOfType<UIRoomButton>().Single(b => b.buildingType == type);
     }
 
     [Fact]
@@ -186,13 +96,13 @@ public class BuildTests : GameWorld
         Assert.True(prompt.GetComponent<Animator>().GetBool("showing"));
         Assert.Equal("100", prompt.coinCount.text);
         Assert.Equal("10", prompt.crystalCountText.text);
-        prompt.OnHideCrystalPrompt();
+        Click(prompt, "Cancel");
         Assert.Empty(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS));
         Assert.Equal(100, Gold);
         Assert.True(Builder.HasBuilderFree());
 
         DragRoom(new Vector3(-10, -2, 0));
-        prompt.SpendCrystals();
+        Click(prompt, "Use");
         Host.Frame();
         Assert.Single(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS));
         Assert.Equal(0, Gold);
@@ -202,7 +112,7 @@ public class BuildTests : GameWorld
     [Fact]
     public void TooManyOfATypeOrNoFreeBuilderRefusesTheRoom()
     {
-        EnterBuild(BuildingPiece.BuildingType.FIRE_DEF, BuildingPiece.BuildingType.SLEEPING_QUARTERS, BuildingPiece.BuildingType.NEST, BuildingPiece.BuildingType.GOLD_GENERATOR);
+        EnterBuild();
         UIRoomButton generator = Button(BuildingPiece.BuildingType.GOLD_GENERATOR);
         Assert.Equal("1/2", generator.available.text);
         Assert.True(generator.manaIcon.enabled);
@@ -231,17 +141,11 @@ public class BuildTests : GameWorld
     }
 
     // Leaves Build through the Validate view and confirms the castle, back to Main.
-    void ConfirmToMain()
+    static void ConfirmToMain()
     {
-        Host.AddScene("Validate", () => BuildScene(GUIViewController.ViewMode.VALIDATE));
-        GameObject view = Scenes.View(GameObject.Find("UI"), GameViewController.GameView.Validate, typeof(Animator), typeof(UIValidate));
-        UIValidate validate = view.GetComponent<UIValidate>();
-        validate.progressSlider = Part<Image>(view, "Progress");
-        validate.waitingLabel = Part<Text>(view, "Waiting");
-        validate.successBackButton = Part<Button>(view, "Back");
-        button.RequestGameViewByName("Validate");
+        Click(UI, "Validate button");
         Assert.True(RunUntil(() => View == GameViewController.GameView.Validate && Application.loadedLevelName == "Validate"));
-        validate.ConfirmCastle();
+        Click(Find<UIValidate>(), "Confirm");
         Assert.True(RunUntil(() => CastleShown() && Application.loadedLevelName == "Main"));
     }
 
@@ -322,7 +226,7 @@ public class BuildTests : GameWorld
     public void WithoutFreeStoneAStoneWallCostsGoldAndWhenShortCancellingTheCrystalsRemovesIt()
     {
         EnterBuild();
-        UnityEngine.Object.FindObjectOfType<BuildGUIView>().SelectStone();
+        SelectStone();
         Draw(-6, 0, -6, 4);
         Assert.Equal(ConstructionPiece.PieceType.STONE, WallBetween(-6, 0, -6, 4).type);
         Assert.Equal(575, Gold);
@@ -332,7 +236,7 @@ public class BuildTests : GameWorld
         Draw(-2, 0, -2, 4);
         Assert.True(prompt.GetComponent<Animator>().GetBool("showing"));
         Assert.Equal("15", prompt.coinCount.text);
-        prompt.OnHideCrystalPrompt();
+        Click(prompt, "Cancel");
         Host.RunFrames(2);
         Assert.Null(WallBetween(-2, 0, -2, 4));
         Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<ConnectionPoint>(), p => Vector2.Distance(p.transform.position, new Vector2(-2, 4)) < 0.1f);
@@ -344,7 +248,7 @@ public class BuildTests : GameWorld
     public void StoneWallsStopAtTheCap()
     {
         EnterBuild();
-        UnityEngine.Object.FindObjectOfType<BuildGUIView>().SelectStone();
+        SelectStone();
         Assert.Equal(10, ConstructionInventory.GetSingleton().GetCapacity(ConstructionPiece.PieceType.STONE));
         for (int y = 0; y < 40; y += 4)
             Draw(-6, y, -6, y + 4);
@@ -389,7 +293,7 @@ public class BuildTests : GameWorld
         Assert.Equal(4, FreeWood);
         Draw(0, 0, 2, 0);
         Assert.Equal(2, wall.pieceLevel);
-        UnityEngine.Object.FindObjectOfType<BuildGUIView>().SelectStone();
+        SelectStone();
         Draw(-2, 0, 0, 0);
         Assert.Equal(1, WallBetween(-2, 0, 0, 0).pieceLevel);
         Assert.Equal(walls, Walls().Length);

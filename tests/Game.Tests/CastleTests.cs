@@ -13,52 +13,11 @@ using Resource = GameViewData.Resource;
 
 public class CastleTests : GameWorld
 {
-    /// <summary>Loads the first scene and runs until the UI scene is loaded, before its objects start; returns the UI root.</summary>
-    internal static GameObject LoadUI()
-    {
-        Application.LoadLevel(Scenes.First);
-        Assert.True(RunUntil(() => Application.loadedLevelName == "UI"));
-        return GameObject.Find("UI");
-    }
-
-    internal static void Register(string name)
-    {
-        Assert.True(RunUntil(() => View == GameViewController.GameView.Register));
-        Scenes.register.OnUserNameChanged(name);
-        Scenes.register.OnRegisterClicked();
-        ReachMain();
-    }
-
     /// <summary>Runs until the Main scene is loaded and the castle shows.</summary>
     internal static void ReachMain()
     {
         Assert.True(RunUntil(() => Application.loadedLevelName == "Main"));
         Assert.True(RunUntil(CastleShown));
-    }
-
-    /// <summary>Presses and releases the pointer on the object, as the event system delivers it.</summary>
-    internal static void Tap(GameObject target, float drag = 0)
-    {
-        Input.SetMouse(Camera.main.WorldToScreenPoint(target.transform.position));
-        var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
-        Input.PressMouse();
-        ExecuteEvents.Execute<IPointerDownHandler>(target, data, (h, d) => h.OnPointerDown((PointerEventData)d));
-        Host.Frame();
-        for (int step = 0; step < 2; step++)
-        {
-            Input.SetMouse(Input.mousePosition + new Vector3(drag / 2, 0, 0));
-            Host.Frame();
-        }
-        Input.ReleaseMouse();
-        ExecuteEvents.Execute<IPointerUpHandler>(target, data, (h, d) => h.OnPointerUp((PointerEventData)d));
-        Host.RunFor(0.5f);
-    }
-
-    static T Label<T>(GameObject parent, string name) where T : Component
-    {
-        var go = new GameObject(name, typeof(Text));
-        go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
     }
 
     static ResourceManager Resources { get { return ResourceManager.GetSingleton(); } }
@@ -92,24 +51,12 @@ public class CastleTests : GameWorld
             yield return "training " + t.buildingId + " " + t.trainingStarted + " " + string.Join("/", t.queuedTroops);
     }
 
+    static Text ResourceLabel(Resource resource) { return UnityEngine.Object.FindObjectsOfType<UIResourceLabel>().Single(l => l.resource == resource).label; }
+
     [Fact]
     public void MainShowsTheLoadedCastleResourcesAndPlayerInfo()
     {
-        GameObject ui = LoadUI();
-        GameObject main = Scenes.View(ui, GameViewController.GameView.Main);
-        var labels = new Dictionary<Resource, UIResourceLabel>();
-        foreach (Resource r in new[] { Resource.Gold, Resource.GoldCap, Resource.Mana, Resource.ManaCap, Resource.Crystal, Resource.CastleLevel })
-        {
-            labels[r] = Label<UIResourceLabel>(main, r + " label");
-            labels[r].resource = r;
-            labels[r].maxDeltaPerSecond = 10000;
-        }
-        var bar = new GameObject("Gold bar", typeof(Image));
-        bar.transform.SetParent(main.transform, false);
-        bar.AddComponent<UIResourceBar>().resource = Resource.Gold;
-        UIPlayerInfoLabel nameLabel = Label<UIPlayerInfoLabel>(main, "Name label");
-        nameLabel.infoType = GameViewData.PlayerInfo.PlayerName;
-        Register("Carol");
+        StartPastTutorial("Carol");
         Host.RunFor(1);
 
         ConstructionSingleton castle = ConstructionSingleton.GetSingleton();
@@ -123,7 +70,6 @@ public class CastleTests : GameWorld
         ConnectionPoint corner = castle.GetComponentsInChildren<ConnectionPoint>().Single(p => p.id == "point-4");
         Assert.Equal(generator.GetComponent<Rigidbody2D>(), corner.GetComponent<BreakableBuildingJointController>().controlledJoint.connectedBody);
         Assert.Contains(corner, generator.points);
-        castle.transform.position = Vector3.zero; // the tutorial's first dialog lifts the castle out of sight
         Assert.Equal(Describe(loaded), Describe(castle.SerializeConstruction()));
         Assert.Equal(Describe(StaticGameUtility.economyData), Describe(castle.SerializeEconomy()));
 
@@ -132,15 +78,15 @@ public class CastleTests : GameWorld
         Assert.Equal(storageCap, Resources.GetResourceCap(ResourceManager.ResourceType.MANA));
         Assert.Equal(new[] { 600, 400, 100 }, new[] { ResourceManager.ResourceType.GOLD, ResourceManager.ResourceType.MANA, ResourceManager.ResourceType.CRYSTAL }.Select(Resources.GetAmount));
 
-        Assert.Equal("Carol", nameLabel.label.text);
-        Assert.Equal("600", labels[Resource.Gold].label.text);
-        Assert.Equal(600f / storageCap, bar.GetComponent<Image>().fillAmount, 3);
-        Assert.Equal(600, ui.GetComponentInChildren<GameViewData>().currentGold);
-        Assert.Equal(storageCap.ToString(), labels[Resource.GoldCap].label.text);
-        Assert.Equal("400", labels[Resource.Mana].label.text);
-        Assert.Equal(storageCap.ToString(), labels[Resource.ManaCap].label.text);
-        Assert.Equal("100", labels[Resource.Crystal].label.text);
-        Assert.Equal(StaticGameUtility.castleLevel.ToString(), labels[Resource.CastleLevel].label.text);
+        Assert.Equal("Carol", Find<UIPlayerInfoLabel>().label.text);
+        Assert.Equal("600", ResourceLabel(Resource.Gold).text);
+        Assert.Equal(600f / storageCap, UnityEngine.Object.FindObjectsOfType<UIResourceBar>().Single(b => b.resource == Resource.Gold).image.fillAmount, 3);
+        Assert.Equal(600, Find<GameViewData>().currentGold);
+        Assert.Equal(storageCap.ToString(), ResourceLabel(Resource.GoldCap).text);
+        Assert.Equal("400", ResourceLabel(Resource.Mana).text);
+        Assert.Equal(storageCap.ToString(), ResourceLabel(Resource.ManaCap).text);
+        Assert.Equal("100", ResourceLabel(Resource.Crystal).text);
+        Assert.Equal(StaticGameUtility.castleLevel.ToString(), ResourceLabel(Resource.CastleLevel).text);
         Assert.Equal(1, StaticGameUtility.castleLevel);
         float[] xs = castle.GetComponentsInChildren<DestroyablePiece>().Select(p => p.transform.position.x).ToArray();
         Assert.Equal((xs.Min() + xs.Max()) / 2, Camera.main.transform.position.x, 2);
@@ -149,10 +95,8 @@ public class CastleTests : GameWorld
     [Fact]
     public void ACastleSavedFromMainComesBackWithItsRoomsPointsAndJoints()
     {
-        LoadUI();
-        Register("Hank");
+        StartPastTutorial("Hank");
         List<string> loaded = Describe(StaticGameUtility.castleData).ToList();
-        ConstructionSingleton.GetSingleton().transform.position = Vector3.zero; // the tutorial's first dialog lifts the castle out of sight
         SaveGameStateManager.GetSingleton().OnCastleChanged(true);
         Host.Frame();
 
@@ -174,8 +118,7 @@ public class CastleTests : GameWorld
     [Fact]
     public void TappingAGeneratorCollectsItsIncomeAndTheServerKeepsIt()
     {
-        LoadUI();
-        Register("Dave");
+        StartPastTutorial("Dave");
         Tap(GoldGenerator().gameObject);
         Assert.Equal(600 + GoldGenerator().capacity, Gold); // never gathered: full
         Host.RunFor(2.5f);
@@ -190,8 +133,7 @@ public class CastleTests : GameWorld
     [Fact]
     public void IncomeIsRateTimesTimeCappedByCapacityAndStorageAndNoneBelowTen()
     {
-        LoadUI();
-        Register("Erin");
+        StartPastTutorial("Erin");
         ResourceGenerator generator = GoldGenerator();
         Tap(generator.gameObject);
         int gold = Gold;
@@ -216,16 +158,14 @@ public class CastleTests : GameWorld
         Tap(generator.gameObject);
         Assert.Equal(cap, Gold);
     }
-    // Offline: the start with networking off and no server, with the views an attack passes through.
-    static UISelectTarget StartOffline()
+    // Offline: the start with networking off and no server, of a player past the tutorial.
+    static void StartOffline()
     {
         NetworkManager.NETWORKING_ENABLED = false;
         server::GameServerStandIn.GameServerHost.Stop();
-        GameObject ui = LoadUI();
-        Scenes.View(ui, GameViewController.GameView.FindOpponent, typeof(UIFindOpponent));
-        UISelectTarget select = Scenes.View(ui, GameViewController.GameView.SelectTarget, typeof(UISelectTarget), typeof(Animator)).GetComponent<UISelectTarget>();
+        PlayerPrefs.SetString("tutorial_state", TutorialManager.TutorialState.Done.ToString());
+        Application.LoadLevel(Scenes.First);
         ReachMain();
-        return select;
     }
 
     [Fact]
@@ -250,10 +190,10 @@ public class CastleTests : GameWorld
     {
         PlayerPrefs.SetString(SaveGameStateManager.troopFilename, "<TroopData><troopHousings><TroopHousingModel><buildingId>room-throne</buildingId>"
             + "<type>WARRIOR</type></TroopHousingModel></troopHousings></TroopData>");
-        UISelectTarget select = StartOffline();
-        select.RequestGameViewByName("SelectTarget");
+        StartOffline();
+        Click(UI, "Attack button");
         Assert.True(RunUntil(() => View == GameViewController.GameView.SelectTarget));
-        select.SelectPVPTarget();
+        Click(Find<UISelectTarget>(), "Random opponent");
         Assert.True(RunUntil(() => View == GameViewController.GameView.Attack));
         Assert.True(StaticGameUtility.targetCastle.isPve());
         Assert.Same(StaticGameUtility.castleData, StaticGameUtility.targetCastle.data);

@@ -3,86 +3,48 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class DefenceTests : GameWorld
 {
-    // The report of the troops' deaths, as the HUD gets it.
-    class UnitReports : GameViewBehaviour, IUnitCreatedHandler
+    static string Xml<T>(T data)
     {
-        public readonly List<SoldierBaseController> destroyed = new List<SoldierBaseController>();
-        public void OnUnitCreated(SoldierBaseController soldier) { }
-        public void OnUnitDestroyed(SoldierBaseController soldier) { destroyed.Add(soldier); }
+        var stream = new System.IO.MemoryStream();
+        new System.Xml.Serialization.XmlSerializer(typeof(T)).Serialize(stream, data);
+        return System.Text.Encoding.UTF8.GetString(stream.ToArray());
     }
 
-    GameObject whelp;
-    UnitReports reports;
-
-    static GameObject Part(GameObject parent, string name, Vector3 at, params Type[] components)
-    {
-        GameObject part = Host.Prefab(name, components);
-        part.transform.SetParent(parent.transform, false);
-        part.transform.localPosition = at;
-        return part;
-    }
-
-    // The Attack scene: the castle under attack with its towers, the attack's managers and a whelp template.
-    void BuildAttack()
-    {
-        ConstructionSingleton construction = Scenes.Castle(typeof(AttackGUIView), GUIViewController.ViewMode.ATTACK);
-        FireDef fire = construction.fireDefTemplate.GetComponent<FireDef>();
-        fire.ammo = Host.Prefab("Fire ball", typeof(Rigidbody2D), typeof(FireBall));
-        fire.ammo.GetComponent<FireBall>().hitEffectTemplate = Host.Prefab("Fire hit");
-        fire.launchTransform = Part(fire.gameObject, "Launch point", new Vector3(0, 2, 0)).transform;
-        IceDef ice = construction.iceDefTemplate.GetComponent<IceDef>();
-        ice.ammo = Host.Prefab("Ice ball", typeof(Rigidbody2D), typeof(IceBall));
-        ice.ammo.GetComponent<IceBall>().hitEffectTemplate = Host.Prefab("Ice hit");
-        ice.launchTransform = Part(ice.gameObject, "Launch point", new Vector3(0, 2, 0)).transform;
-        LightningDef lightning = construction.lightningDefTemplate.GetComponent<LightningDef>();
-        lightning.effectPrefab = Host.Prefab("Bolt", typeof(LineRenderer));
-        lightning.launchTransform = Part(lightning.gameObject, "Launch point", new Vector3(0, 2, 0)).transform;
-        ArchersTower archers = construction.archersTowerTemplate.GetComponent<ArchersTower>();
-        archers.ammo = Host.Prefab("Arrow", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(Arrow));
-        archers.launchTransform = Part(archers.gameObject, "Launch point", new Vector3(0, 2, 0)).transform;
-        archers.launcherToAim = Part(archers.gameObject, "Bow", new Vector3(0, 2, 0));
-
-        new GameObject("Attack", typeof(AttackManager)).GetComponent<AttackManager>().battleLastsSeconds = 180;
-        new GameObject("Inventory", typeof(AttackInventory));
-        reports = new GameObject("Reports", typeof(UnitReports)).GetComponent<UnitReports>();
-
-        whelp = Host.Prefab("Whelp", typeof(Rigidbody2D), typeof(FlyingSoldierController));
-        FlyingSoldierController flier = whelp.GetComponent<FlyingSoldierController>();
-        flier.type = SoldierBaseController.SoldierType.WHELP;
-        flier.targetTags = new List<Target.TargetTag> { Target.TargetTag.Troop, Target.TargetTag.Flying };
-        flier.preferredTarget = new List<Target.TargetTag> { Target.TargetTag.Room };
-        flier.attackRange = 3;
-        flier.visionRange = 30;
-        flier.attackDelay = 0.2f;
-        GameObject body = Part(whelp, "Body", Vector3.zero, typeof(BoxCollider2D));
-        body.layer = LayerMask.NameToLayer("Soldier");
-        flier.modelAnimator = Part(whelp, "Model", Vector3.zero, typeof(Animator)).GetComponent<Animator>();
-        flier.modelTransform = flier.modelAnimator.transform;
-        flier.projectile = Part(whelp, "Spit", Vector3.zero, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
-    }
-
-    /// <summary>The castle of a player past the tutorial, with the towers given added, under attack by five housed whelps; it holds 1000 gold.</summary>
-    void Attack(params BuildingModel[] towers)
+    /// <summary>A player's castle, with the rooms and walls given added and saved, is attacked by another player with five housed whelps.</summary>
+    void Attack(BuildingModel[] towers, params PieceModel[] walls)
     {
         StartAndRegister("Defender");
-        FinishTutorialAndRestart();
-        Application.LoadLevel(Scenes.First);
-        Assert.True(RunUntil(CastleShown));
-        Host.AddScene("Attack", BuildAttack);
-        var data = (SaveGameStateManager.ConstructionData)StaticGameUtility.castleData.Clone();
-        data.buildings.AddRange(towers);
-        for (int i = 0; i < 5; i++)
-            StaticGameUtility.economyData.troopHousings.Add(new TroopHousingModel { buildingId = "room-throne", type = AerialLauncher.AmmoType.WHELP });
-        StaticGameUtility.targetCastle = new StaticGameUtility.PveCastleToAttack { data = data, gold = 1000 };
+        SaveGameStateManager.ConstructionData castle = StaticGameUtility.castleData;
+        castle.buildings.AddRange(towers);
+        foreach (PieceModel wall in walls)
+        {
+            castle.connectionPoints.Add(new ConnectionPointModel { id = wall.startPointId, posX = wall.posX, posY = wall.posY - wall.scaleY / 2, isFoundation = true });
+            castle.connectionPoints.Add(new ConnectionPointModel { id = wall.endPointId, posX = wall.posX, posY = wall.posY + wall.scaleY / 2 });
+            castle.pieces.Add(wall);
+        }
+        NetworkManager.GetSingleton().DoSaveCastle(Xml(castle));
+        Host.RunFor(0.5f);
+        Restart();
+        Application.persistentDataPath = System.IO.Path.Combine(dataFolder, "attacker");
+        StartPastTutorial("Attacker");
+        AttackTests.HouseTroops(Enumerable.Repeat(AerialLauncher.AmmoType.WHELP, 5).ToArray());
+        Click(UI, "Attack button");
+        Assert.True(RunUntil(() => Application.loadedLevelName == "SelectTarget"));
         Time.fixedDeltaTime = Host.frameTime;   // one physics step a frame: with two, a landed ball could hit twice before it is gone
-        GUIViewController.GetSingleton().ToAttack();
-        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<AttackManager>() != null && Rooms().Length > 0));
+        Click(UI, "Random opponent");
+        Assert.True(RunUntil(() => Application.loadedLevelName == "Attack" && Rooms().Length > 0));
         Host.Frame();
+        Click(Find<UIAttack>().troopButtons[0].GetComponent<UnityEngine.UI.Button>());
     }
+
+    void Attack(params BuildingModel[] towers) { Attack(towers, new PieceModel[0]); }
+
+    static int LivingUnitHuds() { return Find<HudController>().GetComponentsInChildren<UIUnitHud>().Length; }
 
     static BuildingModel Tower(BuildingPiece.BuildingType type, float x, float y)
     {
@@ -93,11 +55,11 @@ public class DefenceTests : GameWorld
 
     static BuildingPiece Room(BuildingPiece.BuildingType type) { return Rooms().Single(r => r.type == type); }
 
-    FlyingSoldierController Deploy(float x, float y)
+    // The dropper lets a whelp go where the player taps.
+    static FlyingSoldierController Deploy(float x, float y)
     {
-        GameObject troop = UnityEngine.Object.Instantiate(whelp);
-        troop.transform.position = new Vector3(x, y, 0);
-        return troop.GetComponent<FlyingSoldierController>();
+        GameObject.Find("Dropper").GetComponent<AerialLauncher>().Tap(new PointerEventData(null) { position = Camera.main.WorldToScreenPoint(new Vector3(x, y, 0)) });
+        return UnityEngine.Object.FindObjectsOfType<FlyingSoldierController>().Single(s => Vector2.Distance(s.transform.position, new Vector2(x, y)) < 0.01f);
     }
 
     // The next ball a tower fires, once it has set off from the launch point.
@@ -134,11 +96,11 @@ public class DefenceTests : GameWorld
         Assert.Equal(30, target.forceTaken);
         Assert.Equal(30, neighbour.forceTaken);
         Assert.Equal(0, far.forceTaken);
-        Assert.Empty(reports.destroyed);
+        Assert.Equal(3, LivingUnitHuds());
 
         Land(Shot<FireBall>());
         Assert.True(target == null && neighbour == null && far != null);
-        Assert.Equal(2, reports.destroyed.Count);
+        Assert.Equal(1, LivingUnitHuds());
     }
 
     [Fact]
@@ -168,21 +130,18 @@ public class DefenceTests : GameWorld
         Assert.Equal(40, troop.forceTaken);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<LineRenderer>());
         Assert.True(troop != null);
-        Assert.Empty(reports.destroyed);
+        Assert.Equal(1, LivingUnitHuds());
 
         Assert.True(RunUntil(() => troop == null, 3));
         Assert.InRange(Time.time - first, 2.5f, 2.6f);
-        Assert.Single(reports.destroyed);
+        Assert.Equal(0, LivingUnitHuds());
     }
 
     [Fact]
     public void ArchersTowerShootsStraightAtAnOpenTroopAndLobsOverAWallOntoAnother()
     {
-        Attack(Tower(BuildingPiece.BuildingType.ARCHERS_TOWER, 40, -2));   // launch point (40, 0); shoots to the left
-        var wall = new GameObject("Wall", typeof(BoxCollider2D));
-        wall.layer = LayerMask.NameToLayer("Pieces");
-        wall.transform.position = new Vector3(35, -1.5f, 0);
-        wall.GetComponent<BoxCollider2D>().size = new Vector2(1, 3);
+        Attack(new[] { Tower(BuildingPiece.BuildingType.ARCHERS_TOWER, 40, -2) },   // launch point (40, 0); shoots to the left
+            new PieceModel { id = "post", pieceType = ConstructionPiece.PieceType.WOOD, posX = 35, posY = -2, rotZ = 1, scaleX = 1, scaleY = 4, mass = 8, startPointId = "post-foot", endPointId = "post-top" });
         Deploy(30, -3);   // behind the wall, open from above
         Deploy(50, 0);    // behind the tower
         Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<Arrow>() != null, 1));
@@ -207,11 +166,12 @@ public class DefenceTests : GameWorld
         Deploy(-4, 1.5f);   // its spit hits for 6 a second, landing up to 1.4 s after it leaves
         Assert.True(RunUntil(() => generator.forceTaken > 0, 2));
         Assert.Equal(6, generator.forceTaken);
-        Assert.Equal(500f * 6 / 360, attack.raidedGold, 3);   // 1000 gold shared by the generator and the throne room
+        float share = StaticGameUtility.targetCastle.gold / 2f;   // the defender's loot, shared by the generator and the throne room
+        Assert.Equal(share * 6 / 360, attack.raidedGold, 3);
 
         generator.forceTaken = 357;
         Assert.True(RunUntil(() => generator == null, 2.5f));
-        Assert.Equal(500f * (6 + 3) / 360, attack.raidedGold, 3);
+        Assert.Equal(share * (6 + 3) / 360, attack.raidedGold, 3);
         Assert.DoesNotContain(Rooms(), r => r.type == BuildingPiece.BuildingType.GOLD_GENERATOR);
     }
 }

@@ -11,6 +11,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -110,6 +112,43 @@ public abstract class GameWorld : IDisposable
             && ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length > 0;
     }
 
+    /// <summary>The UI scene's root.</summary>
+    protected static Transform UI { get { return Find<UITester>().transform; } }
+
+    protected static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+    /// <summary>Taps the button, as the event system delivers a click.</summary>
+    protected static void Click(Button button)
+    {
+        ExecuteEvents.Execute<IPointerClickHandler>(button.gameObject, new PointerEventData(EventSystem.current), (h, d) => h.OnPointerClick((PointerEventData)d));
+    }
+
+    /// <summary>Taps the button of that name under the object.</summary>
+    protected static void Click(Component under, string name)
+    {
+        Click(under.GetComponentsInChildren<Button>(true).First(b => b.name == name));
+    }
+
+    protected static bool Showing(Component window) { return window.GetComponent<Animator>().GetBool("showing"); }
+
+    /// <summary>Presses and releases the pointer on the world object, as the event system delivers it; a drag moves the pointer on the way.</summary>
+    protected static void Tap(GameObject target, float drag = 0)
+    {
+        Input.SetMouse(Camera.main.WorldToScreenPoint(target.transform.position));
+        var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
+        Input.PressMouse();
+        ExecuteEvents.Execute<IPointerDownHandler>(target, data, (h, d) => h.OnPointerDown((PointerEventData)d));
+        Host.Frame();
+        for (int step = 0; step < 2; step++)
+        {
+            Input.SetMouse(Input.mousePosition + new Vector3(drag / 2, 0, 0));
+            Host.Frame();
+        }
+        Input.ReleaseMouse();
+        ExecuteEvents.Execute<IPointerUpHandler>(target, data, (h, d) => h.OnPointerUp((PointerEventData)d));
+        Host.RunFor(0.5f);
+    }
+
     /// <summary>A returning player past the tutorial (whose first dialog lifts the castle out of sight): the tutorial is saved as done and the program starts anew.</summary>
     protected void FinishTutorialAndRestart()
     {
@@ -124,7 +163,16 @@ public abstract class GameWorld : IDisposable
         Application.LoadLevel(Scenes.First);
         Assert.True(RunUntil(() => View == GameViewController.GameView.Register));
         Scenes.register.OnUserNameChanged(name);
-        Scenes.register.OnRegisterClicked();
+        Click(Scenes.register.registerButton);
+        Assert.True(RunUntil(CastleShown));
+    }
+
+    /// <summary>A registered player past the tutorial, started anew and logged in to Main.</summary>
+    protected void StartPastTutorial(string name)
+    {
+        StartAndRegister(name);
+        FinishTutorialAndRestart();
+        Application.LoadLevel(Scenes.First);
         Assert.True(RunUntil(CastleShown));
     }
 }

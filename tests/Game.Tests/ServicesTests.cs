@@ -14,32 +14,9 @@ using GameView = GameViewController.GameView;
 // Server trouble: the sync error and server blocks views, reconnect, focus and ping.
 public class ServerTroubleTests : GameWorld
 {
-    // The UI scene's out-of-sync panel with the fields the scene sets.
-    static UIOutOfSync AddOutOfSyncPanel()
-    {
-        var go = new GameObject("Out of sync", typeof(UIOutOfSync));
-        go.transform.SetParent(GameObject.Find("UI").transform, false);
-        UIOutOfSync panel = go.GetComponent<UIOutOfSync>();
-        panel.title = Child(go, "Title").GetComponent<Text>();
-        panel.description = Child(go, "Description").GetComponent<Text>();
-        panel.timeRemaining = Child(go, "Time remaining").GetComponent<Text>();
-        return panel;
-    }
-
-    static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name, typeof(Text));
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
+    static UIOutOfSync Panel { get { return Find<UIOutOfSync>(); } }
 
     static string Text(string key) { return GameViewBehaviour.GetLocalizedText(key); }
-
-    public ServerTroubleTests()
-    {
-        Host.AddScene("SyncError", () => new GameObject("GUI", typeof(GUIViewController)).GetComponent<GUIViewController>().currentViewMode = GUIViewController.ViewMode.SERVER_SYNC_ERROR);
-        Host.AddScene("ServerBlocks", () => new GameObject("GUI", typeof(GUIViewController)).GetComponent<GUIViewController>().currentViewMode = GUIViewController.ViewMode.SERVER_BLOCKS);
-    }
 
     // Another client of the same server, speaking its protocol.
     static JsonElement Post(string path, string json)
@@ -85,7 +62,7 @@ public class ServerTroubleTests : GameWorld
     public void NoReplyForFiveSecondsShowsSyncErrorAndContinueRestartsTheGame()
     {
         StartAndRegister("Hal");
-        UIOutOfSync panel = AddOutOfSyncPanel();
+        UIOutOfSync panel = Panel;
         int port = new Uri(Server.Url).Port;
         Server.Stop();
         SaveEconomyNow();
@@ -97,7 +74,7 @@ public class ServerTroubleTests : GameWorld
         Assert.Equal(Text("errors.out_of_sync.description"), panel.description.text);
 
         Server.Start(port);
-        panel.Continue();
+        Click(panel, "Continue");
         RestartsAtInitAndLogsIn();
         Assert.Equal("Hal", StaticGameUtility.username);
     }
@@ -106,7 +83,6 @@ public class ServerTroubleTests : GameWorld
     public void AReplyNotFromTheGameServerCountsAsNoReply()
     {
         StartAndRegister("Ivy");
-        AddOutOfSyncPanel();
         string url = Server.Url + "/";
         Server.Stop();
         using (var foreign = new HttpListener())
@@ -139,7 +115,7 @@ public class ServerTroubleTests : GameWorld
     public void CastleUnderAttackBlocksForThreeMinutesThenReconnects()
     {
         StartAndRegister("Dan");
-        UIOutOfSync panel = AddOutOfSyncPanel();
+        UIOutOfSync panel = Panel;
         string eve = LoginAs(Post("/player/register", "{\"username\":\"Eve\",\"clientVersion\":5}").GetProperty("uid").GetInt64());
         long castle = Post("/attack/start", "{" + eve + "}").GetProperty("castleId").GetInt64();
 
@@ -147,14 +123,14 @@ public class ServerTroubleTests : GameWorld
         Assert.Equal(Text("errors.player_under_attack.title"), panel.title.text);
         Assert.True(panel.timeRemaining.enabled);
         Assert.NotEqual(Text("errors.tap_to_reconnect"), panel.timeRemaining.text);
-        panel.Continue();
+        Click(panel, "Continue");
         Host.RunFor(1);
         Assert.Equal(GameView.ServerBlocks, View);
 
         Post("/attack/end", "{" + eve + ",\"castleId\":" + castle + ",\"outcome\":\"LOSS\"}");
         RunLong(() => false, 180, 1);
         Assert.Equal(Text("errors.tap_to_reconnect"), panel.timeRemaining.text);
-        panel.Continue();
+        Click(panel, "Continue");
         RestartsAtInitAndLogsIn();
     }
 
@@ -162,14 +138,14 @@ public class ServerTroubleTests : GameWorld
     public void ClientTooOldStopsTheNetworkAndContinueQuits()
     {
         StartAndRegister("Fay");
-        UIOutOfSync panel = AddOutOfSyncPanel();
+        UIOutOfSync panel = Panel;
         Server.minClientVersion = 6;
         SaveEconomyNow();
         Assert.True(RunUntil(() => View == GameView.ServerBlocks, 1));
         Assert.Equal(Text("errors.client_too_old.title"), panel.title.text);
         Assert.True(NetworkManager.blockNetwork);
         Assert.False(panel.timeRemaining.enabled);
-        panel.Continue();
+        Click(panel, "Continue");
         Assert.True(Host.quitRequested);
     }
 
@@ -181,7 +157,7 @@ public class ServerTroubleTests : GameWorld
         RunLong(() => false, 25);    // a ping without a session would be refused and show the sync error
         Assert.Equal(GameView.Register, View);
         Scenes.register.OnUserNameChanged("Gil");
-        Scenes.register.OnRegisterClicked();
+        Click(Scenes.register.registerButton);
         Assert.True(RunUntil(CastleShown));
         Host.RunFor(1);
 
@@ -315,10 +291,17 @@ public class SoundAndEffectTests : GameWorld
         AssertPlayedAsConfigured(Playing().Single(), Configured("gold.collect"));
     }
 
+    static void StartToRegister()
+    {
+        Application.LoadLevel(Scenes.First);
+        Assert.True(RunUntil(() => View == GameView.Register));
+    }
+
     [Fact]
     public void EachEventPlaysOneOfItsClipsOnAFreeSourceUpToForty()
     {
-        new GameObject("Audio", typeof(AudioManager));
+        StartToRegister();
+        Host.RunFrames(2);   // the sounds of the start have ended
         AudioManager.effectVolume = 0.5f;
         List<Configurations.AudioEventConfiguration> configured = Configurations.GetSingleton().GetAudioEventConfigurations();
         foreach (Configurations.AudioEventConfiguration c in configured)
@@ -345,11 +328,9 @@ public class SoundAndEffectTests : GameWorld
     [Fact]
     public void EffectPoolIsPrewarmedSpawnsTheFirstFreeInstanceAndGrows()
     {
-        GameObject prefab = Host.Prefab("Soldier death", typeof(Animator), typeof(EffectInstance));
-        var pool = new EffectManager.EffectPrefab { effectType = EffectManager.EffectType.SoldierDeath, prefab = prefab, prewarm = 2 };
-        var manager = new GameObject("Effects", typeof(EffectManager)).GetComponent<EffectManager>();
-        manager.effectPrefabs = new List<EffectManager.EffectPrefab> { pool };
-        Host.Frame();
+        StartToRegister();
+        var manager = Find<EffectManager>();
+        EffectManager.EffectPrefab pool = manager.effectPrefabs.Single(e => e.effectType == EffectManager.EffectType.SoldierDeath);
         Assert.Equal(2, pool.instances.Count);
         Assert.All(pool.instances, e => Assert.False(e.inUse));
 
@@ -381,21 +362,18 @@ public class SoundAndEffectTests : GameWorld
     [Fact]
     public void LightingCrossfadesToANamedProfileOverTheGivenTime()
     {
-        var camera = new GameObject("Background camera", typeof(Camera)).GetComponent<Camera>();
-        var lighting = new GameObject("Lighting", typeof(LightingController)).GetComponent<LightingController>();
-        lighting.backgroundSolidCamera = camera;
-        lighting.lightingProfiles = new List<LightingController.LightingProfile> {
-            new LightingController.LightingProfile { name = "day", zFadeColor = new Color(0, 0, 0, 1) },
-            new LightingController.LightingProfile { name = "night", zFadeColor = Color.white } };
-        Host.Frame();
-        Assert.Equal(new Color(0, 0, 0, 1), camera.backgroundColor);
+        StartToRegister();
+        var lighting = Find<LightingController>();
+        Camera camera = lighting.backgroundSolidCamera;
+        Color day = camera.backgroundColor, night = lighting.lightingProfiles.Single(p => p.name == "night").zFadeColor;
+        Assert.Equal(lighting.lightingProfiles[0].zFadeColor, day);
 
         lighting.CrossfadeToLightingProfile("night", 2);
         Host.RunFor(1);
-        Assert.InRange(camera.backgroundColor.r, 0.45f, 0.55f);
+        Assert.InRange(camera.backgroundColor.b, (day.b + night.b) / 2 - 0.05f, (day.b + night.b) / 2 + 0.05f);
         Host.RunFor(1.1f);
-        Assert.Equal(Color.white, camera.backgroundColor);
+        Assert.Equal(night, camera.backgroundColor);
         Host.RunFor(0.5f);
-        Assert.Equal(Color.white, camera.backgroundColor);
+        Assert.Equal(night, camera.backgroundColor);
     }
 }

@@ -1,3 +1,4 @@
+// Jobs 1, 2 and 3: start the game, register a new player, log in as a returning one.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -6,52 +7,38 @@ using Xunit;
 public class StartTests : GameWorld
 {
     [Fact]
-    public void StartShowsTheRegisterViewForANewPlayer()
-    {
-        Application.LoadLevel(Scenes.First);
-        Assert.True(RunUntil(() => View == GameViewController.GameView.Register));
-        Assert.Equal("UI", Application.loadedLevelName);
-        Assert.True(Scenes.register.registerButton.interactable);
-    }
-
-    [Fact]
-    public void RegisterReachesMainWithTheCastleAndKeepsTheUid()
-    {
-        StartAndRegister("Alice");
-        Assert.NotEqual(0, ClientConfig.uid);
-        Assert.Equal("Alice", StaticGameUtility.username);
-        Assert.Contains(ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>(), b => b.type == BuildingPiece.BuildingType.THRONE_ROOM);
-        Assert.Equal(600, ResourceManager.GetSingleton().GetAmount(ResourceManager.ResourceType.GOLD));
-    }
-
-    [Fact]
     public void RefusedNameShowsTheLocalizedDialogAndOkLetsThePlayerRetry()
     {
         Application.LoadLevel(Scenes.First);
         Assert.True(RunUntil(() => View == GameViewController.GameView.Register));
+        Assert.Equal("UI", Application.loadedLevelName);
         Scenes.register.OnUserNameChanged("");
-        Scenes.register.OnRegisterClicked();
+        Click(Scenes.register.registerButton);
         Assert.False(Scenes.register.registerButton.interactable);
-        Assert.True(RunUntil(() => Scenes.dialog.window.activeSelf));
-        Assert.Equal(GameViewBehaviour.GetLocalizedText("register.error.name_empty"), Scenes.dialog.text.text);
-        Assert.NotEqual("register.error.name_empty", Scenes.dialog.text.text);
+        UIDialogWindow dialog = Find<UIDialogWindow>();
+        Assert.True(RunUntil(() => dialog.window.activeSelf));
+        Assert.Equal(GameViewBehaviour.GetLocalizedText("register.error.name_empty"), dialog.text.text);
+        Assert.NotEqual("register.error.name_empty", dialog.text.text);
 
-        Button ok = Scenes.dialog.window.GetComponentsInChildren<Button>().Single();
-        ok.onClick.Invoke();
+        Click(dialog.window.GetComponentsInChildren<Button>().Single());
         Assert.True(Scenes.register.registerButton.interactable);
-        Assert.False(Scenes.dialog.window.activeSelf);
+        Assert.False(dialog.window.activeSelf);
     }
 
     [Fact]
-    public void ReturningPlayerLogsInToMainWithCastleResourcesAndBattleLog()
+    public void RegisteredPlayerKeepsTheUidAndLogsInAgainToMain()
     {
-        StartAndRegister("Bob");
+        StartAndRegister("Alice");
         long uid = ClientConfig.uid;
+        Assert.NotEqual(0, uid);
+        Assert.Equal("Alice", StaticGameUtility.username);
+
         Restart();
         Application.LoadLevel(Scenes.First);
         Assert.True(RunUntil(CastleShown));
         Assert.Equal(uid, ClientConfig.uid);
-        Assert.Equal("Bob", StaticGameUtility.username);
+        Assert.Equal("Alice", StaticGameUtility.username);
+        Assert.Contains(ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>(), b => b.type == BuildingPiece.BuildingType.THRONE_ROOM);
         Assert.Equal(600, ResourceManager.GetSingleton().GetAmount(ResourceManager.ResourceType.GOLD));
         Assert.Empty(StaticGameUtility.battleLog);
     }

@@ -1,5 +1,4 @@
-using System;
-using System.Collections.Generic;
+// Job 15: the tutorial steps through its states as objectives complete, saves its progress and resumes from it.
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -9,11 +8,6 @@ using State = TutorialManager.TutorialState;
 
 public class TutorialTests : GameWorld
 {
-    // States whose lines wait for a task; the others advance on a tap (Continue).
-    static readonly State[] taskStates = { State.GoldGeneratorIntroduction, State.BuildFirstRoom, State.SelectWood, State.BuildFirstWalls,
-        State.FirstValidate, State.ReturnToMain, State.SelectAmmo, State.FireAtCastle, State.SelectWhelp, State.DeployTroops, State.FinishAttack,
-        State.AttackResult, State.BuildNest, State.VerifyAgain, State.GoToTrain, State.TrainWhelps };
-
     TutorialDialogController dialog;
 
     static string Key(State state, int line)
@@ -21,42 +15,19 @@ public class TutorialTests : GameWorld
         return "tutorial." + Regex.Replace(state.ToString(), "(?<=[a-z])([A-Z])", "_$1").ToLowerInvariant() + "." + line;
     }
 
-    // The UI scene's tutorial objects, as the scene holds them: the phases with their lines, and the dialog.
-    void AddTutorialUI()
-    {
-        Assert.True(RunUntil(() => Application.loadedLevelName == "UI"));
-        string dictionary = Resources.Load<TextAsset>("i18n/dictionary.en").text;
-        var phases = new List<TutorialManager.TutorialPhase>();
-        foreach (State state in Enum.GetValues(typeof(State)))
-        {
-            var phase = new TutorialManager.TutorialPhase { tutorialState = state, lines = new List<TutorialManager.TutorialPhase.DialogLine>() };
-            for (int n = 1; dictionary.Contains("<KEY>" + Key(state, n) + "</KEY>"); n++)
-                phase.lines.Add(new TutorialManager.TutorialPhase.DialogLine { textKey = Key(state, n), tapToAdvance = !taskStates.Contains(state), blockInteraction = true });
-            phases.Add(phase);
-        }
-        UnityEngine.Object.FindObjectOfType<TutorialManager>().phases = phases;
-
-        var go = new GameObject("Tutorial dialog", typeof(RectTransform), typeof(Animator), typeof(TutorialDialogController));
-        go.transform.SetParent(GameObject.Find("UI").transform, false);
-        dialog = go.GetComponent<TutorialDialogController>();
-        dialog.dialogLabel = Scenes.Child(go, "Label", typeof(Text)).GetComponent<Text>();
-        dialog.interactionBlocker = Scenes.Child(go, "Blocker", typeof(Image)).GetComponent<Image>();
-        dialog.tapToContinue = Scenes.Child(go, "Tap to continue");
-        dialog.characters = new List<GameObject> { Scenes.Child(go, "Advisor"), Scenes.Child(go, "EnemyLeader"), Scenes.Child(go, "Builder") };
-    }
-
     void StartWithTutorial(string name = null)
     {
-        Application.LoadLevel(Scenes.First);
-        AddTutorialUI();
         if (name != null)
+            StartAndRegister(name);
+        else
         {
-            Assert.True(RunUntil(() => View == GameViewController.GameView.Register));
-            Scenes.register.OnUserNameChanged(name);
-            Scenes.register.OnRegisterClicked();
+            Application.LoadLevel(Scenes.First);
+            Assert.True(RunUntil(CastleShown));
         }
-        Assert.True(RunUntil(CastleShown));
+        dialog = Find<TutorialDialogController>();
     }
+
+    void Continue() { Click(dialog.GetComponent<Button>()); }
 
     bool Shows(State state, int line)
     {
@@ -71,25 +42,26 @@ public class TutorialTests : GameWorld
         Assert.Equal(State.Welcome, TutorialManager.tutorialState);
         Assert.StartsWith("Welcome, Ann!", dialog.dialogLabel.text);
         Assert.True(dialog.characters[0].activeSelf && dialog.tapToContinue.activeSelf && dialog.interactionBlocker.gameObject.activeSelf);
-        dialog.Continue();
-        dialog.Continue();  // a second tap on the same line is not counted
+        Assert.Equal(10000, ConstructionSingleton.GetSingleton().transform.position.y);   // out of sight while the welcome is read
+        Continue();
+        Assert.Equal(new Vector3(0, 0.5f, 0), ConstructionSingleton.GetSingleton().transform.position);
+        Continue();  // a second tap on the same line is not counted
         Assert.True(dialog.GetComponent<Animator>().GetBool("hide"));
         Assert.True(RunUntil(() => Shows(State.Welcome, 2), 2));
         Host.RunFor(1);
         Assert.True(Shows(State.Welcome, 2));
-        dialog.Continue();
+        Continue();
         Assert.True(RunUntil(() => Shows(State.GoldGeneratorIntroduction, 1), 2));
         Assert.Equal(State.GoldGeneratorIntroduction, TutorialManager.tutorialState);
 
         Assert.False(dialog.tapToContinue.activeSelf);
-        dialog.Continue();  // a line that waits for its task does not advance on a tap
+        Continue();  // a line that waits for its task does not advance on a tap
         Host.RunFor(1);
         Assert.Equal(State.GoldGeneratorIntroduction, TutorialManager.tutorialState);
         Helper.debugJumpedTime += 3600;
-        ResourceGenerator gold = UnityEngine.Object.FindObjectsOfType<ResourceGenerator>().First(g => g.resourceType == ResourceManager.ResourceType.GOLD);
-        Assert.True(gold.OnClick());
+        Tap(UnityEngine.Object.FindObjectsOfType<ResourceGenerator>().First(g => g.resourceType == ResourceManager.ResourceType.GOLD).gameObject);
         Assert.True(RunUntil(() => Shows(State.GoToBuild, 1), 2));
-        dialog.Continue();
+        Continue();
         Assert.True(RunUntil(() => View == GameViewController.GameView.Build, 5));
         Assert.Equal(State.BuildFirstRoom, TutorialManager.tutorialState);
     }
@@ -99,7 +71,7 @@ public class TutorialTests : GameWorld
     {
         StartWithTutorial("Bea");
         TutorialManager.tutorialState = State.AttackResult;    // as after an attack in the tutorial
-        GameViewBehaviour.BroadcastToAllGameObjectsWithInterface<ICompleteTutorialObjectiveHandler>(x => x.OnTutorialObjectiveCompleted());
+        Click(Find<UIAttackResults>(), "Continue");
         Assert.True(RunUntil(() => Shows(State.GoToBuildAgain, 1), 2));
         Host.RunFor(0.5f);
 
