@@ -97,6 +97,7 @@ public static class Scenes
     static void BuildUI()
     {
         var root = new GameObject("UI");
+        Child(root, "Event system", typeof(UnityEngine.EventSystems.EventSystem));
         GameObject views = Child(root, "Game views", typeof(GameViewController), typeof(GameViewData), typeof(LanguageController), typeof(TutorialManager), typeof(AudioManager));
         views.GetComponent<TutorialManager>().phases = TutorialPhases();
         Camera uiCamera = Part<Camera>(root, "UI camera", typeof(UICameraController));
@@ -265,7 +266,7 @@ public static class Scenes
         for (int i = 0; i < types.Length; i++)
         {
             UIRoomButton button = Part<UIRoomButton>(view, types[i] + " button", typeof(Button), typeof(Image), typeof(Animator), typeof(CanvasGroup));
-            button.transform.localPosition = new Vector3(-560 + i * 80, -300, 0);
+            button.transform.localPosition = new Vector3(-560 + i * 80, 300, 0);
             button.buildingType = types[i];
             button.GetComponent<Button>().onClick.AddListener(button.DisplayRoomInfo);
             button.roomName = Part<Text>(button.gameObject, "Name");

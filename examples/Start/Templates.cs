@@ -204,6 +204,8 @@ public static class Templates
         hud.buildingLabel = Part<Text>(room, "Building");
         hud.timeLabel = Part<Text>(room, "Time");
         hud.resourceAmountLabel = Part<Text>(room, "Amount");
+        hud.goldParticleSystem = Part<ParticleSystem>(room, "Gold coins");
+        hud.manaParticleSystem = Part<ParticleSystem>(room, "Mana drops");
         return room;
     }
 

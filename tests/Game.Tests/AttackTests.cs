@@ -115,7 +115,7 @@ public class AttackTests : GameWorld
         Assert.True(StaticGameUtility.targetCastle.isPve());
         var level = SaveGameStateManager.ParseStringToConstructionData(((TextAsset)Resources.Load("pve_tutorial")).text);
         Assert.Equal(level.buildings.Count, Rooms().Count);
-        Assert.Equal(3, AttackInventory.GetSingleton().GetCurrentCount(AmmoType.AMMO_STONE));
+        Assert.True(RunUntil(() => AttackInventory.GetSingleton().GetCurrentCount(AmmoType.AMMO_STONE) == 3, 2));
     }
 
     [Fact]
@@ -234,6 +234,7 @@ public class AttackTests : GameWorld
         Host.RunFor(1);
 
         Restart();
+        Application.persistentDataPath = dataFolder;   // Bob's
         Application.LoadLevel(Scenes.First);
         Assert.True(RunUntil(CastleShown));
         StaticGameUtility.BattleLogLine line = Assert.Single(StaticGameUtility.battleLog);

@@ -50,18 +50,18 @@ public class BuildTests : GameWorld
         Vector3 start = ToScreen(ui, button.transform.position);
         var data = new PointerEventData(EventSystem.current) { position = start };
         Input.SetMouse(start);
-        Input.PressMouse();
+        PressPointer();
         Host.Frame();
         ExecuteEvents.Execute<IBeginDragHandler>(button.gameObject, data, (x, y) => x.OnBeginDrag((PointerEventData)y));
         Vector3 over = ToScreen(Camera.main, target);
-        foreach (Vector3 p in new[] { start + new Vector3(0, 60, 0), start + new Vector3(0, 150, 0), over, over })
+        foreach (Vector3 p in new[] { start + new Vector3(0, -60, 0), start + new Vector3(0, -150, 0), over, over })
         {
             data.position = p;
             Input.SetMouse(p);
             ExecuteEvents.Execute<IDragHandler>(button.gameObject, data, (x, y) => x.OnDrag((PointerEventData)y));
             Host.Frame();
         }
-        Input.ReleaseMouse();
+        ReleasePointer();
         ExecuteEvents.Execute<IEndDragHandler>(button.gameObject, data, (x, y) => x.OnEndDrag((PointerEventData)y));
         Host.RunFrames(3);
     }
@@ -194,12 +194,12 @@ public class BuildTests : GameWorld
     {
         GameObject point = PointAt(x1, y1).gameObject;
         Input.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(x1, y1, 0)));
-        Input.PressMouse();
+        PressPointer();
         PointerEvent<IPointerDownHandler>(point, (h, d) => h.OnPointerDown((PointerEventData)d));
         Host.Frame();
         Input.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(x2, y2, 0)));
         Host.RunFrames(2);
-        Input.ReleaseMouse();
+        ReleasePointer();
         PointerEvent<IPointerUpHandler>(point, (h, d) => h.OnPointerUp((PointerEventData)d));
         Host.RunFor(0.5f);
     }

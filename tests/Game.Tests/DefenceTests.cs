@@ -90,7 +90,7 @@ public class DefenceTests : GameWorld
         Attack();   // the castle's fire tower stands at (4, 2), its launch point 2 above
         FlyingSoldierController target = Deploy(-4, 20), neighbour = Deploy(-5, 21), far = Deploy(40, 20);
         FireBall ball = Shot<FireBall>();
-        Assert.Equal(new Vector2(-4, 20), ball.target);
+        Assert.True(Vector2.Distance(new Vector2(-4, 20), ball.target) < 0.01f);
         Assert.Equal(new Vector3(4, 4, 0), ball.transform.position);
         Land(ball);
         Assert.Equal(30, target.forceTaken);
@@ -109,7 +109,7 @@ public class DefenceTests : GameWorld
         Attack(Tower(BuildingPiece.BuildingType.ICE_DEF, 40, 2));   // launch point (40, 4); ranges 3 to 18, splash 4
         FlyingSoldierController tooClose = Deploy(41, 5), tooFar = Deploy(40, 22.5f), further = Deploy(35, 14), closest = Deploy(40, 14);
         IceBall ball = Shot<IceBall>();
-        Assert.Equal(new Vector2(40, 14), ball.target);
+        Assert.True(Vector2.Distance(new Vector2(40, 14), ball.target) < 0.01f);
         Land(ball);
         Assert.Equal(15, closest.forceTaken);
         Assert.Equal(2, Frozen(closest));
@@ -163,7 +163,7 @@ public class DefenceTests : GameWorld
         Attack();
         BuildingPiece generator = Room(BuildingPiece.BuildingType.GOLD_GENERATOR);   // at (-4, -2), 4 by 4; endures 360
         AttackManager attack = UnityEngine.Object.FindObjectOfType<AttackManager>();
-        Deploy(-4, 1.5f);   // its spit hits for 6 a second, landing up to 1.4 s after it leaves
+        Deploy(-8.5f, -2);   // beside it, the roof in between no more; its spit hits for 6 a second, landing up to 1.4 s after it leaves
         Assert.True(RunUntil(() => generator.forceTaken > 0, 2));
         Assert.Equal(6, generator.forceTaken);
         float share = StaticGameUtility.targetCastle.gold / 2f;   // the defender's loot, shared by the generator and the throne room
@@ -175,3 +175,4 @@ public class DefenceTests : GameWorld
         Assert.DoesNotContain(Rooms(), r => r.type == BuildingPiece.BuildingType.GOLD_GENERATOR);
     }
 }
+

@@ -26,15 +26,15 @@ public abstract class GameWorld : IDisposable
     {
         server::GameServerStandIn.GameServerHost.Stop();
         server::GameServerStandIn.GameServerHost.Start(port);
+        Application.persistentDataPath = dataFolder;
         Restart();
     }
 
     /// <summary>As a new start of the program: an empty world and the game's static state as at start, with the same data folder.</summary>
-    protected void Restart()
+    protected static void Restart()
     {
         Host.Reset();
         ResetGameStatics();
-        Application.persistentDataPath = dataFolder;
         Scenes.AddAll();
     }
 
@@ -131,12 +131,25 @@ public abstract class GameWorld : IDisposable
 
     protected static bool Showing(Component window) { return window.GetComponent<Animator>().GetBool("showing"); }
 
+    /// <summary>The pointer goes down over an object the event system hits (a piece of UI or a collider), or is let go.</summary>
+    protected static void PressPointer()
+    {
+        Input.PressMouse();
+        EventSystem.current.pointerOverGameObject = true;
+    }
+
+    protected static void ReleasePointer()
+    {
+        Input.ReleaseMouse();
+        EventSystem.current.pointerOverGameObject = false;
+    }
+
     /// <summary>Presses and releases the pointer on the world object, as the event system delivers it; a drag moves the pointer on the way.</summary>
     protected static void Tap(GameObject target, float drag = 0)
     {
         Input.SetMouse(Camera.main.WorldToScreenPoint(target.transform.position));
         var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
-        Input.PressMouse();
+        PressPointer();
         ExecuteEvents.Execute<IPointerDownHandler>(target, data, (h, d) => h.OnPointerDown((PointerEventData)d));
         Host.Frame();
         for (int step = 0; step < 2; step++)
@@ -144,13 +157,13 @@ public abstract class GameWorld : IDisposable
             Input.SetMouse(Input.mousePosition + new Vector3(drag / 2, 0, 0));
             Host.Frame();
         }
-        Input.ReleaseMouse();
+        ReleasePointer();
         ExecuteEvents.Execute<IPointerUpHandler>(target, data, (h, d) => h.OnPointerUp((PointerEventData)d));
         Host.RunFor(0.5f);
     }
 
     /// <summary>A returning player past the tutorial (whose first dialog lifts the castle out of sight): the tutorial is saved as done and the program starts anew.</summary>
-    protected void FinishTutorialAndRestart()
+    protected static void FinishTutorialAndRestart()
     {
         NetworkManager.GetSingleton().SaveTutorialProgress(TutorialManager.TutorialState.Done);
         Host.RunFor(0.5f);
@@ -168,7 +181,7 @@ public abstract class GameWorld : IDisposable
     }
 
     /// <summary>A registered player past the tutorial, started anew and logged in to Main.</summary>
-    protected void StartPastTutorial(string name)
+    protected static void StartPastTutorial(string name)
     {
         StartAndRegister(name);
         FinishTutorialAndRestart();
