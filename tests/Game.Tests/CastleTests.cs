@@ -188,8 +188,12 @@ public class CastleTests : GameWorld
     [Fact]
     public void OfflineAnAttackTargetsThePlayersOwnCastle()
     {
-        PlayerPrefs.SetString(SaveGameStateManager.troopFilename, "<TroopData><troopHousings><TroopHousingModel><buildingId>room-throne</buildingId>"
-            + "<type>WARRIOR</type></TroopHousingModel></troopHousings></TroopData>");
+        var castle = SaveGameStateManager.ParseXMLData<SaveGameStateManager.ConstructionData>(((TextAsset)UnityEngine.Resources.Load("InitialConstructionData")).text);
+        castle.buildings.Add(new BuildingModel { id = "room-quarters", buildingType = BuildingPiece.BuildingType.SLEEPING_QUARTERS, posX = 20, posY = -2, isBuilt = true });
+        PlayerPrefs.SetString(SaveGameStateManager.constructionFilename, Xml(castle));
+        PlayerPrefs.SetString(SaveGameStateManager.economyFilename, ((TextAsset)UnityEngine.Resources.Load("InitialEconomyData")).text);
+        PlayerPrefs.SetString(SaveGameStateManager.troopFilename, "<TroopData><troopHousings><TroopHousingModel><buildingId>room-quarters</buildingId>"
+            + "<type>WHELP</type></TroopHousingModel></troopHousings></TroopData>");
         StartOffline();
         Click(UI, "Attack button");
         Assert.True(RunUntil(() => View == GameViewController.GameView.SelectTarget));
