@@ -247,6 +247,7 @@ namespace UnityEngine
             {
                 Time.fixedTime += Time.fixedDeltaTime;
                 RunMessage("FixedUpdate");
+                Simulation.Step(Time.fixedDeltaTime);
             }
             if (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
                 Time.fixedTime = Time.time;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: 2D and 3D colliders with their world bounds, Collision2D and ContactPoint2D (not the engine; no simulation).
+// Stand-in for the Unity engine: 2D and 3D colliders with their world bounds and outlines, Collision2D and ContactPoint2D (not the engine; the 2D colliders are simulated in Simulation.cs).
 using System;
 
 namespace UnityEngine
@@ -13,6 +13,9 @@ namespace UnityEngine
         public Bounds bounds { get { return enabled && gameObject.activeInHierarchy ? WorldBounds() : default(Bounds); } }
 
         internal virtual Bounds WorldBounds() { return new Bounds(transform.position, Vector3.zero); }
+
+        // The outline in the collider's own local space, for the simulation; null for no shape.
+        internal virtual Vector2[] LocalCorners() { return null; }
 
         // Axis-aligned bounds of local points taken through the transform.
         internal Bounds BoundsOf(params Vector2[] localPoints)
@@ -34,12 +37,14 @@ namespace UnityEngine
     {
         public Vector2 size { get; set; } = new Vector2(1f, 1f);
 
-        internal override Bounds WorldBounds()
+        internal override Bounds WorldBounds() { return BoundsOf(LocalCorners()); }
+
+        internal override Vector2[] LocalCorners()
         {
             float hx = size.x * 0.5f, hy = size.y * 0.5f;
-            return BoundsOf(
+            return new[] {
                 new Vector2(offset.x - hx, offset.y - hy), new Vector2(offset.x + hx, offset.y - hy),
-                new Vector2(offset.x - hx, offset.y + hy), new Vector2(offset.x + hx, offset.y + hy));
+                new Vector2(offset.x + hx, offset.y + hy), new Vector2(offset.x - hx, offset.y + hy) };
         }
     }
 
@@ -50,7 +55,7 @@ namespace UnityEngine
         public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);
     }
 
-    // Nothing collides by itself: a test or the host builds one and calls the handler (OnCollisionEnter2D...) as the engine would.
+    // The simulation builds one for each script of a colliding pair (OnCollisionEnter2D, OnCollisionStay2D).
     public class Collision2D
     {
         public Collision2D(Collider2D collider, Vector2 relativeVelocity, params ContactPoint2D[] contacts)
@@ -62,8 +67,9 @@ namespace UnityEngine
 
         public Collider2D collider { get; }
         public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-        public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
+        // As Unity: the incoming object is its Rigidbody2D's, or the collider's own where it has none.
+        public GameObject gameObject { get { return rigidbody != null ? rigidbody.gameObject : collider != null ? collider.gameObject : null; } }
+        public Transform transform { get { return rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null; } }
         public ContactPoint2D[] contacts { get; }
         public Vector2 relativeVelocity { get; }
     }

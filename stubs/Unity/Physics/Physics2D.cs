@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Physics2D queries against the axis-aligned bounds of the 2D colliders, RaycastHit2D, LayerMask (not the engine; no simulation).
+// Stand-in for the Unity engine: Physics2D queries against the axis-aligned bounds of the 2D colliders, RaycastHit2D, LayerMask (not the engine; the bodies are simulated in Simulation.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -229,10 +229,11 @@ namespace UnityEngine
             return lo <= hi ? (lo + hi) * 0.5f : Math.Clamp((aMin + aMax) * 0.5f, bMin, bMax);
         }
 
-        // Puts this folder's static state (gravity, layer names, screen, input) back to its start; the host calls it for a fresh world.
+        // Puts this folder's static state (gravity, the simulated world, layer names, screen, input) back to its start; the host calls it for a fresh world.
         internal static void Reset()
         {
             gravity = new Vector2(0f, -9.81f);
+            Simulation.Reset();
             LayerMask.Reset();
             Screen.Reset();
             Input.Reset();
