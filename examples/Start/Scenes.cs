@@ -477,11 +477,12 @@ public static class Scenes
         ground.GetComponent<GroundPiece>().id = "ground";
         ground.GetComponent<Rigidbody2D>().isKinematic = true;
         ground.GetComponent<BoxCollider2D>().size = new Vector2(200, 0.1f);
-        new GameObject("Physics", typeof(TogglePhysics));
+        new GameObject("Physics", typeof(TogglePhysics)).GetComponent<TogglePhysics>().defaultPhysicsEnabled = mode == Mode.VALIDATE || mode == Mode.ATTACK;
         new GameObject("Resources", typeof(ResourceManager));
         new GameObject("Inventory", typeof(ConstructionInventory));
         new GameObject("Upgrades", typeof(UpgradeManager));
         var construction = new GameObject("Construction", typeof(ConstructionSingleton)).GetComponent<ConstructionSingleton>();
+        ground.transform.SetParent(construction.transform, false);   // the rooms stand on it: it moves with the castle (the tutorial lifts the castle out of sight)
         Templates.Fill(construction);
         return construction;
     }
@@ -498,9 +499,7 @@ public static class Scenes
         var grid = new GameObject("Grid", typeof(BoxCollider2D));
         grid.layer = LayerMask.NameToLayer("Grid");
         grid.GetComponent<BoxCollider2D>().size = new Vector2(400, 400);
-        TogglePhysics physics = UnityEngine.Object.FindObjectOfType<TogglePhysics>();
-        physics.showConnectionPoints = true;
-        physics.defaultPhysicsEnabled = false;
+        UnityEngine.Object.FindObjectOfType<TogglePhysics>().showConnectionPoints = true;
         BuildGUIView gui = UnityEngine.Object.FindObjectOfType<BuildGUIView>();
         GameObject materials = new GameObject("Materials");
         Label(Button(materials, "Wood", gui.SelectWood).gameObject, "build.wood");

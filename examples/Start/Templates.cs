@@ -13,6 +13,7 @@ public static class Templates
     {
         GameObject room = Host.Prefab(type.ToString(), typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(BuildingPiece), typeof(SnappingMovableObject), typeof(BuildingMoveObserver));
         room.GetComponent<BoxCollider2D>().size = new Vector2(3.4f, 3.4f);
+        room.GetComponent<Rigidbody2D>().isKinematic = true;   // until TogglePhysics lets it fall, as the game restores it
         room.layer = LayerMask.NameToLayer("Rooms");
         BuildingPiece piece = room.GetComponent<BuildingPiece>();
         piece.type = type;
@@ -67,11 +68,15 @@ public static class Templates
 
     static GameObject Piece(ConstructionPiece.PieceType type)
     {
-        GameObject go = Host.Prefab(type.ToString(), typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(ConstructionPiece));
+        GameObject go = Host.Prefab(type.ToString(), typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(ScalableCollider), typeof(ConstructionPiece));
         go.layer = LayerMask.NameToLayer("Pieces");
+        go.GetComponent<Rigidbody2D>().isKinematic = true;
         ConstructionPiece piece = go.GetComponent<ConstructionPiece>();
         piece.type = type;
         piece.pieceCollider = go.GetComponent<BoxCollider2D>();
+        // A wall 0.4 thick; its length scales the collider to 0.9 of the piece, clear of the pieces meeting it at its points.
+        piece.pieceCollider.size = new Vector2(0.4f, 0.9f);
+        go.GetComponent<ScalableCollider>().collider2D = piece.pieceCollider;
         piece.placer = Part(go, "Model", typeof(PieceModelPlacer)).GetComponent<PieceModelPlacer>();
         piece.placer.piece = piece;
         piece.placer.levelConfigs = new PieceModelPlacer.PieceLevelConfig[2];
@@ -107,6 +112,8 @@ public static class Templates
     {
         GameObject go = Host.Prefab("Point", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(MeshRenderer), typeof(ConnectionPoint));
         go.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
+        go.GetComponent<BoxCollider2D>().isTrigger = true;   // taps find it; the pieces and rooms it joins pass through it
+        go.GetComponent<Rigidbody2D>().isKinematic = true;   // a drawn end point is made dynamic by the game
         ConnectionPoint point = go.GetComponent<ConnectionPoint>();
         point.foundation = Part(go, "Foundation");
         point.original = Part(go, "Original");

@@ -179,9 +179,9 @@ public class BuildTests : GameWorld
 
     static ConstructionPiece WallBetween(float x1, float y1, float x2, float y2)
     {
+        Func<ConnectionPoint, float, float, bool> at = (p, x, y) => Vector2.Distance(p.transform.position, new Vector2(x, y)) < 0.01f;   // simulated points sit within float error
         return Walls().SingleOrDefault(w => w.startPoint != null && w.endPoint != null
-            && new[] { (Vector2)w.startPoint.transform.position, (Vector2)w.endPoint.transform.position }.OrderBy(v => v.x).ThenBy(v => v.y)
-                .SequenceEqual(new[] { new Vector2(x1, y1), new Vector2(x2, y2) }.OrderBy(v => v.x).ThenBy(v => v.y)));
+            && (at(w.startPoint, x1, y1) && at(w.endPoint, x2, y2) || at(w.startPoint, x2, y2) && at(w.endPoint, x1, y1)));
     }
 
     static void PointerEvent<T>(GameObject target, ExecuteEvents.EventFunction<T> f) where T : IEventSystemHandler

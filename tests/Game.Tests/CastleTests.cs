@@ -22,7 +22,7 @@ public class CastleTests : GameWorld
 
     static ResourceManager Resources { get { return ResourceManager.GetSingleton(); } }
 
-    static string F(float value) { return value.ToString("0.##", CultureInfo.InvariantCulture); }
+    static string F(float value) { return (Math.Round(value, 2) + 0.0).ToString("0.##", CultureInfo.InvariantCulture); }
 
     // What a castle's data says, one line per point, piece and room, with their joints.
     static IEnumerable<string> Describe(SaveGameStateManager.ConstructionData data)
