@@ -152,11 +152,12 @@ public static class Templates
     public static GameObject Whelp()
     {
         GameObject whelp = Host.Prefab("Whelp", typeof(Rigidbody2D), typeof(FlyingSoldierController));
+        whelp.GetComponent<Rigidbody2D>().gravityScale = 0;   // it flies
         FlyingSoldierController flier = whelp.GetComponent<FlyingSoldierController>();
         flier.type = SoldierBaseController.SoldierType.WHELP;
         flier.targetTags = new List<Target.TargetTag> { Target.TargetTag.Troop, Target.TargetTag.Flying };
         flier.preferredTarget = new List<Target.TargetTag> { Target.TargetTag.Room };
-        flier.attackRange = 3;
+        flier.attackRange = 15;   // it keeps 10 or more above the ground and spits down on the castle
         flier.visionRange = 30;
         flier.attackDelay = 0.2f;
         Part(whelp, "Body", typeof(BoxCollider2D)).layer = LayerMask.NameToLayer("Soldier");

@@ -1,6 +1,7 @@
 // Jobs 11 and 12: attacking a PvE level and a random player, from the target choice to the Results.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -51,6 +52,8 @@ public class AttackTests : GameWorld
     {
         return Target.GetTargetsWithAllTags(Target.Team.Defender, new List<Target.TargetTag> { Target.TargetTag.Room });
     }
+
+    static float CastleDamage() { return UnityEngine.Object.FindObjectsOfType<DestroyablePiece>().Sum(p => p.forceTaken); }
 
     static AerialLauncher Launcher(string name) { return GameObject.Find(name).GetComponent<AerialLauncher>(); }
 
@@ -135,6 +138,8 @@ public class AttackTests : GameWorld
         StartAttack("Alice", AmmoType.AMMO_STONE);
         Click(UI, "pve_tutorial");
         Assert.True(RunUntil(Attacking));
+        Host.RunFor(1);   // the castle has settled
+        float damage = CastleDamage();
         AerialLauncher launcher = Launcher("Launcher");
         Animator attackAnimator = UIAttack.GetComponent<Animator>();
         Click(UIAttack.ammoButtons[0].GetComponent<Button>());
@@ -153,9 +158,9 @@ public class AttackTests : GameWorld
         launcher.BeginDrag(new PointerEventData(null) { position = start });
         Assert.True(attackAnimator.GetBool("no_ammo"));
 
-        stone.OnHit();
-        Host.RunFor(3);
-        Assert.Null(UnityEngine.Object.FindObjectOfType<Projectile>());
+        Assert.True(RunUntil(() => CastleDamage() > damage + 1, 5));   // it flies into the castle
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<Projectile>() == null, 3));
+        Host.Frame();
         Assert.Equal(GameViewController.GameView.Attack, View);
         Helper.debugJumpedTime += 6;
         Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults, 3));

@@ -319,6 +319,24 @@ public class BuildTests : GameWorld
     }
 
     [Fact]
+    public void ARoomHangingInTheAirFailsValidationShowsTheWeakPointsAndBackGoesToBuildWithIt()
+    {
+        EnterBuild();
+        DragRoom(new Vector3(-10, 6, 0));   // held by nothing
+        Click(UI, "Validate button");
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Validate && Application.loadedLevelName == "Validate"));
+        Animator validate = Find<UIValidate>().GetComponent<Animator>();
+        Assert.True(RunUntil(() => validate.GetBool("failure"), 20));
+        Assert.False(validate.GetBool("success"));
+        Assert.Equal(3, Find<HudController>().GetComponentsInChildren<UIWeakPointHud>().Length);
+
+        Click(Find<UIValidate>(), "Back to build after failure");
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Build && Application.loadedLevelName == "Build"
+            && ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length > 0));
+        Assert.True(Vector3.Distance(new Vector3(-10, 6, 0), Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single().transform.position) < 0.01f);
+    }
+
+    [Fact]
     public void WallsClosingALoopBecomeARoomInMain()
     {
         EnterBuild();

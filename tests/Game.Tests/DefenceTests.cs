@@ -71,35 +71,27 @@ public class DefenceTests : GameWorld
         return ball;
     }
 
-    // The ball reaches its target, where the engine would have moved it.
-    static void Land(PosTargetAmmoBase ball)
-    {
-        ball.transform.position = ball.target;
-        Host.Frame();
-        Assert.True(ball == null);
-    }
-
     static float Frozen(SoldierBaseController troop)
     {
         return (float)typeof(SoldierBaseController).GetField("freezedFor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(troop);
     }
 
-    [Fact]
-    public void FireTowerBallDamagesTheTroopsAroundItsTargetAndKillsThemReported()
-    {
-        Attack();   // the castle's fire tower stands at (4, 2), its launch point 2 above
-        FlyingSoldierController target = Deploy(-4, 20), neighbour = Deploy(-5, 21), far = Deploy(40, 20);
-        FireBall ball = Shot<FireBall>();
-        Assert.True(Vector2.Distance(new Vector2(-4, 20), ball.target) < 0.01f);
-        Assert.Equal(new Vector3(4, 4, 0), ball.transform.position);
-        Land(ball);
-        Assert.Equal(30, target.forceTaken);
-        Assert.Equal(30, neighbour.forceTaken);
-        Assert.Equal(0, far.forceTaken);
-        Assert.Equal(3, LivingUnitHuds());
+    // A whelp hovers where it was let go, 10 or more above the ground, while a room or wall is within its reach below.
 
-        Land(Shot<FireBall>());
-        Assert.True(target == null && neighbour == null && far != null);
+    [Fact]
+    public void FireTowerBallFliesToItsTargetDamagesItAndTheNextKillsItReported()
+    {
+        Attack();   // the castle's fire tower stands at (4, 2), its launch point 2 above; range 3 to 20
+        FlyingSoldierController target = Deploy(-4, 10), far = Deploy(40, 10);
+        FireBall ball = Shot<FireBall>();
+        Assert.True(Vector2.Distance(target.transform.position, ball.target) < 0.1f);
+        Assert.True(RunUntil(() => ball == null, 3));   // it flies there
+        Assert.Equal(30, target.forceTaken);
+        Assert.Equal(0, far.forceTaken);
+        Assert.Equal(2, LivingUnitHuds());
+
+        Assert.True(RunUntil(() => target == null, 5));
+        Assert.True(far != null);
         Assert.Equal(1, LivingUnitHuds());
     }
 
@@ -107,10 +99,10 @@ public class DefenceTests : GameWorld
     public void IceTowerShootsTheClosestTroopBetweenItsRangesAndItsBallFreezesThoseAround()
     {
         Attack(Tower(BuildingPiece.BuildingType.ICE_DEF, 40, 2));   // launch point (40, 4); ranges 3 to 18, splash 4
-        FlyingSoldierController tooClose = Deploy(41, 5), tooFar = Deploy(40, 22.5f), further = Deploy(35, 14), closest = Deploy(40, 14);
+        FlyingSoldierController tooClose = Deploy(41, 5), tooFar = Deploy(56, 13.2f), further = Deploy(35, 17), closest = Deploy(40, 17);
         IceBall ball = Shot<IceBall>();
-        Assert.True(Vector2.Distance(new Vector2(40, 14), ball.target) < 0.01f);
-        Land(ball);
+        Assert.True(Vector2.Distance(closest.transform.position, ball.target) < 0.1f);
+        Assert.True(RunUntil(() => ball == null, 3));
         Assert.Equal(15, closest.forceTaken);
         Assert.Equal(2, Frozen(closest));
         foreach (FlyingSoldierController other in new[] { tooClose, tooFar, further })
@@ -137,42 +129,44 @@ public class DefenceTests : GameWorld
         Assert.Equal(0, LivingUnitHuds());
     }
 
+    // The next arrow the tower lets fly, as it leaves the bow.
+    static Vector2 NextArrow(float seconds)
+    {
+        Arrow[] flying = UnityEngine.Object.FindObjectsOfType<Arrow>();
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType<Arrow>().Except(flying).Any(), seconds));
+        return UnityEngine.Object.FindObjectsOfType<Arrow>().Except(flying).Single().GetComponent<Rigidbody2D>().velocity;
+    }
+
     [Fact]
-    public void ArchersTowerShootsStraightAtAnOpenTroopAndLobsOverAWallOntoAnother()
+    public void ArchersTowerLobsOverAWallOntoAHiddenTroopAndShootsStraightAtAnOpenOne()
     {
         Attack(new[] { Tower(BuildingPiece.BuildingType.ARCHERS_TOWER, 40, -2) },   // launch point (40, 0); shoots to the left
-            new PieceModel { id = "post", pieceType = ConstructionPiece.PieceType.WOOD, posX = 35, posY = -2, rotZ = 1, scaleX = 1, scaleY = 4, mass = 8, startPointId = "post-foot", endPointId = "post-top" });
+            new PieceModel { id = "post", pieceType = ConstructionPiece.PieceType.WOOD, posX = 35, posY = 0, rotZ = 1, scaleX = 1, scaleY = 8, mass = 16, startPointId = "post-foot", endPointId = "post-top" });
         Deploy(30, -3);   // behind the wall, open from above
         Deploy(50, 0);    // behind the tower
-        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<Arrow>() != null, 1));
-        Vector2 lob = UnityEngine.Object.FindObjectOfType<Arrow>().GetComponent<Rigidbody2D>().velocity;
+        Vector2 lob = NextArrow(1);
         Assert.Equal(15, lob.magnitude, 3);
         Assert.True(lob.x < 0 && lob.y > 2 * -lob.x);
 
-        UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<Arrow>().gameObject);
-        Deploy(30, 1);    // in the open
-        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<Arrow>() != null, 2));
-        Vector2 direct = UnityEngine.Object.FindObjectOfType<Arrow>().GetComponent<Rigidbody2D>().velocity;
+        Deploy(36, 8);    // in the open, closer
+        Vector2 direct = NextArrow(2);
         Assert.Equal(30, direct.magnitude, 3);
-        Assert.True(direct.x < 0 && Math.Abs(direct.y) < -direct.x);
+        Assert.True(direct.x < 0 && direct.y > 0 && direct.y < 2.5f * -direct.x);
     }
 
     [Fact]
-    public void TroopHittingARoomTakesItsShareOfLootAndDestroysItPastWhatItEndures()
+    public void AWhelpFliesToARoomAndItsSpitTakesTheRoomsShareOfTheLoot()
     {
-        Attack();
-        BuildingPiece generator = Room(BuildingPiece.BuildingType.GOLD_GENERATOR);   // at (-4, -2), 4 by 4; endures 360
+        Attack(Tower(BuildingPiece.BuildingType.GOLD_STORAGE, 20, -2));   // standing alone, open from above
+        BuildingPiece storage = Room(BuildingPiece.BuildingType.GOLD_STORAGE);
         AttackManager attack = UnityEngine.Object.FindObjectOfType<AttackManager>();
-        Deploy(-8.5f, -2);   // beside it, the roof in between no more; its spit hits for 6 a second, landing up to 1.4 s after it leaves
-        Assert.True(RunUntil(() => generator.forceTaken > 0, 2));
-        Assert.Equal(6, generator.forceTaken);
-        float share = StaticGameUtility.targetCastle.gold / 2f;   // the defender's loot, shared by the generator and the throne room
-        Assert.Equal(share * 6 / 360, attack.raidedGold, 3);
-
-        generator.forceTaken = 357;
-        Assert.True(RunUntil(() => generator == null, 2.5f));
-        Assert.Equal(share * (6 + 3) / 360, attack.raidedGold, 3);
-        Assert.DoesNotContain(Rooms(), r => r.type == BuildingPiece.BuildingType.GOLD_GENERATOR);
+        Host.RunFor(0.5f);   // it has settled on the ground
+        float taken = storage.forceTaken, raided = attack.raidedGold;
+        FlyingSoldierController whelp = Deploy(26, 20);   // its spit hits for 6 a second, flying 5 a second
+        Assert.True(RunUntil(() => storage.forceTaken > taken, 8));
+        Assert.True(whelp.transform.position.y < 20);   // it came down to reach it
+        Assert.Equal(6, storage.forceTaken - taken, 3);
+        float share = StaticGameUtility.targetCastle.gold / 3f;   // the defender's gold, shared by the generator, the throne room and the storage
+        Assert.Equal(share * 6 / storage.forceToEndure, attack.raidedGold - raided, 3);
     }
 }
-

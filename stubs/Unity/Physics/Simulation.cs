@@ -210,7 +210,13 @@ namespace UnityEngine
             SyncJoints(hinges);
 
             Vector2 g = Physics2D.gravity;
-            world.Gravity = new AVector2(g.x, g.y);
+            if (world.Gravity != new AVector2(g.x, g.y))
+            {
+                // A new gravity reaches the bodies at rest too.
+                world.Gravity = new AVector2(g.x, g.y);
+                foreach (BodyEntry entry in bodies.Values)
+                    entry.body.Awake = true;
+            }
             var before = new Dictionary<BodyEntry, Transform2>();
             foreach (KeyValuePair<Component, BodyEntry> pair in bodies)
             {
@@ -291,6 +297,7 @@ namespace UnityEngine
                     {
                         entry.type = type;
                         entry.body.BodyType = type;
+                        entry.body.Awake = true;
                         entry.mass = -1f;
                     }
                 }
