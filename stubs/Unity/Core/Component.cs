@@ -12,24 +12,16 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return gameObjectValue; } }
         public Transform transform { get { return gameObjectValue.transform; } }
-        public string tag { get { return gameObjectValue.tag; } set { gameObjectValue.tag = value; } }
         internal override string GetName() { return gameObjectValue != null ? gameObjectValue.name : base.GetName(); }
         internal override void SetName(string value) { if (gameObjectValue != null) gameObjectValue.name = value; else base.SetName(value); }
 
         public bool CompareTag(string tag) { return gameObjectValue.CompareTag(tag); }
         public T GetComponent<T>() { return gameObjectValue.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return gameObjectValue.GetComponent(type); }
         public T[] GetComponents<T>() { return gameObjectValue.GetComponents<T>(); }
-        public Component[] GetComponents(Type type) { return gameObjectValue.GetComponents(type); }
         public T GetComponentInChildren<T>() { return gameObjectValue.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return gameObjectValue.GetComponentInChildren<T>(includeInactive); }
-        public Component GetComponentInChildren(Type type) { return gameObjectValue.GetComponentInChildren(type); }
         public T[] GetComponentsInChildren<T>() { return gameObjectValue.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObjectValue.GetComponentsInChildren<T>(includeInactive); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return gameObjectValue.GetComponentsInChildren(type, includeInactive); }
         public T GetComponentInParent<T>() { return gameObjectValue.GetComponentInParent<T>(); }
-        public Component GetComponentInParent(Type type) { return gameObjectValue.GetComponentInParent(type); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return gameObjectValue.GetComponentsInParent<T>(includeInactive); }
     }
 
     public class Behaviour : Component
