@@ -19,15 +19,13 @@ namespace UnityEngine
 
         public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
         public static float GetAxis(string axisName) { return 0f; }
-        public static bool GetKey(KeyCode key) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
 
-        public static bool GetMouseButton(int button) { return button >= 0 && button < buttons && held[button]; }
         public static bool GetMouseButtonDown(int button) { return button >= 0 && button < buttons && downFrame[button] == Time.frameCount; }
         public static bool GetMouseButtonUp(int button) { return button >= 0 && button < buttons && upFrame[button] == Time.frameCount; }
 
         // The host's side (not Unity). As in Unity, input given between frames is seen by the next frame:
-        // GetMouseButtonDown/Up are true during the frame after the press/release, GetMouseButton while held.
+        // GetMouseButtonDown/Up are true during the frame after the press/release.
         public static void SetMouse(Vector3 position) { mousePosition = position; }
         public static void PressMouse(int button = 0)
         {
