@@ -12,16 +12,6 @@ namespace UnityEngine
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
 
-        public static Matrix4x4 identity
-        {
-            get
-            {
-                Matrix4x4 m = new Matrix4x4();
-                m.m00 = m.m11 = m.m22 = m.m33 = 1f;
-                return m;
-            }
-        }
-
         public float this[int row, int column]
         {
             get
@@ -120,14 +110,6 @@ namespace UnityEngine
                 m00 * p.x + m01 * p.y + m02 * p.z + m03,
                 m10 * p.x + m11 * p.y + m12 * p.z + m13,
                 m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        }
-
-        public Vector3 MultiplyVector(Vector3 v)
-        {
-            return new Vector3(
-                m00 * v.x + m01 * v.y + m02 * v.z,
-                m10 * v.x + m11 * v.y + m12 * v.z,
-                m20 * v.x + m21 * v.y + m22 * v.z);
         }
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
