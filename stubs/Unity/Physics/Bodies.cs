@@ -85,12 +85,6 @@ namespace UnityEngine
             var force = joint.GetReactionForce(1f / timeStep);
             return new Vector2(force.X, force.Y);
         }
-
-        public float GetReactionTorque(float timeStep)
-        {
-            var joint = Simulation.JointOf(this);
-            return joint == null || timeStep <= 0f ? 0f : joint.GetReactionTorque(1f / timeStep);
-        }
     }
 
     public class AnchoredJoint2D : Joint2D

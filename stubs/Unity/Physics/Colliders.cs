@@ -69,7 +69,6 @@ namespace UnityEngine
         public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
         // As Unity: the incoming object is its Rigidbody2D's, or the collider's own where it has none.
         public GameObject gameObject { get { return rigidbody != null ? rigidbody.gameObject : collider != null ? collider.gameObject : null; } }
-        public Transform transform { get { return rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null; } }
         public ContactPoint2D[] contacts { get; }
         public Vector2 relativeVelocity { get; }
     }

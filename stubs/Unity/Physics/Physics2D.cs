@@ -7,9 +7,7 @@ namespace UnityEngine
 {
     public static class Physics2D
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
         const float Infinity = float.PositiveInfinity;
 
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
@@ -116,11 +114,6 @@ namespace UnityEngine
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers, float minDepth = -Infinity, float maxDepth = Infinity)
         {
             return OverlapAreaAll(point, point, layerMask, minDepth, maxDepth);
-        }
-
-        public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers, float minDepth = -Infinity, float maxDepth = Infinity)
-        {
-            return OverlapAreaAll(pointA, pointB, layerMask, minDepth, maxDepth).FirstOrDefault();
         }
 
         public static Collider2D[] OverlapAreaAll(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers, float minDepth = -Infinity, float maxDepth = Infinity)
@@ -260,7 +253,6 @@ namespace UnityEngine
         public Vector2 normal { get; set; }
         public float distance { get; set; }
         public float fraction { get; set; }
-        public Transform transform { get { return colliderValue != null ? colliderValue.transform : null; } }
         public Rigidbody2D rigidbody { get { return colliderValue != null ? colliderValue.attachedRigidbody : null; } }
 
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
@@ -272,11 +264,6 @@ namespace UnityEngine
         static readonly string[] names = new string[32];
 
         static LayerMask() { Reset(); }
-
-        public int value { get; set; }
-
-        public static implicit operator int(LayerMask mask) { return mask.value; }
-        public static implicit operator LayerMask(int intVal) { return new LayerMask { value = intVal }; }
 
         public static int NameToLayer(string layerName) { return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName); }
         public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? names[layer] ?? "" : ""; }
