@@ -23,12 +23,6 @@ namespace UnityEngine
             object value;
             return parameters.TryGetValue(name, out value) && value is bool b && b;
         }
-
-        public float GetFloat(string name)
-        {
-            object value;
-            return parameters.TryGetValue(name, out value) && value is float f ? f : 0f;
-        }
     }
 
     public sealed class WindZone : Component

@@ -91,8 +91,6 @@ namespace UnityEngine
             copy[index] = position;
             positions = copy;
         }
-
-        public Vector3 GetPosition(int index) { return positions[index]; }
     }
 
     public class Material : Object
@@ -113,11 +111,6 @@ namespace UnityEngine
         public Texture mainTexture { get; set; }
 
         public void SetColor(string propertyName, Color color) { colors[propertyName] = color; }
-        public Color GetColor(string propertyName)
-        {
-            Color color;
-            return colors.TryGetValue(propertyName, out color) ? color : new Color(0f, 0f, 0f, 0f);
-        }
     }
 
     public sealed class Shader : Object
@@ -134,22 +127,6 @@ namespace UnityEngine
         public static void SetGlobalColor(string propertyName, Color color) { globalColors[propertyName] = color; }
         public static void SetGlobalMatrix(string propertyName, Matrix4x4 matrix) { globalMatrices[propertyName] = matrix; }
         public static void SetGlobalTexture(string propertyName, Texture texture) { globalTextures[propertyName] = texture; }
-
-        public static Color GetGlobalColor(string propertyName)
-        {
-            Color color;
-            return globalColors.TryGetValue(propertyName, out color) ? color : new Color(0f, 0f, 0f, 0f);
-        }
-        public static Matrix4x4 GetGlobalMatrix(string propertyName)
-        {
-            Matrix4x4 matrix;
-            return globalMatrices.TryGetValue(propertyName, out matrix) ? matrix : new Matrix4x4();
-        }
-        public static Texture GetGlobalTexture(string propertyName)
-        {
-            Texture texture;
-            return globalTextures.TryGetValue(propertyName, out texture) ? texture : null;
-        }
     }
 
     public class Texture : Object
@@ -178,11 +155,6 @@ namespace UnityEngine
 
     public sealed class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth)
-        {
-            this.width = width;
-            this.height = height;
-        }
     }
 
     public sealed class Sprite : Object { }

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: UnityEngine.Cloud.Analytics (records events), UnityEngine.Assertions and UnityEngine.SocialPlatforms (not the engine; nothing is sent).
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Cloud.Analytics
@@ -21,23 +20,8 @@ namespace UnityEngine.Cloud.Analytics
 
 namespace UnityEngine.Assertions
 {
-    public class AssertionException : Exception
-    {
-        public AssertionException(string message, string userMessage) : base(userMessage == null ? message : message + "\n" + userMessage) { }
-    }
-
     public static class Assert
     {
-        public static bool raiseExceptions = true;
-
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (condition)
-                return;
-            if (raiseExceptions)
-                throw new AssertionException("Value was False", message);
-            Debug.LogError("Assertion failed. Value was False " + message);
-        }
     }
 }
 
