@@ -15,11 +15,6 @@ namespace FullSerializer
             return Print(data, false);
         }
 
-        public static string PrettyJson(fsData data)
-        {
-            return Print(data, true);
-        }
-
         private static string Print(fsData data, bool indented)
         {
             var options = new JsonWriterOptions { Indented = indented, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };

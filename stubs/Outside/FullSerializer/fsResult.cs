@@ -1,5 +1,4 @@
 // Small replacement for FullSerializer's fsResult, written for this project (not the original): success or failure with messages.
-using System;
 using System.Collections.Generic;
 
 namespace FullSerializer
@@ -32,25 +31,10 @@ namespace FullSerializer
 
         public bool Succeeded { get { return !_failed; } }
         public bool Failed { get { return _failed; } }
-        public bool HasWarnings { get { return !_failed && _messages != null && _messages.Count > 0; } }
 
         public string FormattedMessages
         {
             get { return _messages == null ? "" : string.Join(",\n", _messages); }
-        }
-
-        public fsResult AssertSuccess()
-        {
-            if (_failed)
-                throw new Exception(FormattedMessages);
-            return this;
-        }
-
-        public fsResult AssertSuccessWithoutWarnings()
-        {
-            if (_failed || HasWarnings)
-                throw new Exception(FormattedMessages);
-            return this;
         }
     }
 }

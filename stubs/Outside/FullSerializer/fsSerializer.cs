@@ -10,11 +10,6 @@ namespace FullSerializer
 {
     public class fsSerializer
     {
-        public fsResult TrySerialize<T>(T instance, out fsData data)
-        {
-            return TrySerialize(typeof(T), instance, out data);
-        }
-
         public fsResult TrySerialize(Type storageType, object instance, out fsData data)
         {
             try
