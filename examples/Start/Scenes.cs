@@ -477,7 +477,9 @@ public static class Scenes
         ground.GetComponent<GroundPiece>().id = "ground";
         ground.GetComponent<Rigidbody2D>().isKinematic = true;
         ground.GetComponent<BoxCollider2D>().size = new Vector2(200, 0.1f);
-        new GameObject("Physics", typeof(TogglePhysics)).GetComponent<TogglePhysics>().defaultPhysicsEnabled = mode == Mode.VALIDATE || mode == Mode.ATTACK;
+        TogglePhysics physics = new GameObject("Physics", typeof(TogglePhysics)).GetComponent<TogglePhysics>();
+        physics.defaultPhysicsEnabled = mode == Mode.VALIDATE || mode == Mode.ATTACK;
+        physics.showConnectionPoints = mode == Mode.BUILD;
         new GameObject("Resources", typeof(ResourceManager));
         new GameObject("Inventory", typeof(ConstructionInventory));
         new GameObject("Upgrades", typeof(UpgradeManager));
@@ -499,7 +501,6 @@ public static class Scenes
         var grid = new GameObject("Grid", typeof(BoxCollider2D));
         grid.layer = LayerMask.NameToLayer("Grid");
         grid.GetComponent<BoxCollider2D>().size = new Vector2(400, 400);
-        UnityEngine.Object.FindObjectOfType<TogglePhysics>().showConnectionPoints = true;
         BuildGUIView gui = UnityEngine.Object.FindObjectOfType<BuildGUIView>();
         GameObject materials = new GameObject("Materials");
         Label(Button(materials, "Wood", gui.SelectWood).gameObject, "build.wood");

@@ -202,13 +202,6 @@ public class CastleTests : GameWorld
         Assert.True(StaticGameUtility.targetCastle.isPve());
         Assert.Same(StaticGameUtility.castleData, StaticGameUtility.targetCastle.data);
     }
-    static string Xml<T>(T data)
-    {
-        var stream = new System.IO.MemoryStream();
-        new System.Xml.Serialization.XmlSerializer(typeof(T)).Serialize(stream, data);
-        return System.Text.Encoding.UTF8.GetString(stream.ToArray());
-    }
-
     [Fact]
     public void OnlyBuiltStoragesRaiseTheCapsAndAmountsAboveTheCapAreCut()
     {

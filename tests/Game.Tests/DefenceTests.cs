@@ -8,13 +8,6 @@ using Xunit;
 
 public class DefenceTests : GameWorld
 {
-    static string Xml<T>(T data)
-    {
-        var stream = new System.IO.MemoryStream();
-        new System.Xml.Serialization.XmlSerializer(typeof(T)).Serialize(stream, data);
-        return System.Text.Encoding.UTF8.GetString(stream.ToArray());
-    }
-
     /// <summary>A player's castle, with the rooms and walls given added and saved, is attacked by another player with five housed whelps.</summary>
     void Attack(BuildingModel[] towers, params PieceModel[] walls)
     {

@@ -112,6 +112,14 @@ public abstract class GameWorld : IDisposable
             && ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length > 0;
     }
 
+    /// <summary>Saved data as the game stores it.</summary>
+    protected static string Xml<T>(T data)
+    {
+        var stream = new System.IO.MemoryStream();
+        new System.Xml.Serialization.XmlSerializer(typeof(T)).Serialize(stream, data);
+        return System.Text.Encoding.UTF8.GetString(stream.ToArray());
+    }
+
     /// <summary>The UI scene's root.</summary>
     protected static Transform UI { get { return Find<UITester>().transform; } }
 

@@ -75,9 +75,7 @@ public class RoomsTests : GameWorld
         StartAndRegister(name);
         SaveGameStateManager.ConstructionData castle = StaticGameUtility.castleData;
         castle.buildings.Add(new BuildingModel { id = "room-nest", posX = -12, posY = -2, buildingType = BuildingPiece.BuildingType.NEST, isBuilt = true });
-        var xml = new System.IO.MemoryStream();
-        new System.Xml.Serialization.XmlSerializer(typeof(SaveGameStateManager.ConstructionData)).Serialize(xml, castle);
-        NetworkManager.GetSingleton().DoSaveCastle(System.Text.Encoding.UTF8.GetString(xml.ToArray()));
+        NetworkManager.GetSingleton().DoSaveCastle(Xml(castle));
         NetworkManager.GetSingleton().SaveTutorialProgress(TutorialManager.TutorialState.Done);
         Host.RunFor(0.5f);
         LogIn();
