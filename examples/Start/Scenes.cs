@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using GameView = GameViewController.GameView;
 using Mode = GUIViewController.ViewMode;
@@ -557,8 +558,19 @@ public static class Scenes
             new AttackInventory.AmmoConfig { type = AerialLauncher.AmmoType.WHELP, ammoPrefab = Templates.Whelp(), capacity = 10, useLauncher = false },
             new AttackInventory.AmmoConfig { type = AerialLauncher.AmmoType.AMMO_STONE, ammoPrefab = Templates.Stone(), capacity = 10, useLauncher = true },
             new AttackInventory.AmmoConfig { type = AerialLauncher.AmmoType.AMMO_FIRE_BALL, ammoPrefab = Templates.FireBallAmmo(), capacity = 10, useLauncher = true } };
-        Launcher("Launcher", AerialLauncher.ControlStyle.Flick);
-        Launcher("Dropper", AerialLauncher.ControlStyle.Drop);
+        AerialLauncher launcher = Launcher("Launcher", AerialLauncher.ControlStyle.Flick);
+        AerialLauncher dropper = Launcher("Dropper", AerialLauncher.ControlStyle.Drop);
+        // The surface the player touches: a tap drops the selected troop, a drag flings the selected ammo.
+        EventTrigger surface = new GameObject("Attack surface", typeof(EventTrigger)).GetComponent<EventTrigger>();
+        var calls = new Dictionary<EventTriggerType, UnityAction<BaseEventData>> {
+            { EventTriggerType.PointerClick, dropper.Tap }, { EventTriggerType.BeginDrag, launcher.BeginDrag },
+            { EventTriggerType.Drag, launcher.Drag }, { EventTriggerType.EndDrag, launcher.EndDrag } };
+        foreach (KeyValuePair<EventTriggerType, UnityAction<BaseEventData>> call in calls)
+        {
+            var entry = new EventTrigger.Entry { eventID = call.Key };
+            entry.callback.AddListener(call.Value);
+            surface.triggers.Add(entry);
+        }
         new GameObject("Attack tutorial", typeof(AttackTutorial));
     }
 }

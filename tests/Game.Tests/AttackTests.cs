@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -55,8 +54,6 @@ public class AttackTests : GameWorld
 
     static float CastleDamage() { return UnityEngine.Object.FindObjectsOfType<DestroyablePiece>().Sum(p => p.forceTaken); }
 
-    static AerialLauncher Launcher(string name) { return GameObject.Find(name).GetComponent<AerialLauncher>(); }
-
     // Every remaining room of the target takes a troop's blow of more than it endures.
     static void DestroyRooms(Func<BuildingPiece, bool> which)
     {
@@ -67,11 +64,6 @@ public class AttackTests : GameWorld
                 room.ApplyDamage(piece.forceToEndure - piece.forceTaken + 1);
         }
         Host.Frame();
-    }
-
-    static PointerEventData Pointer(Vector3 world)
-    {
-        return new PointerEventData(null) { position = Camera.main.WorldToScreenPoint(world) };
     }
 
     [Fact]
@@ -87,7 +79,7 @@ public class AttackTests : GameWorld
         Host.Frame();
         Assert.Equal("2", whelps.count.text);
         Click(whelps.GetComponent<Button>());
-        Launcher("Dropper").Tap(Pointer(new Vector3(5, 2, 0)));
+        TapAt(AttackSurface, Camera.main.WorldToScreenPoint(new Vector3(5, 2, 0)));
         FlyingSoldierController whelp = UnityEngine.Object.FindObjectOfType<FlyingSoldierController>();
         Assert.NotNull(whelp);
         Assert.Equal(5, whelp.transform.position.x, 2);
@@ -140,22 +132,20 @@ public class AttackTests : GameWorld
         Assert.True(RunUntil(Attacking));
         Host.RunFor(1);   // the castle has settled
         float damage = CastleDamage();
-        AerialLauncher launcher = Launcher("Launcher");
+        Transform launchPosition = GameObject.Find("Launcher").GetComponent<AerialLauncher>().launchPosition;
         Animator attackAnimator = UIAttack.GetComponent<Animator>();
         Click(UIAttack.ammoButtons[0].GetComponent<Button>());
         Vector3 start = new Vector3(640, 360, 0);
-        launcher.BeginDrag(new PointerEventData(null) { position = start });
-        launcher.Drag(new PointerEventData(null) { position = start + new Vector3(-40, -40, 0) });
-        launcher.EndDrag(new PointerEventData(null) { position = start + new Vector3(-40, -40, 0) });
+        DragOn(AttackSurface, start, start + new Vector3(-40, -40, 0));
         Projectile stone = UnityEngine.Object.FindObjectOfType<Projectile>();
         Assert.NotNull(stone);
-        Assert.Equal(launcher.launchPosition.position, stone.transform.position);
+        Assert.Equal(launchPosition.position, stone.transform.position);
         Vector2 velocity = stone.GetComponent<Rigidbody2D>().velocity;
         Assert.Equal(6.25f, velocity.x, 3);
         Assert.Equal(6.25f, velocity.y, 3);
         Assert.Equal(0, AttackInventory.GetSingleton().GetCurrentCount(AmmoType.AMMO_STONE));
         Assert.False(attackAnimator.GetBool("no_ammo"));
-        launcher.BeginDrag(new PointerEventData(null) { position = start });
+        DragOn(AttackSurface, start, start + new Vector3(-40, -40, 0));
         Assert.True(attackAnimator.GetBool("no_ammo"));
 
         Assert.True(RunUntil(() => CastleDamage() > damage + 1, 5));   // it flies into the castle

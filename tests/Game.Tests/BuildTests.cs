@@ -48,21 +48,8 @@ public class BuildTests : GameWorld
     {
         Camera ui = UnityEngine.Object.FindObjectOfType<UICameraController>().cam;
         Vector3 start = ToScreen(ui, button.transform.position);
-        var data = new PointerEventData(EventSystem.current) { position = start };
-        Input.SetMouse(start);
-        PressPointer();
-        Host.Frame();
-        ExecuteEvents.Execute<IBeginDragHandler>(button.gameObject, data, (x, y) => x.OnBeginDrag((PointerEventData)y));
         Vector3 over = ToScreen(Camera.main, target);
-        foreach (Vector3 p in new[] { start + new Vector3(0, -60, 0), start + new Vector3(0, -150, 0), over, over })
-        {
-            data.position = p;
-            Input.SetMouse(p);
-            ExecuteEvents.Execute<IDragHandler>(button.gameObject, data, (x, y) => x.OnDrag((PointerEventData)y));
-            Host.Frame();
-        }
-        ReleasePointer();
-        ExecuteEvents.Execute<IEndDragHandler>(button.gameObject, data, (x, y) => x.OnEndDrag((PointerEventData)y));
+        DragOn(button.gameObject, start, start + new Vector3(0, -60, 0), start + new Vector3(0, -150, 0), over, over);
         Host.RunFrames(3);
     }
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 public class DefenceTests : GameWorld
@@ -51,7 +50,7 @@ public class DefenceTests : GameWorld
     // The dropper lets a whelp go where the player taps.
     static FlyingSoldierController Deploy(float x, float y)
     {
-        GameObject.Find("Dropper").GetComponent<AerialLauncher>().Tap(new PointerEventData(null) { position = Camera.main.WorldToScreenPoint(new Vector3(x, y, 0)) });
+        TapAt(AttackSurface, Camera.main.WorldToScreenPoint(new Vector3(x, y, 0)));
         return UnityEngine.Object.FindObjectsOfType<FlyingSoldierController>().Single(s => Vector2.Distance(s.transform.position, new Vector2(x, y)) < 0.01f);
     }
 

@@ -170,6 +170,35 @@ public abstract class GameWorld : IDisposable
         Host.RunFor(0.5f);
     }
 
+    /// <summary>The player touches the object at the screen point and lets go there, as the event system delivers it: a click.</summary>
+    protected static void TapAt(GameObject target, Vector3 screen)
+    {
+        Input.SetMouse(screen);
+        ExecuteEvents.Execute<IPointerClickHandler>(target, new PointerEventData(EventSystem.current) { position = screen }, (h, d) => h.OnPointerClick((PointerEventData)d));
+    }
+
+    /// <summary>The player touches the object at the screen point, drags through the others and lets go, as the event system delivers it.</summary>
+    protected static void DragOn(GameObject target, Vector3 start, params Vector3[] path)
+    {
+        var data = new PointerEventData(EventSystem.current) { position = start };
+        Input.SetMouse(start);
+        PressPointer();
+        Host.Frame();
+        ExecuteEvents.Execute<IBeginDragHandler>(target, data, (h, d) => h.OnBeginDrag((PointerEventData)d));
+        foreach (Vector3 point in path)
+        {
+            data.position = point;
+            Input.SetMouse(point);
+            ExecuteEvents.Execute<IDragHandler>(target, data, (h, d) => h.OnDrag((PointerEventData)d));
+            Host.Frame();
+        }
+        ReleasePointer();
+        ExecuteEvents.Execute<IEndDragHandler>(target, data, (h, d) => h.OnEndDrag((PointerEventData)d));
+    }
+
+    /// <summary>The Attack scene's surface the player touches to drop troops and fling ammo.</summary>
+    protected static GameObject AttackSurface { get { return GameObject.Find("Attack surface"); } }
+
     /// <summary>A returning player past the tutorial (whose first dialog lifts the castle out of sight): the tutorial is saved as done and the program starts anew.</summary>
     protected static void FinishTutorialAndRestart()
     {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityEngine.EventSystems handlers, event data, EventSystem and ExecuteEvents (not the engine).
+// Stand-in for the Unity engine: UnityEngine.EventSystems handlers, event data, EventTrigger, EventSystem and ExecuteEvents (not the engine).
 using System;
 using System.Collections.Generic;
 
@@ -23,6 +23,34 @@ namespace UnityEngine.EventSystems
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
+    }
+
+    public enum EventTriggerType { PointerClick = 4, Drag = 5, BeginDrag = 13, EndDrag = 14 }
+
+    // Calls the entries of the event it receives, as Unity's EventTrigger does.
+    public class EventTrigger : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
+    {
+        public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
+
+        public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        public List<Entry> triggers = new List<Entry>();
+
+        void Execute(EventTriggerType id, BaseEventData eventData)
+        {
+            foreach (Entry entry in triggers)
+                if (entry.eventID == id)
+                    entry.callback.Invoke(eventData);
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData) { Execute(EventTriggerType.PointerClick, eventData); }
+        public virtual void OnBeginDrag(PointerEventData eventData) { Execute(EventTriggerType.BeginDrag, eventData); }
+        public virtual void OnDrag(PointerEventData eventData) { Execute(EventTriggerType.Drag, eventData); }
+        public virtual void OnEndDrag(PointerEventData eventData) { Execute(EventTriggerType.EndDrag, eventData); }
     }
 
     public abstract class UIBehaviour : MonoBehaviour
