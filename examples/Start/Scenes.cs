@@ -485,7 +485,8 @@ public static class Scenes
         new GameObject("Inventory", typeof(ConstructionInventory));
         new GameObject("Upgrades", typeof(UpgradeManager));
         var construction = new GameObject("Construction", typeof(ConstructionSingleton)).GetComponent<ConstructionSingleton>();
-        ground.transform.SetParent(construction.transform, false);   // the rooms stand on it: it moves with the castle (the tutorial lifts the castle out of sight)
+        construction.transform.position = new Vector3(0, 0.5f, 0);   // where the game puts the castle back after the tutorial lifts it out of sight
+        ground.transform.SetParent(construction.transform);   // the rooms stand on it: it moves with the castle
         Templates.Fill(construction);
         return construction;
     }

@@ -99,21 +99,6 @@ public class AttackTests : GameWorld
     }
 
     [Fact]
-    public void TheTutorialsFirstAttackGoesFromMainToTheLevelsCastleWithStones()
-    {
-        StartAndRegister("Tim");
-        NetworkManager.GetSingleton().SaveTutorialProgress(TutorialManager.TutorialState.SelectAmmo);
-        Host.RunFor(0.5f);
-        Restart();
-        Application.LoadLevel(Scenes.First);
-        Assert.True(RunUntil(Attacking));
-        Assert.True(StaticGameUtility.targetCastle.isPve());
-        var level = SaveGameStateManager.ParseStringToConstructionData(((TextAsset)Resources.Load("pve_tutorial")).text);
-        Assert.Equal(level.buildings.Count, Rooms().Count);
-        Assert.True(RunUntil(() => AttackInventory.GetSingleton().GetCurrentCount(AmmoType.AMMO_STONE) == 3, 2));
-    }
-
-    [Fact]
     public void WithoutHousedTroopsTheTargetIsNotAttacked()
     {
         StartAttack("Alice");

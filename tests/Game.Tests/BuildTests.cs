@@ -21,7 +21,7 @@ public class BuildTests : GameWorld
     void EnterBuild()
     {
         StartPastTutorial("Builder");
-        Assert.Equal(Vector3.zero, ConstructionSingleton.GetSingleton().transform.position);
+        Assert.Equal(new Vector3(0, 0.5f, 0), ConstructionSingleton.GetSingleton().transform.position);
         button = Button(BuildingPiece.BuildingType.SLEEPING_QUARTERS);
         specs = Find<UIRoomSpecsWindow>();
         prompt = Find<UIPromptyCrystalUse>();
@@ -44,7 +44,7 @@ public class BuildTests : GameWorld
     // Drags the room button out into the castle and lets go over a world spot, as the event system and the pointer do.
     void DragRoom(Vector3 target) { DragRoom(button, target); }
 
-    static void DragRoom(UIRoomButton button, Vector3 target)
+    internal static void DragRoom(UIRoomButton button, Vector3 target)
     {
         Camera ui = UnityEngine.Object.FindObjectOfType<UICameraController>().cam;
         Vector3 start = ToScreen(ui, button.transform.position);
@@ -177,7 +177,7 @@ public class BuildTests : GameWorld
     }
 
     // Presses on the point at from, moves the pointer to to and lets go there.
-    static void Draw(float x1, float y1, float x2, float y2)
+    internal static void Draw(float x1, float y1, float x2, float y2)
     {
         GameObject point = PointAt(x1, y1).gameObject;
         Input.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(x1, y1, 0)));

@@ -65,7 +65,7 @@ public class CastleTests : GameWorld
         Assert.Equal(loaded.pieces.Count, castle.GetComponentsInChildren<ConstructionPiece>().Length);
         Assert.Equal(loaded.buildings.Count, castle.GetComponentsInChildren<BuildingPiece>().Length);
         BuildingPiece generator = castle.GetComponentsInChildren<BuildingPiece>().Single(b => b.id == "room-gold-generator");
-        Assert.Equal(new Vector3(-4, -2, 0), generator.transform.localPosition);
+        Assert.Equal(new Vector3(-4, -2, 0), generator.transform.position);
         Assert.Equal(BuildingPiece.BuildingType.GOLD_GENERATOR, generator.type);
         ConnectionPoint corner = castle.GetComponentsInChildren<ConnectionPoint>().Single(p => p.id == "point-4");
         Assert.Equal(generator.GetComponent<Rigidbody2D>(), corner.GetComponent<BreakableBuildingJointController>().controlledJoint.connectedBody);

@@ -34,8 +34,24 @@ public class TutorialTests : GameWorld
         return dialog.dialogLabel.text == GameViewBehaviour.GetLocalizedText(Key(state, line));
     }
 
+    static string RoomPositions()
+    {
+        return string.Join(" ", ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().OrderBy(b => b.id).Select(b => b.id + b.transform.position));
+    }
+
+    static int Gold { get { return ResourceManager.GetSingleton().GetAmount(ResourceManager.ResourceType.GOLD); } }
+
+    // The gold mine's tap that the gold line waits for, after an hour away.
+    static void Collect()
+    {
+        Helper.debugJumpedTime += 3600;
+        Tap(UnityEngine.Object.FindObjectsOfType<ResourceGenerator>().First(g => g.resourceType == ResourceManager.ResourceType.GOLD).gameObject);
+    }
+
+    static bool Validated(string trigger) { return Find<UIValidate>().GetComponent<Animator>().GetBool(trigger); }
+
     [Fact]
-    public void NewPlayerFollowsTheTutorialFromWelcomeToTheBuildView()
+    public void NewPlayerFollowsTheTutorialToItsFirstRoomWhichValidatesThenAndAtTheNextLogin()
     {
         StartWithTutorial("Ann");
         Assert.True(RunUntil(() => Shows(State.Welcome, 1), 2));
@@ -58,12 +74,51 @@ public class TutorialTests : GameWorld
         Continue();  // a line that waits for its task does not advance on a tap
         Host.RunFor(1);
         Assert.Equal(State.GoldGeneratorIntroduction, TutorialManager.tutorialState);
-        Helper.debugJumpedTime += 3600;
-        Tap(UnityEngine.Object.FindObjectsOfType<ResourceGenerator>().First(g => g.resourceType == ResourceManager.ResourceType.GOLD).gameObject);
+        string positions = RoomPositions();
+        Collect();   // saves the castle
+        Assert.True(RunUntil(() => Shows(State.GoToBuild, 1), 2));
+        Host.RunFor(0.5f);
+
+        Restart();   // nothing saved the tutorial's progress yet: it starts again
+        StartWithTutorial();
+        Assert.Equal(positions, RoomPositions());
+        for (int line = 1; line <= 2; line++)
+        {
+            Assert.True(RunUntil(() => Shows(State.Welcome, line), 2));
+            Continue();
+        }
+        Assert.True(RunUntil(() => Shows(State.GoldGeneratorIntroduction, 1), 2));
+        Collect();
         Assert.True(RunUntil(() => Shows(State.GoToBuild, 1), 2));
         Continue();
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Build && Shows(State.BuildFirstRoom, 1), 5));
+        Host.RunFrames(2);
+        int gold = Gold;
+        BuildTests.DragRoom(UnityEngine.Object.FindObjectsOfType<UIRoomButton>().Single(b => b.buildingType == BuildingPiece.BuildingType.SLEEPING_QUARTERS), new Vector3(-3, 1, 0));
+        BuildingPiece room = ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Single(b => b.type == BuildingPiece.BuildingType.SLEEPING_QUARTERS);
+        Assert.Equal(new Vector3(-4, 2, 0), room.transform.position);   // where the tutorial asks
+        Assert.Equal(gold - 200, Gold);
+        foreach (State state in new[] { State.SelectWood, State.BuildFirstWalls, State.FirstValidate })
+        {
+            Assert.True(RunUntil(() => Shows(state, 1), 2));
+            Continue();
+        }
+        Assert.True(RunUntil(() => Shows(State.ReturnToMain, 1), 2));
+        Click(UI, "Validate button");
+        Assert.True(RunUntil(() => Validated("success") || Validated("failure"), 20));
+        Assert.True(Validated("success"));
+        Click(Find<UIValidate>(), "Confirm");
+        Assert.True(RunUntil(CastleShown, 5));
+        positions = RoomPositions();
+
+        FinishTutorialAndRestart();
+        StartWithTutorial();
+        Assert.Equal(positions, RoomPositions());
+        Click(UI, "Build button");
         Assert.True(RunUntil(() => View == GameViewController.GameView.Build, 5));
-        Assert.Equal(State.BuildFirstRoom, TutorialManager.tutorialState);
+        Click(UI, "Validate button");
+        Assert.True(RunUntil(() => Validated("success") || Validated("failure"), 20));
+        Assert.True(Validated("success"));
     }
 
     [Fact]
@@ -94,5 +149,64 @@ public class TutorialTests : GameWorld
         StartWithTutorial();
         Assert.True(RunUntil(() => View == GameViewController.GameView.Build, 5));
         Assert.Equal(State.BuildFirstRoom, TutorialManager.tutorialState);
+    }
+
+    [Fact]
+    public void TheFirstAttackGoesOnWithStonesAndAWhelpToTheNestTheTrainingAndTheEnd()
+    {
+        StartAndRegister("Tim");
+        NetworkManager.GetSingleton().SaveTutorialProgress(State.SelectAmmo);   // as after the revenge cinematic
+        Host.RunFor(0.5f);
+        Restart();
+        StartWithTutorial();
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Attack && Application.loadedLevelName == "Attack" && Shows(State.SelectAmmo, 1)));
+        Assert.True(StaticGameUtility.targetCastle.isPve());
+        var level = SaveGameStateManager.ParseStringToConstructionData(((TextAsset)Resources.Load("pve_tutorial")).text);
+        Assert.True(RunUntil(() => AttackInventory.GetSingleton().GetCurrentCount(AerialLauncher.AmmoType.AMMO_STONE) == 3, 2));
+        Assert.Equal(level.buildings.Count, ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length);
+        Host.Frame();
+        UIAttack attack = Find<UIAttack>();
+        Click(attack.ammoButtons.First(b => b.ammoType == AerialLauncher.AmmoType.AMMO_STONE).GetComponent<Button>());
+        Assert.True(RunUntil(() => Shows(State.FireAtCastle, 1), 2));
+        Vector3 start = new Vector3(640, 360, 0);
+        DragOn(AttackSurface, start, start + new Vector3(-40, -40, 0));
+        Assert.Equal(2, AttackInventory.GetSingleton().GetCurrentCount(AerialLauncher.AmmoType.AMMO_STONE));
+        Assert.True(RunUntil(() => Shows(State.SelectWhelp, 1), 2));
+        Click(attack.troopButtons[0].GetComponent<Button>());
+        Assert.True(RunUntil(() => Shows(State.DeployTroops, 1), 2));
+        TapAt(AttackSurface, Camera.main.WorldToScreenPoint(new Vector3(5, 2, 0)));
+        Assert.NotNull(Find<FlyingSoldierController>());
+        Assert.True(RunUntil(() => Shows(State.FinishAttack, 1), 2));
+        Click(UI, "Retreat");
+        Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults && Shows(State.AttackResult, 1), 5));
+        Click(Find<UIAttackResults>(), "Continue");
+        Assert.True(RunUntil(() => Shows(State.GoToBuildAgain, 1) && CastleShown(), 5));
+
+        Continue();
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Build && Shows(State.BuildNest, 1), 5));
+        Host.RunFrames(2);
+        BuildTests.Draw(-6, 0, -6, 4);   // a floor on two posts where the nest goes
+        BuildTests.Draw(-2, 0, -2, 4);
+        BuildTests.Draw(-6, 4, -2, 4);
+        BuildTests.DragRoom(UnityEngine.Object.FindObjectsOfType<UIRoomButton>().Single(b => b.buildingType == BuildingPiece.BuildingType.NEST), new Vector3(-3, 6, 0));
+        Assert.True(RunUntil(() => Shows(State.VerifyAgain, 1), 2));
+        Click(UI, "Validate button");
+        Assert.True(RunUntil(() => Validated("success") || Validated("failure"), 20));
+        Assert.True(Validated("success"));
+        Click(Find<UIValidate>(), "Confirm");
+        Assert.True(RunUntil(() => CastleShown() && Shows(State.TrainWhelps, 1), 5));
+        Host.RunFor(3);   // the nest is built at once
+        BuildingPiece nest = ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Single(b => b.type == BuildingPiece.BuildingType.NEST);
+        Assert.Equal(new Vector3(-4, 7, 0), nest.transform.position);   // where the tutorial asks
+        Tap(nest.gameObject);
+        Click(Find<UIRoomInspectWindow>(), "Train");
+        Click(Find<UITrainWindow>().units[0], "Train");
+        Assert.Single(nest.GetComponent<TroopTrainer>().trainingQueue);
+        Assert.True(RunUntil(() => TutorialManager.tutorialState == State.Done, 2));
+        Host.RunFor(0.5f);
+
+        Restart();
+        StartWithTutorial();
+        Assert.Equal(State.Done, TutorialManager.tutorialState);   // saved on the server
     }
 }
