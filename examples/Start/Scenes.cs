@@ -264,9 +264,10 @@ public static class Scenes
             BuildingPiece.BuildingType.NEST, BuildingPiece.BuildingType.ARMORY, BuildingPiece.BuildingType.MAGE_ROOM, BuildingPiece.BuildingType.ALCHEMIST,
             BuildingPiece.BuildingType.WORKSHOP, BuildingPiece.BuildingType.ARCHERS_TOWER, BuildingPiece.BuildingType.FIRE_DEF,
             BuildingPiece.BuildingType.ICE_DEF, BuildingPiece.BuildingType.LIGHTNING_DEF };
+        GameObject rooms = Child(view, "Room buttons", typeof(UIRoomButtons));
         for (int i = 0; i < types.Length; i++)
         {
-            UIRoomButton button = Part<UIRoomButton>(view, types[i] + " button", typeof(Button), typeof(Image), typeof(Animator), typeof(CanvasGroup));
+            UIRoomButton button = Part<UIRoomButton>(rooms, types[i] + " button", typeof(Button), typeof(Image), typeof(Animator), typeof(CanvasGroup));
             button.transform.localPosition = new Vector3(-560 + i * 80, 300, 0);
             button.buildingType = types[i];
             button.GetComponent<Button>().onClick.AddListener(button.DisplayRoomInfo);

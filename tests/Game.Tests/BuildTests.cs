@@ -44,12 +44,12 @@ public class BuildTests : GameWorld
     // Drags the room button out into the castle and lets go over a world spot, as the event system and the pointer do.
     void DragRoom(Vector3 target) { DragRoom(button, target); }
 
-    internal static void DragRoom(UIRoomButton button, Vector3 target)
+    internal static void DragRoom(UIRoomButton button, Vector3 target, Action whileHeld = null)
     {
         Camera ui = UnityEngine.Object.FindObjectOfType<UICameraController>().cam;
         Vector3 start = ToScreen(ui, button.transform.position);
         Vector3 over = ToScreen(Camera.main, target);
-        DragOn(button.gameObject, start, start + new Vector3(0, -60, 0), start + new Vector3(0, -150, 0), over, over);
+        DragOn(button.gameObject, whileHeld, start, start + new Vector3(0, -60, 0), start + new Vector3(0, -150, 0), over, over);
         Host.RunFrames(3);
     }
 
@@ -68,10 +68,17 @@ public class BuildTests : GameWorld
         Assert.True(specs.GetComponent<Animator>().GetBool("showing"));
         Assert.True(specs.buyButton.interactable);
 
-        DragRoom(new Vector3(-10, -2, 0));
+        UIRoomButton nest = Button(BuildingPiece.BuildingType.NEST);
+        Assert.True(nest.GetComponent<Animator>().GetBool("buildable"));
+        CanvasGroup roomButtons = button.transform.parent.GetComponent<CanvasGroup>();
+        DragRoom(button, new Vector3(-10, -2, 0), () => Assert.Equal(0, roomButtons.alpha));   // hidden while the room is dragged
         BuildingPiece room = Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single();
         Assert.True(Vector3.Distance(new Vector3(-10, -2, 0), room.transform.position) < 0.01f);
         Assert.Equal(400, Gold);
+        Assert.Equal(1, roomButtons.alpha);
+        Assert.Equal("1/1", button.available.text);
+        Assert.False(button.GetComponent<Animator>().GetBool("buildable"));
+        Assert.False(nest.GetComponent<Animator>().GetBool("buildable"));   // the one builder is busy
     }
 
     [Fact]

@@ -178,7 +178,10 @@ public abstract class GameWorld : IDisposable
     }
 
     /// <summary>The player touches the object at the screen point, drags through the others and lets go, as the event system delivers it.</summary>
-    protected static void DragOn(GameObject target, Vector3 start, params Vector3[] path)
+    protected static void DragOn(GameObject target, Vector3 start, params Vector3[] path) { DragOn(target, null, start, path); }
+
+    /// <summary>As DragOn; whileHeld runs before the pointer is let go.</summary>
+    protected static void DragOn(GameObject target, Action whileHeld, Vector3 start, params Vector3[] path)
     {
         var data = new PointerEventData(EventSystem.current) { position = start };
         Input.SetMouse(start);
@@ -192,6 +195,7 @@ public abstract class GameWorld : IDisposable
             ExecuteEvents.Execute<IDragHandler>(target, data, (h, d) => h.OnDrag((PointerEventData)d));
             Host.Frame();
         }
+        whileHeld?.Invoke();
         ReleasePointer();
         ExecuteEvents.Execute<IEndDragHandler>(target, data, (h, d) => h.OnEndDrag((PointerEventData)d));
     }
