@@ -224,6 +224,7 @@ public class NetworkManager : GameViewBehaviour, IEventSystemHandler, IGameRegis
 		if(listAttacksResult != null) 
 		{	
 			bool hasNew = false;
+			StaticGameUtility.battleLog.Clear();
 			foreach (var attackLog in listAttacksResult.attacks) {
 				StaticGameUtility.BattleLogLine battleLogLine = new StaticGameUtility.BattleLogLine();
 				battleLogLine.attackerName = attackLog.attackerName;

@@ -506,8 +506,8 @@ public static class Scenes
         grid.GetComponent<BoxCollider2D>().size = new Vector2(400, 400);
         BuildGUIView gui = UnityEngine.Object.FindObjectOfType<BuildGUIView>();
         GameObject materials = new GameObject("Materials");
-        Label(Button(materials, "Wood", gui.SelectWood).gameObject, "build.wood");
-        Label(Button(materials, "Stone", gui.SelectStone).gameObject, "build.stone");
+        Part<Text>(Button(materials, "Wood", gui.SelectWood).gameObject, "Label").text = "Wood";   // the Build scene loads after the language is set
+        Part<Text>(Button(materials, "Stone", gui.SelectStone).gameObject, "Label").text = "Stone";
         WallRangeIndicator range = new GameObject("Wall range", typeof(WallRangeIndicator)).GetComponent<WallRangeIndicator>();
         range.woodRoot = Child(range.gameObject, "Wood range");
         range.stoneRoot = Child(range.gameObject, "Stone range");

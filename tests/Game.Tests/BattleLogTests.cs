@@ -16,7 +16,7 @@ public class BattleLogTests : GameWorld
     GameObject badge;
 
     // Another player, talking to the server as its client would.
-    class Attacker
+    internal class Attacker
     {
         long uid, sessionId;
 

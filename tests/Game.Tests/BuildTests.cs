@@ -204,6 +204,7 @@ public class BuildTests : GameWorld
     public void DrawingFromAPointToAFreeSpotBuildsAWallFromFreeMaterial()
     {
         EnterBuild();
+        Assert.Equal(new[] { "Wood", "Stone" }, GameObject.Find("Materials").GetComponentsInChildren<Text>().Select(t => t.text));
         int walls = Walls().Length;
         Draw(0, 0, 0, 4);
         ConstructionPiece wall = WallBetween(0, 0, 0, 4);

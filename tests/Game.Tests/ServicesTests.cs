@@ -62,6 +62,11 @@ public class ServerTroubleTests : GameWorld
     public void NoReplyForFiveSecondsShowsSyncErrorAndContinueRestartsTheGame()
     {
         StartAndRegister("Hal");
+        new BattleLogTests.Attacker("Ivy").Attack("VICTORY");
+        Restart();
+        Application.LoadLevel(Scenes.First);
+        Assert.True(RunUntil(CastleShown));
+        Assert.Single(StaticGameUtility.battleLog);
         UIOutOfSync panel = Panel;
         int port = new Uri(Server.Url).Port;
         Server.Stop();
@@ -77,6 +82,7 @@ public class ServerTroubleTests : GameWorld
         Click(panel, "Continue");
         RestartsAtInitAndLogsIn();
         Assert.Equal("Hal", StaticGameUtility.username);
+        Assert.Single(StaticGameUtility.battleLog);
     }
 
     [Fact]
@@ -360,7 +366,7 @@ public class SoundAndEffectTests : GameWorld
     }
 
     [Fact]
-    public void LightingCrossfadesToANamedProfileOverTheGivenTime()
+    public void TheGKeyCrossfadesTheLightingToDuskThenNight()
     {
         StartToRegister();
         var lighting = Find<LightingController>();
@@ -368,10 +374,14 @@ public class SoundAndEffectTests : GameWorld
         Color day = camera.backgroundColor, night = lighting.lightingProfiles.Single(p => p.name == "night").zFadeColor;
         Assert.Equal(lighting.lightingProfiles[0].zFadeColor, day);
 
-        lighting.CrossfadeToLightingProfile("night", 2);
-        Host.RunFor(1);
-        Assert.InRange(camera.backgroundColor.b, (day.b + night.b) / 2 - 0.05f, (day.b + night.b) / 2 + 0.05f);
-        Host.RunFor(1.1f);
+        Color dusk = lighting.lightingProfiles.Single(p => p.name == "dusk").zFadeColor;
+
+        Input.PressKey(KeyCode.G);   // dusk over 5 s, then night
+        Host.RunFor(2.5f);
+        Assert.InRange(camera.backgroundColor.b, (day.b + dusk.b) / 2 - 0.05f, (day.b + dusk.b) / 2 + 0.05f);
+        Host.RunFor(2.6f);
+        Assert.Equal(dusk, camera.backgroundColor);
+        Host.RunFor(5.5f);
         Assert.Equal(night, camera.backgroundColor);
         Host.RunFor(0.5f);
         Assert.Equal(night, camera.backgroundColor);

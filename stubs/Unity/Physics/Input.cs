@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: Input with a pointer the host sets, no touches, keys, axes or motion (not the engine).
+// Stand-in for the Unity engine: Input with a pointer and keys the host sets, no touches, axes or motion (not the engine).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -9,6 +10,7 @@ namespace UnityEngine
         static readonly bool[] held = new bool[buttons];
         static readonly int[] downFrame = new int[buttons];
         static readonly int[] upFrame = new int[buttons];
+        static readonly Dictionary<KeyCode, int> keyDownFrame = new Dictionary<KeyCode, int>();
 
         static Input() { Reset(); }
 
@@ -19,13 +21,13 @@ namespace UnityEngine
 
         public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
         public static float GetAxis(string axisName) { return 0f; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        public static bool GetKeyDown(KeyCode key) { return keyDownFrame.TryGetValue(key, out int frame) && frame == Time.frameCount; }
 
         public static bool GetMouseButtonDown(int button) { return button >= 0 && button < buttons && downFrame[button] == Time.frameCount; }
         public static bool GetMouseButtonUp(int button) { return button >= 0 && button < buttons && upFrame[button] == Time.frameCount; }
 
         // The host's side (not Unity). As in Unity, input given between frames is seen by the next frame:
-        // GetMouseButtonDown/Up are true during the frame after the press/release.
+        // GetMouseButtonDown/Up and GetKeyDown are true during the frame after the press/release.
         public static void SetMouse(Vector3 position) { mousePosition = position; }
         public static void PressMouse(int button = 0)
         {
@@ -38,9 +40,12 @@ namespace UnityEngine
             upFrame[button] = Time.frameCount + 1;
         }
 
+        public static void PressKey(KeyCode key) { keyDownFrame[key] = Time.frameCount + 1; }
+
         internal static void Reset()
         {
             mousePosition = Vector3.zero;
+            keyDownFrame.Clear();
             for (int i = 0; i < buttons; i++)
             {
                 held[i] = false;
