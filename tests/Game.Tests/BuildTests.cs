@@ -12,7 +12,7 @@ public class BuildTests : GameWorld
     UIRoomSpecsWindow specs;
     UIPromptyCrystalUse prompt;
 
-    static UIRoomButton Button(BuildingPiece.BuildingType type)
+    internal static UIRoomButton Button(BuildingPiece.BuildingType type)
     {
         return UnityEngine.Object.FindObjectsOfType<UIRoomButton>().Single(b => b.buildingType == type);
     }
@@ -33,7 +33,6 @@ public class BuildTests : GameWorld
 
     static void SelectStone() { Click(GameObject.Find("Materials").transform, "Stone"); }
 
-    static int Gold { get { return ResourceManager.GetSingleton().GetAmount(ResourceManager.ResourceType.GOLD); } }
     static BuildingPiece[] Rooms(BuildingPiece.BuildingType type)
     {
         return ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Where(b => b.type == type).ToArray();

@@ -108,7 +108,6 @@ public class CastleTests : GameWorld
         Assert.Equal(4, throne.points.Count(p => p.GetComponent<BreakableBuildingJointController>().controlledJoint.connectedBody == throne.GetComponent<Rigidbody2D>()));
     }
 
-    static int Gold { get { return Resources.GetAmount(ResourceManager.ResourceType.GOLD); } }
 
     static ResourceGenerator GoldGenerator()
     {

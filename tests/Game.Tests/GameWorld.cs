@@ -120,6 +120,8 @@ public abstract class GameWorld : IDisposable
         return System.Text.Encoding.UTF8.GetString(stream.ToArray());
     }
 
+    protected static int Gold { get { return ResourceManager.GetSingleton().GetAmount(ResourceManager.ResourceType.GOLD); } }
+
     /// <summary>The UI scene's root.</summary>
     protected static Transform UI { get { return Find<UITester>().transform; } }
 

@@ -17,14 +17,13 @@ public class RoomsTests : GameWorld
             && ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length > 0;
     }
 
-    static int Gold { get { return ResourceManager.GetSingleton().GetAmount(ResourceManager.ResourceType.GOLD); } }
 
     static UIWeakPointHud[] WeakPoints()
     {
         return Find<HudController>().GetComponentsInChildren<UIWeakPointHud>().Where(w => w.gameObject.activeSelf).ToArray();
     }
 
-    static bool Ended(string trigger) { return Find<UIValidate>().GetComponent<Animator>().GetBool(trigger); }
+    internal static bool Ended(string trigger) { return Find<UIValidate>().GetComponent<Animator>().GetBool(trigger); }
 
     /// <summary>A player past the tutorial goes from Main to Build, spends 100 gold in the sketch and asks for validation.</summary>
     void StartValidating(string name)
@@ -62,7 +61,7 @@ public class RoomsTests : GameWorld
 
     // ---- Rooms in Main: inspect, upgrade, train ----
 
-    static BuildingPiece Room(BuildingPiece.BuildingType type)
+    internal static BuildingPiece Room(BuildingPiece.BuildingType type)
     {
         return ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Single(b => b.type == type);
     }

@@ -39,8 +39,6 @@ public class TutorialTests : GameWorld
         return string.Join(" ", ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().OrderBy(b => b.id).Select(b => b.id + b.transform.position));
     }
 
-    static int Gold { get { return ResourceManager.GetSingleton().GetAmount(ResourceManager.ResourceType.GOLD); } }
-
     // The gold mine's tap that the gold line waits for, after an hour away.
     static void Collect()
     {
@@ -48,7 +46,13 @@ public class TutorialTests : GameWorld
         Tap(UnityEngine.Object.FindObjectsOfType<ResourceGenerator>().First(g => g.resourceType == ResourceManager.ResourceType.GOLD).gameObject);
     }
 
-    static bool Validated(string trigger) { return Find<UIValidate>().GetComponent<Animator>().GetBool(trigger); }
+    // Asks for validation from the Build view and waits for its outcome: the castle stands.
+    static void ValidatesWithSuccess()
+    {
+        Click(UI, "Validate button");
+        Assert.True(RunUntil(() => RoomsTests.Ended("success") || RoomsTests.Ended("failure"), 20));
+        Assert.True(RoomsTests.Ended("success"));
+    }
 
     [Fact]
     public void NewPlayerFollowsTheTutorialToItsFirstRoomWhichValidatesThenAndAtTheNextLogin()
@@ -94,8 +98,8 @@ public class TutorialTests : GameWorld
         Assert.True(RunUntil(() => View == GameViewController.GameView.Build && Shows(State.BuildFirstRoom, 1), 5));
         Host.RunFrames(2);
         int gold = Gold;
-        BuildTests.DragRoom(UnityEngine.Object.FindObjectsOfType<UIRoomButton>().Single(b => b.buildingType == BuildingPiece.BuildingType.SLEEPING_QUARTERS), new Vector3(-3, 1, 0));
-        BuildingPiece room = ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Single(b => b.type == BuildingPiece.BuildingType.SLEEPING_QUARTERS);
+        BuildTests.DragRoom(BuildTests.Button(BuildingPiece.BuildingType.SLEEPING_QUARTERS), new Vector3(-3, 1, 0));
+        BuildingPiece room = RoomsTests.Room(BuildingPiece.BuildingType.SLEEPING_QUARTERS);
         Assert.Equal(new Vector3(-4, 2, 0), room.transform.position);   // where the tutorial asks
         Assert.Equal(gold - 200, Gold);
         foreach (State state in new[] { State.SelectWood, State.BuildFirstWalls, State.FirstValidate })
@@ -104,9 +108,7 @@ public class TutorialTests : GameWorld
             Continue();
         }
         Assert.True(RunUntil(() => Shows(State.ReturnToMain, 1), 2));
-        Click(UI, "Validate button");
-        Assert.True(RunUntil(() => Validated("success") || Validated("failure"), 20));
-        Assert.True(Validated("success"));
+        ValidatesWithSuccess();
         Click(Find<UIValidate>(), "Confirm");
         Assert.True(RunUntil(CastleShown, 5));
         positions = RoomPositions();
@@ -116,9 +118,7 @@ public class TutorialTests : GameWorld
         Assert.Equal(positions, RoomPositions());
         Click(UI, "Build button");
         Assert.True(RunUntil(() => View == GameViewController.GameView.Build, 5));
-        Click(UI, "Validate button");
-        Assert.True(RunUntil(() => Validated("success") || Validated("failure"), 20));
-        Assert.True(Validated("success"));
+        ValidatesWithSuccess();
     }
 
     [Fact]
@@ -188,15 +188,13 @@ public class TutorialTests : GameWorld
         BuildTests.Draw(-6, 0, -6, 4);   // a floor on two posts where the nest goes
         BuildTests.Draw(-2, 0, -2, 4);
         BuildTests.Draw(-6, 4, -2, 4);
-        BuildTests.DragRoom(UnityEngine.Object.FindObjectsOfType<UIRoomButton>().Single(b => b.buildingType == BuildingPiece.BuildingType.NEST), new Vector3(-3, 6, 0));
+        BuildTests.DragRoom(BuildTests.Button(BuildingPiece.BuildingType.NEST), new Vector3(-3, 6, 0));
         Assert.True(RunUntil(() => Shows(State.VerifyAgain, 1), 2));
-        Click(UI, "Validate button");
-        Assert.True(RunUntil(() => Validated("success") || Validated("failure"), 20));
-        Assert.True(Validated("success"));
+        ValidatesWithSuccess();
         Click(Find<UIValidate>(), "Confirm");
         Assert.True(RunUntil(() => CastleShown() && Shows(State.TrainWhelps, 1), 5));
         Host.RunFor(3);   // the nest is built at once
-        BuildingPiece nest = ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Single(b => b.type == BuildingPiece.BuildingType.NEST);
+        BuildingPiece nest = RoomsTests.Room(BuildingPiece.BuildingType.NEST);
         Assert.Equal(new Vector3(-4, 7, 0), nest.transform.position);   // where the tutorial asks
         Tap(nest.gameObject);
         Click(Find<UIRoomInspectWindow>(), "Train");
