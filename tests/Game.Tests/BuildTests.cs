@@ -45,6 +45,7 @@ public class BuildTests : GameWorld
 
     internal static void DragRoom(UIRoomButton button, Vector3 target, Action whileHeld = null)
     {
+        Assert.True(button.GetComponent<Image>().enabled);   // the event system hits only a shown button
         Camera ui = UnityEngine.Object.FindObjectOfType<UICameraController>().cam;
         Vector3 start = ToScreen(ui, button.transform.position);
         Vector3 over = ToScreen(Camera.main, target);
@@ -161,6 +162,24 @@ public class BuildTests : GameWorld
         Assert.True(RunUntil(CastleShown));
         Assert.True(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single().isBuilt);
         Assert.Equal(400, Gold);
+    }
+
+    [Fact]
+    public void OnTheNextBuildVisitAFreeBuilderLetsAnotherRoomBeDraggedOut()
+    {
+        EnterBuild();
+        DragRoom(Button(BuildingPiece.BuildingType.NEST), new Vector3(-12, -2, 0));
+        ConfirmToMain();
+        Helper.debugJumpedTime += 5;
+        Assert.True(RunUntil(() => Rooms(BuildingPiece.BuildingType.NEST).Single().isBuilt, 5));
+
+        UIRoomButton workshop = Button(BuildingPiece.BuildingType.WORKSHOP);
+        Click(UI, "Build button");
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Build && workshop.GetComponent<Image>().enabled));   // the view is shown
+        Assert.True(workshop.GetComponent<Animator>().GetBool("buildable"));
+        DragRoom(workshop, new Vector3(-20, -2, 0));
+        Assert.Single(Rooms(BuildingPiece.BuildingType.WORKSHOP));
+        Assert.Equal(250, Gold);
     }
 
     static ConnectionPoint PointAt(float x, float y)
