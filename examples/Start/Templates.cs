@@ -23,20 +23,8 @@ public static class Templates
         piece.buildModeCollider.size = new Vector2(3.8f, 3.8f);
         foreach (Type feature in features)
             room.AddComponent(feature);
-        // A new room's corners become castle points, joined to it as the game joins a restored room's points.
-        foreach (Vector2 corner in new[] { new Vector2(-2, -2), new Vector2(2, -2), new Vector2(-2, 2), new Vector2(2, 2) })
-        {
-            ConnectionPointPlaceHolder holder = Part<ConnectionPointPlaceHolder>(room, "Corner");
-            holder.transform.localPosition = corner;
-            holder.connectionPointPrefab = pointTemplate;
-            holder.breakForce = 100000000f;
-            holder.breakAngle = 360;
-            holder.motorTorque = 10000f;
-        }
         return room;
     }
-
-    static GameObject pointTemplate;
 
     static GameObject Storage(GameObject room, ResourceManager.ResourceType type)
     {
@@ -135,7 +123,7 @@ public static class Templates
 
     public static void Fill(ConstructionSingleton construction)
     {
-        construction.connectionPointTemplate = pointTemplate = Point();
+        construction.connectionPointTemplate = Point();
         construction.woodPieceTemplate = Piece(ConstructionPiece.PieceType.WOOD);
         construction.stonePieceTemplate = Piece(ConstructionPiece.PieceType.STONE);
         construction.throneRoomTemplate = Storage(Storage(Room(BuildingPiece.BuildingType.THRONE_ROOM, typeof(BuildingConstructionEnabler), typeof(HQRoom)),

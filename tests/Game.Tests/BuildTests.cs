@@ -189,7 +189,7 @@ public class BuildTests : GameWorld
 
     static ConstructionPiece[] Walls() { return ConstructionSingleton.GetSingleton().GetComponentsInChildren<ConstructionPiece>(); }
 
-    static ConstructionPiece WallBetween(float x1, float y1, float x2, float y2)
+    internal static ConstructionPiece WallBetween(float x1, float y1, float x2, float y2)
     {
         Func<ConnectionPoint, float, float, bool> at = (p, x, y) => Vector2.Distance(p.transform.position, new Vector2(x, y)) < 0.01f;   // simulated points sit within float error
         return Walls().SingleOrDefault(w => w.startPoint != null && w.endPoint != null

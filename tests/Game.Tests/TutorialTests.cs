@@ -49,6 +49,9 @@ public class TutorialTests : GameWorld
     // Asks for validation from the Build view and waits for its outcome: the castle stands.
     static void ValidatesWithSuccess()
     {
+        Animator outcome = Find<UIValidate>().GetComponent<Animator>();
+        outcome.SetBool("success", false);   // the stand-in keeps a trigger set: only this validation's outcome counts
+        outcome.SetBool("failure", false);
         Click(UI, "Validate button");
         Assert.True(RunUntil(() => RoomsTests.Ended("success") || RoomsTests.Ended("failure"), 20));
         Assert.True(RoomsTests.Ended("success"));
@@ -152,17 +155,41 @@ public class TutorialTests : GameWorld
     }
 
     [Fact]
-    public void TheFirstAttackGoesOnWithStonesAndAWhelpToTheNestTheTrainingAndTheEnd()
+    public void TheTutorialPlayedInOneGoGoesFromTheFirstRoomThroughTheAttackTheNestAndTheTrainingToTheEnd()
     {
         StartAndRegister("Tim");
-        NetworkManager.GetSingleton().SaveTutorialProgress(State.SelectAmmo);   // as after the revenge cinematic
+        TutorialManager.tutorialState = State.BuildFirstRoom;   // the castle is saved with the state it is in
+        SaveGameStateManager.GetSingleton().OnCastleChanged(true);
         Host.RunFor(0.5f);
         Restart();
         StartWithTutorial();
-        Assert.True(RunUntil(() => View == GameViewController.GameView.Attack && Application.loadedLevelName == "Attack" && Shows(State.SelectAmmo, 1)));
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Build && Shows(State.BuildFirstRoom, 1), 5));
+        Host.RunFrames(2);
+        BuildTests.DragRoom(BuildTests.Button(BuildingPiece.BuildingType.SLEEPING_QUARTERS), new Vector3(-3, 1, 0));
+        Assert.True(RunUntil(() => Shows(State.SelectWood, 1), 2));
+        Continue();
+        Assert.True(RunUntil(() => Shows(State.BuildFirstWalls, 1), 2));
+        BuildTests.Draw(-6, 0, -6, 4);   // two posts and a roof around the first room at (-4, 2)
+        BuildTests.Draw(-2, 0, -2, 4);
+        BuildTests.Draw(-6, 4, -2, 4);
+        Assert.NotNull(BuildTests.WallBetween(-6, 4, -2, 4));
+        Assert.NotNull(BuildTests.WallBetween(-6, 0, -6, 4));
+        Assert.NotNull(BuildTests.WallBetween(-2, 0, -2, 4));
+        Continue();
+        Assert.True(RunUntil(() => Shows(State.FirstValidate, 1), 2));
+        Continue();
+        Assert.True(RunUntil(() => Shows(State.ReturnToMain, 1), 2));
+        ValidatesWithSuccess();
+        Click(Find<UIValidate>(), "Confirm");   // Main starts the first room's construction; the enemy attacks at once
+
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Attack && Shows(State.WatchAttack, 1), 5));
+        Host.RunFor(6);   // the enemy's whelps come and the fire tower defends
+        Helper.debugJumpedTime += 20;
+        Assert.True(RunUntil(() => Shows(State.RevengeAttack, 1), 30));
+        Assert.True(RunUntil(() => View == GameViewController.GameView.Attack && Shows(State.SelectAmmo, 1) && AttackInventory.GetSingleton() != null
+            && AttackInventory.GetSingleton().GetCurrentCount(AerialLauncher.AmmoType.AMMO_STONE) == 3, 30));
         Assert.True(StaticGameUtility.targetCastle.isPve());
         var level = SaveGameStateManager.ParseStringToConstructionData(((TextAsset)Resources.Load("pve_tutorial")).text);
-        Assert.True(RunUntil(() => AttackInventory.GetSingleton().GetCurrentCount(AerialLauncher.AmmoType.AMMO_STONE) == 3, 2));
         Assert.Equal(level.buildings.Count, ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length);
         Host.Frame();
         UIAttack attack = Find<UIAttack>();
@@ -181,21 +208,22 @@ public class TutorialTests : GameWorld
         Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults && Shows(State.AttackResult, 1), 5));
         Click(Find<UIAttackResults>(), "Continue");
         Assert.True(RunUntil(() => Shows(State.GoToBuildAgain, 1) && CastleShown(), 5));
+        Assert.True(RoomsTests.Room(BuildingPiece.BuildingType.SLEEPING_QUARTERS).isBuilt);   // its construction started before the attack
 
-        Continue();
+        Continue();   // at once
         Assert.True(RunUntil(() => View == GameViewController.GameView.Build && Shows(State.BuildNest, 1), 5));
         Host.RunFrames(2);
-        BuildTests.Draw(-6, 0, -6, 4);   // a floor on two posts where the nest goes
-        BuildTests.Draw(-2, 0, -2, 4);
-        BuildTests.Draw(-6, 4, -2, 4);
         BuildTests.DragRoom(BuildTests.Button(BuildingPiece.BuildingType.NEST), new Vector3(-3, 6, 0));
+        BuildingPiece nest = RoomsTests.Room(BuildingPiece.BuildingType.NEST);
+        Assert.Equal(new Vector3(-4, 7, 0), nest.transform.position);   // where the tutorial asks
+        Assert.Equal(BuildTests.WallBetween(-6, 4, -2, 4), nest.GetComponent<SnappingMovableObject>().connectedPiece);   // it rests on the roof
         Assert.True(RunUntil(() => Shows(State.VerifyAgain, 1), 2));
         ValidatesWithSuccess();
         Click(Find<UIValidate>(), "Confirm");
         Assert.True(RunUntil(() => CastleShown() && Shows(State.TrainWhelps, 1), 5));
-        Host.RunFor(3);   // the nest is built at once
-        BuildingPiece nest = RoomsTests.Room(BuildingPiece.BuildingType.NEST);
-        Assert.Equal(new Vector3(-4, 7, 0), nest.transform.position);   // where the tutorial asks
+        nest = RoomsTests.Room(BuildingPiece.BuildingType.NEST);
+        Helper.debugJumpedTime += 5;   // GoToTrain completes the first troop housing it finds, the first room: the nest takes its build time
+        Assert.True(RunUntil(() => nest.isBuilt, 2));
         Tap(nest.gameObject);
         Click(Find<UIRoomInspectWindow>(), "Train");
         Click(Find<UITrainWindow>().units[0], "Train");
