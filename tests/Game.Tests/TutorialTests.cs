@@ -29,6 +29,16 @@ public class TutorialTests : GameWorld
 
     void Continue() { Click(dialog.GetComponent<Button>()); }
 
+    // The castle is saved with the tutorial state it is in; the program starts anew and logs in.
+    void SaveStateAndLogInAgain(State state)
+    {
+        TutorialManager.tutorialState = state;
+        SaveGameStateManager.GetSingleton().OnCastleChanged(true);
+        Host.RunFor(0.5f);
+        Restart();
+        StartWithTutorial();
+    }
+
     bool Shows(State state, int line)
     {
         return dialog.dialogLabel.text == GameViewBehaviour.GetLocalizedText(Key(state, line));
@@ -144,12 +154,7 @@ public class TutorialTests : GameWorld
     public void SavedStateThatCannotBeResumedStepsBackToTheBuildView()
     {
         StartWithTutorial("Cid");
-        TutorialManager.tutorialState = State.ReturnToMain;     // the castle is saved with the state it is in
-        SaveGameStateManager.GetSingleton().OnCastleChanged(true);
-        Host.RunFor(0.5f);
-
-        Restart();
-        StartWithTutorial();
+        SaveStateAndLogInAgain(State.ReturnToMain);
         Assert.True(RunUntil(() => View == GameViewController.GameView.Build, 5));
         Assert.Equal(State.BuildFirstRoom, TutorialManager.tutorialState);
     }
@@ -157,12 +162,8 @@ public class TutorialTests : GameWorld
     [Fact]
     public void TheTutorialPlayedInOneGoGoesFromTheFirstRoomThroughTheAttackTheNestAndTheTrainingToTheEnd()
     {
-        StartAndRegister("Tim");
-        TutorialManager.tutorialState = State.BuildFirstRoom;   // the castle is saved with the state it is in
-        SaveGameStateManager.GetSingleton().OnCastleChanged(true);
-        Host.RunFor(0.5f);
-        Restart();
-        StartWithTutorial();
+        StartWithTutorial("Tim");
+        SaveStateAndLogInAgain(State.BuildFirstRoom);
         Assert.True(RunUntil(() => View == GameViewController.GameView.Build && Shows(State.BuildFirstRoom, 1), 5));
         Host.RunFrames(2);
         BuildTests.DragRoom(BuildTests.Button(BuildingPiece.BuildingType.SLEEPING_QUARTERS), new Vector3(-3, 1, 0));
