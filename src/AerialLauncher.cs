@@ -204,11 +204,16 @@ public class AerialLauncher : GameViewBehaviour, ISelectAmmoHandler {
     public void EndDrag(BaseEventData eventData) {
         if (!dragging)
             return;
+        dragging = false;
         var pointer = (PointerEventData)eventData;
         Vector3 v = pointer.position;
         Vector3 delta = (Vector3)v - dragStartPoint;
         float ratio = (float)Screen.width / (float)Screen.height;
         delta = new Vector3(delta.x / Screen.width, delta.y / Screen.height / ratio, 0);
+
+        foreach (var guide in guides)
+            guide.gameObject.SetActive(false);
+        dragTransform.position = launchPosition.position;
 
         var ammo = DoSpawn();
         if (ammo == null)
@@ -232,10 +237,6 @@ public class AerialLauncher : GameViewBehaviour, ISelectAmmoHandler {
         ammo.transform.GetComponent<Rigidbody2D>().velocity = force;
 
         AttackTutorial.GetSingleton().AmmoLaunched();
-
-        foreach (var guide in guides)
-            guide.gameObject.SetActive(false);
-        dragTransform.position = launchPosition.position;
 
         if (selected.type == AmmoType.AMMO_FIRE_BALL) {  
             BroadcastToAllGameObjectsWithInterface<IPlaySoundHandler>((x, y) => {

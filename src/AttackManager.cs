@@ -111,6 +111,9 @@ public class AttackManager : GameViewBehaviour, IRoomDamagedHandler {
 
 			return;
 		}
+		if (attackEnded) {
+			return;
+		}
 
 		var starCount = GetStarCount ();
 		if (starCount > oldStarCount) {

@@ -81,7 +81,8 @@ public class AudioManager : GameViewBehaviour, IPlaySoundHandler {
 					newEvent.clips.Add(loadedClip);
 				}
 			}
-			soundEvents.Add(newEvent);
+			if (newEvent.clips.Count > 0)
+				soundEvents.Add(newEvent);
 		}
 	}
 

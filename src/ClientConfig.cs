@@ -39,13 +39,13 @@ public static class ClientConfig
 		string filePath = Application.persistentDataPath;
 		Debug.Log( "Loading clientConfig from " + filePath );
 		if (File.Exists (filePath + fileName)) {
-			FileStream file = File.OpenRead (filePath + fileName);
 			XmlSerializer ser = new XmlSerializer (typeof(Configs));
 			Configs tempConfigs = new Configs ();
-			if (file.Length != 0) {
-				tempConfigs = (ser.Deserialize (file) as Configs);
+			using (FileStream file = File.OpenRead (filePath + fileName)) {
+				if (file.Length != 0) {
+					tempConfigs = (ser.Deserialize (file) as Configs);
+				}
 			}
-			file.Dispose ();
 			Debug.Log( "clientConfig loaded" );
 			return tempConfigs;
 		}

@@ -86,6 +86,10 @@ public class ConstructionInventory : MonoBehaviour
 			{
 				materialCaps[t] = 10;
 			}
+			if (!maxAllowedLevel.ContainsKey(t))
+			{
+				maxAllowedLevel[t] = 0;
+			}
 			if (ConstructionSingleton.IS_EDITOR)
 			{
 				materialCaps[t] = 100000;
@@ -189,10 +193,11 @@ public class ConstructionInventory : MonoBehaviour
 	public void Upgrade(ConstructionPiece piece)
 	{
 		int lacking = piece.upgradeMaterialMultiplier - piece.materialMultiplier;
+		int inv = 0;
         materialCount[piece.type] += lacking;
 		if (materialInventory[piece.type] > 0)
 		{
-			int inv = Mathf.Min(materialInventory[piece.type], lacking);
+			inv = Mathf.Min(materialInventory[piece.type], lacking);
 			materialInventory[piece.type] -= inv;
 			lacking -= inv;
 		}
@@ -202,6 +207,11 @@ public class ConstructionInventory : MonoBehaviour
 			ResourceManager.GetSingleton().AsyncTryConsumeResource(ResourceManager.ResourceType.GOLD, piece.buildingCost * lacking,
 				delegate(bool successful)
 				{
+					if (!successful)
+					{
+						materialCount[piece.type] -= lacking + inv;
+						materialInventory[piece.type] += inv;
+					}
 					DoUpgrade(successful, piece);
 				});
 		}

@@ -54,7 +54,7 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 		base.Awake();
 		
 		// Destroy any copy and only allow singleton pattern
-		if (singleton != null) {
+		if (singleton != null && singleton != this) {
 			DestroyImmediate (this.gameObject);
 			return;
 		} else {
@@ -87,6 +87,9 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 		BuildingPiece[] currentBuildingPieces = this.gameObject.GetComponentsInChildren<BuildingPiece> ();
 		foreach (BuildingPiece building in currentBuildingPieces) {
 			DestroyImmediate (building.gameObject);
+		}
+		foreach (ConstructionPiece piece in this.gameObject.GetComponentsInChildren<ConstructionPiece> ()) {
+			DestroyImmediate (piece.gameObject);
 		}
 		
 		// Recreate new ones
@@ -425,7 +428,7 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 		
 						joint.connectedBody = piece.GetComponent<Rigidbody2D> ();
 		
-						joint.anchor = new Vector3 (pointModel.hingeJoints[0].jointAnchorX, pointModel.hingeJoints[0].jointAnchorY);
+						joint.anchor = new Vector3 (hingeModel.jointAnchorX, hingeModel.jointAnchorY);
 						// Only when its not the start point do we need to offset the piece
 						joint.connectedAnchor = new Vector3 (0, point == piece.startPoint ? piece.pieceLength * 0.5f : piece.pieceLength * -0.5f);
 		

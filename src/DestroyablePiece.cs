@@ -12,6 +12,9 @@ public abstract class DestroyablePiece : InputObject, ITargetHandler
 {
 	public float forceTaken;
 
+	// Set once the piece breaks, so that a later physics step before the destroy breaks it no more.
+	private bool broken;
+
 	public GameObject crashEffect;
 
 	protected bool tutorialCantGoBelow25PercentHealth;
@@ -230,8 +233,9 @@ public abstract class DestroyablePiece : InputObject, ITargetHandler
 	}
 	private void SolveDamage()
 	{
-		if (this.forceTaken > this.forceToEndure)
+		if (this.forceTaken > this.forceToEndure && !this.broken)
 		{
+			this.broken = true;
 			// crashEffect only decides whether an effect appears. The effect that spawns is always
 			// BuildingRubble at this position.
 			if (this.crashEffect)

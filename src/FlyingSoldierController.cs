@@ -36,8 +36,6 @@ public class FlyingSoldierController : SoldierBaseController {
 	}
 
 	void FixedUpdate() {
-        moveTarget.y = Mathf.Max(moveTarget.y, 10);
-
 		if (df == null || !df.IsTargetable()) {
 			df = Target.GetClosestTarget(transform.position, visionRange, Target.Team.Defender, preferredTarget);
 			if (df == null) {
@@ -62,6 +60,7 @@ public class FlyingSoldierController : SoldierBaseController {
 				lookDirectionTarget = new Vector2(df.GetGameObject ().transform.position.x, transform.position.y);
 			}
 		}
+        moveTarget.y = Mathf.Max(moveTarget.y, 10);
 		Vector3 adjustedDirection = ((Vector3)lookDirectionTarget - transform.position).normalized;
 		modelTransform.forward = Vector3.RotateTowards (modelTransform.forward, adjustedDirection, Time.deltaTime * Mathf.PI * 2, float.PositiveInfinity);
 

@@ -166,13 +166,13 @@ public class GameViewBehaviour : MonoBehaviour {
 
         var ret = string.Empty;
 
-        if (seconds > 24 * 3600) {
+        if (seconds >= 24 * 3600) {
             ret = ret + seconds / (24 * 3600) + "d";
         }
-        else if (seconds > 3600) {
+        else if (seconds >= 3600) {
             ret = ret + seconds / 3600 + "h " + ((seconds % 3600) / 60 > 0 ? ((seconds % 3600) / 60) + "m" : string.Empty);
         }
-        else if (seconds > 60) {
+        else if (seconds >= 60) {
             ret = ret + seconds / 60 + "m " + ((seconds % 60) > 0 ? ((seconds % 60) + "s") : string.Empty);
         }
         else {

@@ -145,7 +145,7 @@ public class HudController : GameViewBehaviour,
 				usedRoomHuds[i].gameObject.SetActive(false);
 				freeRoomHuds.Add(usedRoomHuds[i]);
 				usedRoomHuds.RemoveAt(i);
-				return;
+				break;
 			}
 		}
 		
@@ -334,8 +334,8 @@ public class HudController : GameViewBehaviour,
 		hud.OnCrystalPickUp(amount, transform);
 		
 		DelayThenDo(0.8f, () => {
-			freeCrystalHuds.Add(hud);
-			usedCrystalHuds.Remove(hud);
+			if (usedCrystalHuds.Remove(hud))
+				freeCrystalHuds.Add(hud);
 		});
 	}
 

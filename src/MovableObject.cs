@@ -86,7 +86,8 @@ public class MovableObject : InputObject
 		if (GUIViewController.GetSingleton().currentViewMode != GUIViewController.ViewMode.BUILD)
 			return;
 		holding = false;
-		selected = false;
+		if (selected)
+			DeselectObject();
 	}
 
 	private void MoveObject() {

@@ -110,7 +110,8 @@ public class PieceModelPlacer : MonoBehaviour
 		}
 		public void SetAsRoof()
 		{
-			roof.SetActive(true);
+			if (roof != null)
+				roof.SetActive(true);
 		}
 
 		public GameObject mintCondition;

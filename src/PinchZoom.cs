@@ -592,7 +592,7 @@ public class PinchZoom : GameViewBehaviour, ICastleLoadedHandler, UnityEngine.Ev
 		else{
 			float maxDist = Mathf.Max((right-left), (top - bottom));
 
-			float newZ= maxDist / Mathf.Tan(cam.fieldOfView * Mathf.Deg2Rad) ;
+			float newZ= maxDist * 0.5f / Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad) ;
 
 			transform.position = new Vector3(left * 0.5f + right * 0.5f, top * 0.5f + bottom * 0.5f, -newZ);
 		}

@@ -22,6 +22,7 @@ public class RandomSFXPlayer : MonoBehaviour {
 
 	public void PlayDestructableObject() {
 		GameObject go = new GameObject();
+		go.transform.position = transform.position;
 		AudioSource source = go.AddComponent<AudioSource>();
 		RandomSFXPlayer random = go.AddComponent<RandomSFXPlayer>();
 		//copy settings

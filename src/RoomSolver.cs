@@ -170,7 +170,7 @@ public class RoomSolver : MonoBehaviour
 
             // Positional only sort based on the current point
             Vector3 center2 = currentPoint.transform.position;
-            orderedList.Sort((ConnectionPoint p1, ConnectionPoint p2) => (int)IsCloser(center2, p1.transform.position, p2.transform.position));
+            orderedList.Sort((ConnectionPoint p1, ConnectionPoint p2) => Math.Sign(IsCloser(center2, p1.transform.position, p2.transform.position)));
 
             // Find out what the one is to the left to ourselves
             int foundIdx = orderedList.IndexOf(previousCenter);
@@ -418,11 +418,11 @@ public class RoomSolver : MonoBehaviour
         newPiece.endPoint = piece.GetEndPoint();
         newPiece.startPoint = piece.GetStartPoint();
 
-        if (newPiece.endPoint == cp.primaryPoint)
+        if (newPiece.endPoint == cp.primaryPoint || cp.secondaryPoints.Contains(newPiece.endPoint))
         {
             newPiece.endPoint = cp;
         }
-        if (newPiece.startPoint == cp.primaryPoint)
+        if (newPiece.startPoint == cp.primaryPoint || cp.secondaryPoints.Contains(newPiece.startPoint))
         {
             newPiece.startPoint = cp;
         }

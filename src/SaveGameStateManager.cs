@@ -334,14 +334,13 @@ public class SaveGameStateManager : MonoBehaviour {
 		DirectoryInfo dir = new DirectoryInfo(Application.persistentDataPath);
 		FileSystemInfo[] info = dir.GetFileSystemInfos();	
 		
-		int count = 1;
 		for(int i = 0; i < info.Length; i++)
 		{
 			if(info.GetValue(i).ToString().Contains("-construction_data.xml"))
 			{
-				myDict.Add(count, new string[] {info.GetValue(i).ToString(),
-												info.GetValue(i+1).ToString()});
-				count++;
+				int level = int.Parse(info[i].Name.Substring("pve_level_".Length).Split('-')[0]);
+				myDict.Add(level, new string[] {info.GetValue(i).ToString(),
+												info.GetValue(i).ToString().Replace("-construction_data.xml", "-economy_data.xml")});
 			}
 		}
 		totalLevels = myDict.Keys.Count;

@@ -148,7 +148,7 @@ public abstract class ShootingDefense : BuildingFeature {
 			{
 				Rigidbody2D rigidbody = collider.attachedRigidbody;
 				Vector3 difference = rigidbody.transform.position - transform.position;
-				float factor = Vector2.Distance(rigidbody.transform.position, transform.position) / ShootingDefense.explosionRange;
+				float factor = 1 - Vector2.Distance(rigidbody.transform.position, transform.position) / ShootingDefense.explosionRange;
 				rigidbody.AddForceAtPosition(difference.normalized * explosiveForce * factor, transform.position);
 			}
 		}

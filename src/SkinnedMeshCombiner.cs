@@ -46,9 +46,8 @@ public class SkinnedMeshCombiner : MonoBehaviour {
 				bones.Add(bone);
 			}
 			
-			//add texture
-			if( smr.material.mainTexture != null )
-				textures.Add( smr.GetComponent<Renderer>().material.mainTexture as Texture2D );
+			//add texture, a blank one where the material has none, so that each mesh keeps its own rect
+			textures.Add( smr.material.mainTexture != null ? smr.GetComponent<Renderer>().material.mainTexture as Texture2D : new Texture2D(1, 1) );
 			
 			CombineInstance ci = new CombineInstance();
 			ci.mesh = smr.sharedMesh;
@@ -63,7 +62,7 @@ public class SkinnedMeshCombiner : MonoBehaviour {
 		
 		for (int i = 0; i < bones.Count; ++i)
 		{
-			bindposes.Add(bones[i].worldToLocalMatrix * transform.worldToLocalMatrix);
+			bindposes.Add(bones[i].worldToLocalMatrix * transform.localToWorldMatrix);
 		}
 		
 		SkinnedMeshRenderer r = gameObject.AddComponent<SkinnedMeshRenderer>();
@@ -81,13 +80,13 @@ public class SkinnedMeshCombiner : MonoBehaviour {
 		int j=0;
 		for(int i=0; i<atlasUV.Length; i++ )
 		{
-			atlasUV[i].x =  Mathf.Lerp( packRect[j].xMin , packRect[j].xMax , uvs[i].x );
-			atlasUV[i].y =  Mathf.Lerp( packRect[j].yMin , packRect[j].yMax , uvs[i].y );
-
 			if( i >= sizes[j] + c ) {
 				c += sizes[j];
 				j++;
 			}
+
+			atlasUV[i].x =  Mathf.Lerp( packRect[j].xMin , packRect[j].xMax , uvs[i].x );
+			atlasUV[i].y =  Mathf.Lerp( packRect[j].yMin , packRect[j].yMax , uvs[i].y );
 		}
 
 		Material material = new Material(Shader.Find("Diffuse"));

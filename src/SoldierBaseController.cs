@@ -212,13 +212,13 @@ public abstract class SoldierBaseController : GameViewBehaviour, ITargetHandler 
 
 	public Rect GetAttackableRect() {
 		return new Rect() {
-			center = (Vector2)transform.position + attackableRect.center,
 			width = attackableRect.width,
-			height = attackableRect.height
+			height = attackableRect.height,
+			center = (Vector2)transform.position + attackableRect.center
 		};
 	}
 	#endregion
 	int SortComparison (RaycastHit2D hit1, RaycastHit2D hit2) {
-		return Vector2.Distance(transform.position, hit1.point) < Vector2.Distance(transform.position, hit2.point) ? -1 : 1;
+		return Vector2.Distance(transform.position, hit1.point).CompareTo(Vector2.Distance(transform.position, hit2.point));
 	}
 }   

@@ -78,7 +78,7 @@ public static class StaticGameUtility
 	public static void AddResource(ResourceManager.ResourceType resourceType, int amount)
 	{
 		Dictionary<ResourceManager.ResourceType, int > source = useSketch?sketchResources: resources;
-		source[resourceType] += amount;
+		source[resourceType] = GetResource(resourceType) + amount;
 	}
 
 	public static void CopyCastleToSketch()

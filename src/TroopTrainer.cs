@@ -80,6 +80,11 @@ public class TroopTrainer : BuildingFeature {
         for (int i = 0; i < trainingQueue.Count; i++) {
             if (trainingQueue.ElementAt(i) == type) {
                 trainingQueue.RemoveAt(i);
+                if (trainingQueue.Count == 0) {
+                    trainingTimeForCurrent = 0;
+                    cantTrainNewUnits.Remove(this);
+                    troopHousingsFull = cantTrainNewUnits.Count > 0;
+                }
                 SaveGameStateManager.GetSingleton().OnEconomyChanged();
                 break;
             }

@@ -34,6 +34,7 @@ public class TutorialHighlightTarget : GameViewBehaviour
 	//----------------------------------------------------------------------------------------------
 	public static TutorialHighlightTarget GetTarget(string id)
 	{
+		allTargets = allTargets ?? new List<TutorialHighlightTarget>();
 		allTargets.RemoveAll(x => x == null);
 		for(int i = 0; i < allTargets.Count; i++)
 		{

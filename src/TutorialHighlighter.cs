@@ -45,7 +45,8 @@ public class TutorialHighlighter : GameViewBehaviour, ITutorialHighlightHandler,
 
 	public void OnTutorialHighlightTarget(string highlightID)
 	{
-		currentAnchor = TutorialHighlightTarget.GetTarget(highlightID).transform;
+		TutorialHighlightTarget target = TutorialHighlightTarget.GetTarget(highlightID);
+		currentAnchor = target != null ? target.transform : null;
 		world = false;
 
 	}

@@ -18,6 +18,8 @@ public class UIBattleLogList : GameViewBehaviour, IDisplayBattleLog
 
     void GenerateContent()
     {
+        foreach (Transform row in list)
+            Destroy(row.gameObject);
         list.DetachChildren();
 
         StaticGameUtility.newBattleLog = false;

@@ -154,6 +154,7 @@ public class UIRoomButton : GameViewBehaviour, ILanguageSetHandler, IDragHandler
         if (draggingButton)
         {
             transform.position = myRealPosition;
+            draggingButton = false;
         }
     }
 

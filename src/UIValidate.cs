@@ -64,6 +64,7 @@ public class UIValidate : GameViewBehaviour, IValidationHandler, IEnterTutorialS
 
             successBackButton.interactable = false;
             tutorialReturnToMain = true;
+            tutorialAttemptCastle = false;
         }
         else if (tutorialAttemptCastle) {
             successBackButton.interactable = true;

@@ -95,7 +95,7 @@ public abstract class WalkingSoldierController : SoldierBaseController {
 			Vector3 hitPosition = transform.position;
 			hitPosition.z = 0f;
 			//if is it something that is in range and exact object, then hit it,
-			if (closestObject.GetGameObject() == currentTarget.GetGameObject() && (Vector3.Distance(hitPosition, targetPosition) < range || currentTarget.GetAttackableRect().Contains(hitPosition + (targetPosition - hitPosition) * range))) {
+			if (closestObject.GetGameObject() == currentTarget.GetGameObject() && (Vector3.Distance(hitPosition, targetPosition) < range || currentTarget.GetAttackableRect().Contains(hitPosition + (targetPosition - hitPosition).normalized * range))) {
 				didHitCurrentTarget = true;
 				DestroyablePiece piece = currentTarget.GetGameObject().GetComponent<DestroyablePiece>();
 				if (piece != null) {
@@ -131,6 +131,7 @@ public abstract class WalkingSoldierController : SoldierBaseController {
 			Attack(closestObject);
 			GetComponentInChildren<SoldierAnimator>().DoAttack();
 			didAttackLastTick = true;
+			sinceAttack = 0;
 		}
 
 		sinceAttack += Time.deltaTime;

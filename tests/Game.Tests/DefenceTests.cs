@@ -68,7 +68,7 @@ public class DefenceTests : GameWorld
         return (float)typeof(SoldierBaseController).GetField("freezedFor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(troop);
     }
 
-    // A whelp hovers where it was let go, 10 or more above the ground, while a room or wall is within its reach below.
+    // A whelp let go below 10 rises to 10; it hovers there while a room or wall is within its reach below.
 
     [Fact]
     public void FireTowerBallFliesToItsTargetDamagesItAndTheNextKillsItReported()
@@ -91,7 +91,7 @@ public class DefenceTests : GameWorld
     public void IceTowerShootsTheClosestTroopBetweenItsRangesAndItsBallFreezesThoseAround()
     {
         Attack(Tower(BuildingPiece.BuildingType.ICE_DEF, 40, 2));   // launch point (40, 4); ranges 3 to 18, splash 4
-        FlyingSoldierController tooClose = Deploy(41, 5), tooFar = Deploy(56, 13.2f), further = Deploy(35, 17), closest = Deploy(40, 17);
+        FlyingSoldierController tooFar = Deploy(56, 13.2f), further = Deploy(31, 11), closest = Deploy(46, 11), tooClose = Deploy(38.5f, 3);
         IceBall ball = Shot<IceBall>();
         Assert.True(Vector2.Distance(closest.transform.position, ball.target) < 0.1f);
         Assert.True(RunUntil(() => ball == null, 3));
@@ -140,7 +140,7 @@ public class DefenceTests : GameWorld
         Assert.Equal(15, lob.magnitude, 3);
         Assert.True(lob.x < 0 && lob.y > 2 * -lob.x);
 
-        Deploy(36, 8);    // in the open, closer
+        Deploy(33, 9);    // in the open, closer
         Vector2 direct = NextArrow(2);
         Assert.Equal(30, direct.magnitude, 3);
         Assert.True(direct.x < 0 && direct.y > 0 && direct.y < 2.5f * -direct.x);
