@@ -130,8 +130,13 @@ public class AttackTests : GameWorld
         Assert.Equal(6.25f, velocity.y, 3);
         Assert.Equal(0, AttackInventory.GetSingleton().GetCurrentCount(AmmoType.AMMO_STONE));
         Assert.False(attackAnimator.GetBool("no_ammo"));
+        System.IO.TextWriter stderr = Console.Error;
+        var errors = new System.IO.StringWriter();
+        Console.SetError(errors);
         DragOn(AttackSurface, start, start + new Vector3(-40, -40, 0));
+        Console.SetError(stderr);
         Assert.True(attackAnimator.GetBool("no_ammo"));
+        Assert.DoesNotContain("Exception", errors.ToString());   // the drag goes no further with no ammo selected
 
         Assert.True(RunUntil(() => CastleDamage() > damage + 1, 5));   // it flies into the castle
         Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<Projectile>() == null, 3));
@@ -177,6 +182,11 @@ public class AttackTests : GameWorld
         Assert.True(Results.GetComponent<Animator>().GetBool("gold"));
         Assert.Equal(GameViewBehaviour.GetLocalizedText("attack_Results.victory"), Results.resultLabel.text);
         Assert.True(Results.victoryLootDialog.activeSelf);
+
+        int outOfTime = UnityEngine.Cloud.Analytics.UnityAnalytics.events.Count(e => e.Key == "battle_out_of_time");
+        Helper.debugJumpedTime += 181;   // the battle's clock runs out behind the results
+        Host.RunFor(0.5f);
+        Assert.Equal(outOfTime, UnityEngine.Cloud.Analytics.UnityAnalytics.events.Count(e => e.Key == "battle_out_of_time"));
     }
 
     [Fact]

@@ -312,6 +312,18 @@ public class BuildTests : GameWorld
         Assert.Equal(walls, Walls().Length);
         Assert.Equal(4, FreeWood);
         Assert.Equal(600, Gold);
+
+        Click(GameObject.Find("Materials").transform, "Wood");
+        for (int y = 0; y < 16; y += 4)
+            Draw(-6, y, -6, y + 4);   // the free wood is used up
+        Assert.Equal(0, FreeWood);
+        int wood = ConstructionInventory.GetSingleton().GetCount(ConstructionPiece.PieceType.WOOD);
+        ResourceManager.GetSingleton().AddToResource(ResourceManager.ResourceType.GOLD, -Gold);
+        Draw(-6, 0, -6, 4);   // an upgrade for gold, which is short
+        Click(prompt, "Cancel");
+        Host.RunFrames(2);
+        Assert.Equal(1, WallBetween(-6, 0, -6, 4).pieceLevel);
+        Assert.Equal(wood, ConstructionInventory.GetSingleton().GetCount(ConstructionPiece.PieceType.WOOD));
     }
 
     [Fact]

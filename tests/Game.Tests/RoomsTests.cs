@@ -235,6 +235,32 @@ public class RoomsTests : GameWorld
         Tap(nest.gameObject);
         Assert.Equal(GameViewBehaviour.GetLocalizedText("main.inspect.cannot_build_more_troops"), inspect.problemLabel.text);
         Assert.Equal("6/6", inspect.housingCapacity.text);
+
+        OpenTrainWindow(nest);
+        Click(train.queue[0], "Dequeue");   // the waiting whelp leaves, and nothing waits for housing
+        Host.Frame();
+        Tap(nest.gameObject);
+        Assert.Equal("", inspect.problemLabel.text);
+    }
+
+    [Fact]
+    public void TheTrainingTakenOutOfTheQueueGivesNoTimeToTheNext()
+    {
+        StartWithNest("Tilda");
+        UITrainWindow train = Train;
+        BuildingPiece nest = Room(BuildingPiece.BuildingType.NEST);
+        TroopHousing housing = nest.GetComponent<TroopHousing>();
+        OpenTrainWindow(nest);
+        Click(train.units[0], "Train");
+        Host.RunFor(1);   // its training has begun
+        Click(train.queue[0], "Dequeue");
+        Helper.debugJumpedTime += 10;
+        Host.RunFor(0.5f);
+        Click(train.units[0], "Train");
+        Host.RunFor(1);
+        Assert.Empty(housing.housedTroops);
+        Helper.debugJumpedTime += 4;
+        Assert.True(RunUntil(() => housing.housedTroops.Count == 1, 5));
     }
 
     [Fact]

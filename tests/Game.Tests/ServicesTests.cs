@@ -141,6 +141,26 @@ public class ServerTroubleTests : GameWorld
     }
 
     [Fact]
+    public void ASyncErrorDuringTheUnderAttackCountdownReconnectsAtOnce()
+    {
+        StartAndRegister("Dan");
+        UIOutOfSync panel = Panel;
+        string eve = LoginAs(Post("/player/register", "{\"username\":\"Eve\",\"clientVersion\":5}").GetProperty("uid").GetInt64());
+        long castle = Post("/attack/start", "{" + eve + "}").GetProperty("castleId").GetInt64();
+        Assert.True(RunLong(() => View == GameView.ServerBlocks, 25));
+        int port = new Uri(Server.Url).Port;
+        Server.Stop();
+        RunLong(() => false, 21);   // the next ping goes unanswered
+        Helper.debugJumpedTime += 5;
+        Assert.True(RunUntil(() => View == GameView.ServerSyncError, 1));
+
+        Server.Start(port);
+        Post("/attack/end", "{" + eve + ",\"castleId\":" + castle + ",\"outcome\":\"LOSS\"}");
+        Click(panel, "Continue");
+        RestartsAtInitAndLogsIn();
+    }
+
+    [Fact]
     public void ClientTooOldStopsTheNetworkAndContinueQuits()
     {
         StartAndRegister("Fay");
