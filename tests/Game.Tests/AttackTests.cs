@@ -85,6 +85,8 @@ public class AttackTests : GameWorld
         Assert.Equal(5, whelp.transform.position.x, 2);
         Assert.Equal(2, whelp.transform.position.y, 2);
         Assert.Equal(1, AttackInventory.GetSingleton().GetCurrentCount(AmmoType.WHELP));
+        Host.RunFor(2);
+        Assert.True(whelp.transform.position.y > 9);   // let go low, it rises to keep 10 up
 
         Click(UI, "Retreat");
         Assert.True(RunUntil(() => View == GameViewController.GameView.AttackResults));
