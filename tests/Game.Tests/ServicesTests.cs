@@ -117,15 +117,21 @@ public class ServerTroubleTests : GameWorld
         }
     }
 
+    /// <summary>Eve attacks Dan's castle and the next ping finds it; returns the attack's end as Eve posts it.</summary>
+    static string DanBlockedByAnAttack()
+    {
+        StartAndRegister("Dan");
+        string eve = LoginAs(Post("/player/register", "{\"username\":\"Eve\",\"clientVersion\":5}").GetProperty("uid").GetInt64());
+        long castle = Post("/attack/start", "{" + eve + "}").GetProperty("castleId").GetInt64();
+        Assert.True(RunLong(() => View == GameView.ServerBlocks, 25));
+        return "{" + eve + ",\"castleId\":" + castle + ",\"outcome\":\"LOSS\"}";
+    }
+
     [Fact]
     public void CastleUnderAttackBlocksForThreeMinutesThenReconnects()
     {
-        StartAndRegister("Dan");
+        string attackEnd = DanBlockedByAnAttack();
         UIOutOfSync panel = Panel;
-        string eve = LoginAs(Post("/player/register", "{\"username\":\"Eve\",\"clientVersion\":5}").GetProperty("uid").GetInt64());
-        long castle = Post("/attack/start", "{" + eve + "}").GetProperty("castleId").GetInt64();
-
-        Assert.True(RunLong(() => View == GameView.ServerBlocks, 25));   // the next ping finds it
         Assert.Equal(Text("errors.player_under_attack.title"), panel.title.text);
         Assert.True(panel.timeRemaining.enabled);
         Assert.NotEqual(Text("errors.tap_to_reconnect"), panel.timeRemaining.text);
@@ -133,7 +139,7 @@ public class ServerTroubleTests : GameWorld
         Host.RunFor(1);
         Assert.Equal(GameView.ServerBlocks, View);
 
-        Post("/attack/end", "{" + eve + ",\"castleId\":" + castle + ",\"outcome\":\"LOSS\"}");
+        Post("/attack/end", attackEnd);
         RunLong(() => false, 180, 1);
         Assert.Equal(Text("errors.tap_to_reconnect"), panel.timeRemaining.text);
         Click(panel, "Continue");
@@ -143,11 +149,8 @@ public class ServerTroubleTests : GameWorld
     [Fact]
     public void ASyncErrorDuringTheUnderAttackCountdownReconnectsAtOnce()
     {
-        StartAndRegister("Dan");
+        string attackEnd = DanBlockedByAnAttack();
         UIOutOfSync panel = Panel;
-        string eve = LoginAs(Post("/player/register", "{\"username\":\"Eve\",\"clientVersion\":5}").GetProperty("uid").GetInt64());
-        long castle = Post("/attack/start", "{" + eve + "}").GetProperty("castleId").GetInt64();
-        Assert.True(RunLong(() => View == GameView.ServerBlocks, 25));
         int port = new Uri(Server.Url).Port;
         Server.Stop();
         RunLong(() => false, 21);   // the next ping goes unanswered
@@ -155,7 +158,7 @@ public class ServerTroubleTests : GameWorld
         Assert.True(RunUntil(() => View == GameView.ServerSyncError, 1));
 
         Server.Start(port);
-        Post("/attack/end", "{" + eve + ",\"castleId\":" + castle + ",\"outcome\":\"LOSS\"}");
+        Post("/attack/end", attackEnd);
         Click(panel, "Continue");
         RestartsAtInitAndLogsIn();
     }
