@@ -82,8 +82,6 @@ public class TroopTrainer : BuildingFeature {
                 trainingQueue.RemoveAt(i);
                 if (trainingQueue.Count == 0) {
                     trainingTimeForCurrent = 0;
-                    cantTrainNewUnits.Remove(this);
-                    troopHousingsFull = cantTrainNewUnits.Count > 0;
                 }
                 SaveGameStateManager.GetSingleton().OnEconomyChanged();
                 break;
@@ -162,7 +160,7 @@ public class TroopTrainer : BuildingFeature {
 
     void Update() {
         
-        if (trainingQueue.Count == 0 || GUIViewController.GetSingleton().currentViewMode != GUIViewController.ViewMode.MAIN) {
+        if (GUIViewController.GetSingleton().currentViewMode != GUIViewController.ViewMode.MAIN) {
             return;
         }
 
@@ -181,6 +179,10 @@ public class TroopTrainer : BuildingFeature {
         }
 
         troopHousingsFull = cantTrainNewUnits.Count > 0;
+
+        if (trainingQueue.Count == 0) {
+            return;
+        }
         
         double timestamp = Helper.GetDebuggedTimestamp();
 

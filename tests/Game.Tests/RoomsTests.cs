@@ -17,7 +17,6 @@ public class RoomsTests : GameWorld
             && ConstructionSingleton.GetSingleton().GetComponentsInChildren<BuildingPiece>().Length > 0;
     }
 
-
     static UIWeakPointHud[] WeakPoints()
     {
         return Find<HudController>().GetComponentsInChildren<UIWeakPointHud>().Where(w => w.gameObject.activeSelf).ToArray();
