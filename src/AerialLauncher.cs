@@ -171,7 +171,7 @@ public class AerialLauncher : GameViewBehaviour, ISelectAmmoHandler {
             return;
         var pointer = (PointerEventData)eventData;
         Vector3 v = pointer.position;
-        Vector3 delta = (Vector3)v - dragStartPoint;
+        Vector3 delta = v - dragStartPoint;
         float ratio = (float)Screen.width / (float)Screen.height;
         delta = new Vector3(delta.x / Screen.width, delta.y / Screen.height / ratio, 0);
 
@@ -207,7 +207,7 @@ public class AerialLauncher : GameViewBehaviour, ISelectAmmoHandler {
         dragging = false;
         var pointer = (PointerEventData)eventData;
         Vector3 v = pointer.position;
-        Vector3 delta = (Vector3)v - dragStartPoint;
+        Vector3 delta = v - dragStartPoint;
         float ratio = (float)Screen.width / (float)Screen.height;
         delta = new Vector3(delta.x / Screen.width, delta.y / Screen.height / ratio, 0);
 

@@ -41,9 +41,9 @@ public class AttackManager : GameViewBehaviour, IRoomDamagedHandler {
 
 		startTime = Helper.GetDebuggedTimestamp ();
 
-		availableGold = (int)StaticGameUtility.targetCastle.gold;
-		availableMana = (int)StaticGameUtility.targetCastle.mana;
-		availableTrophy = (int)StaticGameUtility.targetCastle.trophy;
+		availableGold = StaticGameUtility.targetCastle.gold;
+		availableMana = StaticGameUtility.targetCastle.mana;
+		availableTrophy = StaticGameUtility.targetCastle.trophy;
 
 		raidedMana = 0;
 		raidedGold = 0;
@@ -55,11 +55,11 @@ public class AttackManager : GameViewBehaviour, IRoomDamagedHandler {
 
 		if (tutorialCinematic) {
 			DelayThenDo (5f, () => {
-				AttackInventory.AmmoConfig fbConfig = AttackInventory.GetSingleton ().GetAmmoConfig (AerialLauncher.AmmoType.WHELP);
-				GameObject newFb = (GameObject)Instantiate (fbConfig.ammoPrefab);
-				newFb.transform.position = new Vector3 (20, 20, 0);
-				newFb = (GameObject)Instantiate (fbConfig.ammoPrefab);
-				newFb.transform.position = new Vector3 (20, 30, 0);
+				AttackInventory.AmmoConfig whelpConfig = AttackInventory.GetSingleton ().GetAmmoConfig (AerialLauncher.AmmoType.WHELP);
+				GameObject newWhelp = Instantiate (whelpConfig.ammoPrefab);
+				newWhelp.transform.position = new Vector3 (20, 20, 0);
+				newWhelp = Instantiate (whelpConfig.ammoPrefab);
+				newWhelp.transform.position = new Vector3 (20, 30, 0);
 			});
 		}
 
@@ -140,15 +140,15 @@ public class AttackManager : GameViewBehaviour, IRoomDamagedHandler {
 
 	private int GetStarCount() {
 		var starCount = 0;
-		var reminingRoomCount = Target.GetTargetsWithAllTags (Target.Team.Defender, new List<Target.TargetTag> { Target.TargetTag.Room }, true).Count;
-		if (reminingRoomCount / (float)initialBuildingCount <= 0.5f) {
+		var remainingRoomCount = Target.GetTargetsWithAllTags (Target.Team.Defender, new List<Target.TargetTag> { Target.TargetTag.Room }, true).Count;
+		if (remainingRoomCount / (float)initialBuildingCount <= 0.5f) {
 			starCount++;
 		}
-		if (reminingRoomCount == 0) {
+		if (remainingRoomCount == 0) {
 			starCount++;
 		}
-		var remainingHqBroken = Target.GetTargetsWithAllTags (Target.Team.Defender, new List<Target.TargetTag> { Target.TargetTag.Room_HQ }, true).Count > 0;
-		if (!remainingHqBroken) {
+		var hqStillStanding = Target.GetTargetsWithAllTags (Target.Team.Defender, new List<Target.TargetTag> { Target.TargetTag.Room_HQ }, true).Count > 0;
+		if (!hqStillStanding) {
 			starCount++;
 		}
 		return starCount;

@@ -177,7 +177,7 @@ public class ConnectionPoint: InputObject, ITutorialSetAllowedConnectionHandler
 			throw new UnityException("Piece type not implemented yet");
 		}
 		
-		createdPiece = (GameObject)Instantiate(usedTemplate);
+		createdPiece = Instantiate(usedTemplate);
 		createdPiece.transform.parent = GameObject.Find("Construction").transform;
 		createdPiece.transform.position = touchStartPos;
 		constructionPiece = createdPiece.GetComponent<ConstructionPiece>();
@@ -314,7 +314,7 @@ public class ConnectionPoint: InputObject, ITutorialSetAllowedConnectionHandler
 		
 		if (newConnectPoint == null) //build new endpoint
 		{
-			newConnectPoint = (GameObject)Instantiate(ConstructionSingleton.GetSingleton().connectionPointTemplate);
+			newConnectPoint = Instantiate(ConstructionSingleton.GetSingleton().connectionPointTemplate);
 			newConnectPoint.transform.parent = GameObject.Find("Construction").transform;
 			newConnectPoint.transform.position = clickPoint;
 			newConnectPoint.GetComponent<Rigidbody2D>().isKinematic = false;

@@ -10,7 +10,7 @@ public class ConnectionPointPlaceHolder : MonoBehaviour {
 	// Use this for initialization
 	void Awake () {
 
-        GameObject connectionPoint = (GameObject) GameObject.Instantiate(connectionPointPrefab);
+        GameObject connectionPoint = GameObject.Instantiate(connectionPointPrefab);
         connectionPoint.SetActive(true);
         connectionPoint.transform.parent = this.transform.parent;
         connectionPoint.transform.localPosition = this.transform.localPosition;

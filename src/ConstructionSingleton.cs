@@ -136,7 +136,7 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 			point.isFoundation = connectionPoint.isFoundation;
 			foreach (BreakableHingeJointController hingeJointScript in connectionPoint.GetComponents<BreakableHingeJointController>()) {
 				ConnectionPointModel.HingeJointModel hingeJoint = new ConnectionPointModel.HingeJointModel ();
-				HingeJoint2D hj = (HingeJoint2D)hingeJointScript.controlledJoint; 
+				HingeJoint2D hj = hingeJointScript.controlledJoint; 
 				hingeJoint.jointAnchorX = hj.anchor.x;
 				hingeJoint.jointAnchorY = hj.anchor.y;
 				hingeJoint.jointConnectedAnchorX = hj.connectedAnchor.x;
@@ -146,7 +146,7 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 			}
 			foreach (BreakableJointToJointController jointToJointScript in connectionPoint.GetComponents<BreakableJointToJointController>()) {
 				ConnectionPointModel.JointToJointModel jointToJoint = new ConnectionPointModel.JointToJointModel ();
-				HingeJoint2D jtj = (HingeJoint2D)jointToJointScript.controlledJoint;
+				HingeJoint2D jtj = jointToJointScript.controlledJoint;
 				jointToJoint.jointAnchorX = jtj.anchor.x;
 				jointToJoint.jointAnchorY = jtj.anchor.y;
 				jointToJoint.jointConnectedAnchorX = jtj.connectedAnchor.x;
@@ -156,7 +156,7 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 			}
 			foreach (BreakableBuildingJointController buildingJointScript in connectionPoint.GetComponents<BreakableBuildingJointController>()) {
 				ConnectionPointModel.BuildingJointModel buildingJoint = new ConnectionPointModel.BuildingJointModel ();
-				HingeJoint2D bj = (HingeJoint2D)buildingJointScript.controlledJoint;
+				HingeJoint2D bj = buildingJointScript.controlledJoint;
 				buildingJoint.jointAnchorX = bj.anchor.x;
 				buildingJoint.jointAnchorY = bj.anchor.y;
 				buildingJoint.jointConnectedAnchorX = bj.connectedAnchor.x;
@@ -219,7 +219,7 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 			foreach (UnbreakableRoomToPieceJointController rtpJointsScript in building.GetComponents<UnbreakableRoomToPieceJointController>())
 			{
 				BuildingModel.UnbreakableJointModel rtpJoint = new BuildingModel.UnbreakableJointModel ();
-				HingeJoint2D rtpj = (HingeJoint2D)rtpJointsScript.controlledJoint;
+				HingeJoint2D rtpj = rtpJointsScript.controlledJoint;
 				rtpJoint.jointAnchorX = rtpj.anchor.x;
 				rtpJoint.jointAnchorY = rtpj.anchor.y;
 				rtpJoint.jointConnectedAnchorX = rtpj.connectedAnchor.x;
@@ -310,8 +310,8 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 		
 		// Create all the construction pieces
 		Debug.Log ("Parsing pieces,  " + data.pieces.Count);
-		foreach (PieceModel l in data.pieces) {
-			ConstructionPiece.PieceType type = l.pieceType;
+		foreach (PieceModel pieceModel in data.pieces) {
+			ConstructionPiece.PieceType type = pieceModel.pieceType;
 			GameObject go = null;
 			switch (type) {
 				case ConstructionPiece.PieceType.WOOD:
@@ -327,23 +327,23 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 				go.transform.parent = this.transform;
 				go.GetComponent<Rigidbody2D>().isKinematic = true;
 				ConstructionPiece cP = go.GetComponent<ConstructionPiece>();
-				cP.pieceLevel = l.level;
-				cP.id = l.id;
+				cP.pieceLevel = pieceModel.level;
+				cP.id = pieceModel.id;
 				cP.type = type;
-				cP.startPoint = points[l.startPointId];
-				cP.endPoint = points[l.endPointId];
+				cP.startPoint = points[pieceModel.startPointId];
+				cP.endPoint = points[pieceModel.endPointId];
 				Vector3 position = new Vector3 ();
-				position.x = l.posX;
-				position.y = l.posY;
+				position.x = pieceModel.posX;
+				position.y = pieceModel.posY;
 				go.transform.position = position;
 				Quaternion rotation = new Quaternion();
-				rotation.x = l.rotX;
-				rotation.y = l.rotY;
-				rotation.z = l.rotZ;
-				rotation.w = l.rotW;
+				rotation.x = pieceModel.rotX;
+				rotation.y = pieceModel.rotY;
+				rotation.z = pieceModel.rotZ;
+				rotation.w = pieceModel.rotW;
 				cP.SetRotation(rotation.eulerAngles.z);
-				cP.SetLength(l.scaleY);
-				go.GetComponent<Rigidbody2D>().mass = l.mass;
+				cP.SetLength(pieceModel.scaleY);
+				go.GetComponent<Rigidbody2D>().mass = pieceModel.mass;
 				cP.Init();
 				pieces.Add(cP.id, cP);
 			}
@@ -354,27 +354,27 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 		foreach (BuildingModel buildingModel in data.buildings) {
 			GameObject roomPrefab = GetRoomPrefab(buildingModel.buildingType);
 			if (roomPrefab != null) {
-				GameObject r = Instantiate (roomPrefab) as GameObject;
-				foreach(ConnectionPointPlaceHolder cP in r.GetComponentsInChildren<ConnectionPointPlaceHolder>()) {
+				GameObject roomObject = Instantiate (roomPrefab) as GameObject;
+				foreach(ConnectionPointPlaceHolder cP in roomObject.GetComponentsInChildren<ConnectionPointPlaceHolder>()) {
 					DestroyImmediate(cP.gameObject);
 				}
-				foreach(ConnectionPoint cP in r.GetComponentsInChildren<ConnectionPoint>()) {
+				foreach(ConnectionPoint cP in roomObject.GetComponentsInChildren<ConnectionPoint>()) {
 					DestroyImmediate(cP.gameObject);
 				}
-				r.transform.parent = this.transform;
-				r.GetComponent<DestroyablePiece>().id = buildingModel.id;
-				Vector3 position = r.transform.position;
+				roomObject.transform.parent = this.transform;
+				roomObject.GetComponent<DestroyablePiece>().id = buildingModel.id;
+				Vector3 position = roomObject.transform.position;
 				position.x = buildingModel.posX;
 				position.y = buildingModel.posY;
-				r.transform.position = position;
-				BuildingPiece buildingPiece = r.GetComponent<BuildingPiece>();
+				roomObject.transform.position = position;
+				BuildingPiece buildingPiece = roomObject.GetComponent<BuildingPiece>();
 				buildingPiece.isBuilt = buildingModel.isBuilt;
 				buildingPiece.buildingStartedTimestamp = buildingModel.buildingStartedTimestamp;
 				buildingPiece.buildingLevel = buildingModel.level;
 				buildingPiece.upgradeStartedTimestamp = buildingModel.upgradeStartedTimestamp;
 				buildingPiece.isUpgrading = buildingModel.isUpgrading;
-				r.GetComponent<Rigidbody2D>().isKinematic = true;
-				r.GetComponent<BuildingPiece>().Init();
+				roomObject.GetComponent<Rigidbody2D>().isKinematic = true;
+				roomObject.GetComponent<BuildingPiece>().Init();
 				buildingPiece.points.Clear ();
 				foreach (string pointId in buildingModel.points) {
 					buildingPiece.points.Add (points [pointId]);
@@ -383,8 +383,8 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 					foreach (BuildingModel.UnbreakableJointModel jointModel in buildingModel.unbreakableJoints) {
 						DestroyablePiece cP = pieces [jointModel.connectedBodyId];
 		
-						UnbreakableRoomToPieceJointController jointController = r.gameObject.AddComponent <UnbreakableRoomToPieceJointController> ();
-						HingeJoint2D jointHinge = r.gameObject.AddComponent <HingeJoint2D> ();
+						UnbreakableRoomToPieceJointController jointController = roomObject.gameObject.AddComponent <UnbreakableRoomToPieceJointController> ();
+						HingeJoint2D jointHinge = roomObject.gameObject.AddComponent <HingeJoint2D> ();
 		
 						jointHinge.connectedBody = cP.GetComponent<Rigidbody2D> ();
 						jointHinge.anchor = new Vector3 (jointModel.jointAnchorX, jointModel.jointAnchorY);
@@ -397,12 +397,12 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 		
 						jointController.controlledJoint = jointHinge;
 		
-						SnappingMovableObject movableObject = r.GetComponent<SnappingMovableObject>();
+						SnappingMovableObject movableObject = roomObject.GetComponent<SnappingMovableObject>();
 						movableObject.jointController = jointController;
 						movableObject.connectedPiece = cP;
 					}
 				}
-				pieces.Add(buildingModel.id, r.GetComponent<BuildingPiece>());
+				pieces.Add(buildingModel.id, roomObject.GetComponent<BuildingPiece>());
 			}
 		}
 		Debug.Log ("Connectin connection points");
@@ -587,7 +587,7 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 						primaryPos.z = 0;
 						Vector3 secondaryPos = secondaryPoint.transform.position;
 						secondaryPos.z =0;
-						if ((Vector3.Distance (primaryPos, secondaryPos) < 1 ) && (preferredPoint == null || (secondaryPoint.pieces.Count((ConstructionPiece point) => point != null) > 0))) {
+						if ((Vector3.Distance (primaryPos, secondaryPos) < 1 ) && (preferredPoint == null || (secondaryPoint.pieces.Count((ConstructionPiece piece) => piece != null) > 0))) {
 							preferredPoint = secondaryPoint;
 						}
 					}
@@ -689,7 +689,7 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 	private void UpdateBuildingCounts()
 	{
 		foreach (BuildingPiece.BuildingType type in Enum.GetValues(typeof(BuildingPiece.BuildingType))) {
-			KeyValuePair<int, int> keyValuePair = GetBuildingCountAndLimit(type);
+			KeyValuePair<int, int> countAndLimit = GetBuildingCountAndLimit(type);
 		}
 	}
 	
@@ -700,11 +700,11 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 		if (type != BuildingPiece.BuildingType.BUILDER)
 			if (Builder.HasBuilderFree () == false) return BuildAttemptResult.NoBuilders;
 		
-		KeyValuePair<int, int> keyValuePair = GetBuildingCountAndLimit (type);
+		KeyValuePair<int, int> countAndLimit = GetBuildingCountAndLimit (type);
 		Configurations.BuildingConfiguration buildingConfig = Configurations.GetSingleton().GetBuildingConfigurations(type, 1);
 		int cost = buildingConfig.buildingCost;
 		ResourceManager.ResourceType resourceType = buildingConfig.costResource;
-		if (keyValuePair.Key >= keyValuePair.Value) {
+		if (countAndLimit.Key >= countAndLimit.Value) {
 			return BuildAttemptResult.TooMany;
 		}
 		return BuildAttemptResult.Success;
@@ -719,7 +719,7 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 	public BuildAttemptResult BuildBuilding (BuildingPiece.BuildingType type, Vector3 pos, out BuildingPiece newPiece)
 	{
 		GameObject origin = GetRoomPrefab(type);
-		KeyValuePair<int, int> keyValuePair = GetBuildingCountAndLimit (type);
+		KeyValuePair<int, int> countAndLimit = GetBuildingCountAndLimit (type);
         
         newPiece = null;
         
@@ -752,8 +752,8 @@ public class ConstructionSingleton : GameViewBehaviour, IDisplayTutorialDialogHa
 	public void OnBuildingPlacedSuccessfully (BuildingPiece piece)
 	{
 		Configurations.BuildingConfiguration buildingConfig = Configurations.GetSingleton ().GetBuildingConfigurations (piece.type, 1);
-		ResourceManager.GetSingleton().AsyncTryConsumeResource(buildingConfig.costResource, buildingConfig.buildingCost, delegate(bool x) {
-			BuildingBuilt(x, piece);
+		ResourceManager.GetSingleton().AsyncTryConsumeResource(buildingConfig.costResource, buildingConfig.buildingCost, delegate(bool successful) {
+			BuildingBuilt(successful, piece);
 		});
 	}
 

@@ -24,7 +24,7 @@ public class FireBall : PosTargetAmmoBase
                 processedSoldiers.Add(soldier);
             }
         }
-        GameObject newEffect = (GameObject)GameObject.Instantiate(hitEffectTemplate);
+        GameObject newEffect = GameObject.Instantiate(hitEffectTemplate);
         newEffect.transform.position = this.transform.position;
 
         Destroy(gameObject);

@@ -42,7 +42,7 @@ public class HudController : GameViewBehaviour,
 		//PREWARM ROOM HUDS
 		for(int i = 0; i < roomPrewarm; i++)
 		{
-			GameObject hudObj = (GameObject) Instantiate(roomHudPrefab);
+			GameObject hudObj = Instantiate(roomHudPrefab);
 			UIRoomHud hud = hudObj.GetComponent<UIRoomHud>();
 			hudObj.transform.parent = transform;
 			hudObj.transform.localScale = Vector3.one;
@@ -52,7 +52,7 @@ public class HudController : GameViewBehaviour,
 		
 		for(int i = 0; i < unitPrewarm; i++)
 		{
-			GameObject hudObj = (GameObject) Instantiate(unitHudPrefab);
+			GameObject hudObj = Instantiate(unitHudPrefab);
 			UIUnitHud hud = hudObj.GetComponent<UIUnitHud>();
 			hudObj.transform.parent = transform;
 			hudObj.transform.localScale = 	Vector3.one;
@@ -60,14 +60,14 @@ public class HudController : GameViewBehaviour,
 			hud.gameObject.SetActive(false);
 		}
 		
-		GameObject go = (GameObject) Instantiate(defenseHudPrefab);
+		GameObject go = Instantiate(defenseHudPrefab);
 		defenseHud = go.GetComponent<UIDefenseHud>();
 		go.transform.parent = transform;
 		defenseHud.gameObject.SetActive(false);
 		
 		for(int i = 0; i < roomPrewarm; i++)
 		{
-			GameObject hudObj = (GameObject) Instantiate(roomOutlinePrefab);
+			GameObject hudObj = Instantiate(roomOutlinePrefab);
 			UIRoomOutlineHud hud = hudObj.GetComponent<UIRoomOutlineHud>();
 			hudObj.transform.parent = transform;
 			freeRoomOulineHuds.Add(hud);
@@ -76,7 +76,7 @@ public class HudController : GameViewBehaviour,
 
         for(int i = 0; i < crystalPrewarm; i++)
         {
-            GameObject hudObj = (GameObject)Instantiate(crystalHudPrefab);
+            GameObject hudObj = Instantiate(crystalHudPrefab);
             UICrystalHud hud = hudObj.GetComponent<UICrystalHud>();
             hudObj.transform.parent = transform;
             freeCrystalHuds.Add(hud);
@@ -114,10 +114,10 @@ public class HudController : GameViewBehaviour,
 			freeRoomOulineHuds.Add(roomOutlineHud);
 		}
 
-		foreach(UICrystalHud c in usedCrystalHuds)
+		foreach(UICrystalHud crystalHud in usedCrystalHuds)
 		{
-			c.gameObject.SetActive(false);
-			freeCrystalHuds.Add(c);
+			crystalHud.gameObject.SetActive(false);
+			freeCrystalHuds.Add(crystalHud);
 		}
 
 		usedRoomHuds = new List<UIRoomHud>();
@@ -174,7 +174,7 @@ public class HudController : GameViewBehaviour,
 		}
 		else
 		{
-			GameObject hudObj = (GameObject) Instantiate(roomHudPrefab);
+			GameObject hudObj = Instantiate(roomHudPrefab);
 			hudObj.SetActive(true);
 			UIRoomHud hud = hudObj.GetComponent<UIRoomHud>();
 			hudObj.transform.SetParent(transform);
@@ -197,7 +197,7 @@ public class HudController : GameViewBehaviour,
 		}
 		else
 		{
-			GameObject hudObj = (GameObject) Instantiate(unitHudPrefab);
+			GameObject hudObj = Instantiate(unitHudPrefab);
 			UIUnitHud hud = hudObj.GetComponent<UIUnitHud>();
 			hudObj.transform.SetParent(transform);
 			hudObj.transform.localScale = Vector3.one;
@@ -220,7 +220,7 @@ public class HudController : GameViewBehaviour,
 		}
 		else
 		{
-			GameObject hudObj = (GameObject) Instantiate(roomOutlinePrefab);
+			GameObject hudObj = Instantiate(roomOutlinePrefab);
 			UIRoomOutlineHud hud = hudObj.GetComponent<UIRoomOutlineHud>();
 			hudObj.transform.SetParent(transform);
 			usedRoomOulineHuds.Add(hud);
@@ -242,7 +242,7 @@ public class HudController : GameViewBehaviour,
 		}
 		else
 		{
-			GameObject hudObj = (GameObject) Instantiate(weakPointPrefab);
+			GameObject hudObj = Instantiate(weakPointPrefab);
 			UIWeakPointHud hud = hudObj.GetComponent<UIWeakPointHud>();
 			hudObj.transform.SetParent(transform);
 			hudObj.transform.localScale = Vector3.one;
@@ -265,7 +265,7 @@ public class HudController : GameViewBehaviour,
 		}
 		else
 		{
-			GameObject hudObj = (GameObject) Instantiate(crystalHudPrefab);
+			GameObject hudObj = Instantiate(crystalHudPrefab);
 			UICrystalHud hud = hudObj.GetComponent<UICrystalHud>();
 			hudObj.transform.SetParent(transform);
 			hudObj.transform.localScale = Vector3.one;
@@ -299,7 +299,7 @@ public class HudController : GameViewBehaviour,
 	{
 		if(defenseHud == null)
 		{
-			GameObject go = (GameObject) Instantiate(defenseHudPrefab);
+			GameObject go = Instantiate(defenseHudPrefab);
 			defenseHud = go.GetComponent<UIDefenseHud>();
 			go.transform.parent = transform;
 			defenseHud.gameObject.SetActive(false);
@@ -320,11 +320,11 @@ public class HudController : GameViewBehaviour,
 	public void OnShowWeakPoint(ConstructionPiece piece, float stressLevel) 
 	{
 		UIWeakPointHud hud = GetFreeWeakPointHud();
-		hud.SetConstructionPiece(piece, stressLevel, (UIWeakPointHud obj) => 
+		hud.SetConstructionPiece(piece, stressLevel, (UIWeakPointHud weakPointHud) => 
 		{
-			obj.gameObject.SetActive(false);
-			usedWeakPointHuds.Remove(obj);
-			freeWeakPointHuds.Add(obj);
+			weakPointHud.gameObject.SetActive(false);
+			usedWeakPointHuds.Remove(weakPointHud);
+			freeWeakPointHuds.Add(weakPointHud);
 		});
 	}
 	

@@ -25,7 +25,7 @@ public class IceBall : PosTargetAmmoBase
                 processedSoldiers.Add(soldier);
             }
         }
-        GameObject newEffect = (GameObject)GameObject.Instantiate(hitEffectTemplate);
+        GameObject newEffect = GameObject.Instantiate(hitEffectTemplate);
         newEffect.transform.position = this.transform.position;
 
         Destroy(gameObject);

@@ -12,7 +12,7 @@ public class LightningDef : ShootingDefense {
 	
 	public override void FireAtTarget(ITargetHandler target)
 	{
-		GameObject newEffect = (GameObject)GameObject.Instantiate(effectPrefab);
+		GameObject newEffect = GameObject.Instantiate(effectPrefab);
 		newEffect.transform.position = target.GetGameObject().transform.position + new Vector3(0,0,-2);
 		Lifetime lifeTimeScript = newEffect.AddComponent<Lifetime>();
 		lifeTimeScript.lifetime = 0.3f;

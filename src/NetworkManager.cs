@@ -95,7 +95,7 @@ public class NetworkManager : GameViewBehaviour, IEventSystemHandler, IGameRegis
 				return;
 			
 			float curtime = Time.realtimeSinceStartup;
-			if(curtime >= lastUpdate+20)
+			if(curtime >= lastUpdate+networkConfig.NetworkConfig.clientPingRate)
 			{
 				lastUpdate = curtime;
 				PingServer();
@@ -412,12 +412,12 @@ public class NetworkManager : GameViewBehaviour, IEventSystemHandler, IGameRegis
 		
 		T resultDTO = (T) Activator.CreateInstance(typeof(T));
 		fsData contentJson = dto["content"];
-		fsResult r = _serializer.TryDeserialize(contentJson, ref resultDTO);
+		fsResult result = _serializer.TryDeserialize(contentJson, ref resultDTO);
 		
-		if(r.Succeeded)
+		if(result.Succeeded)
 			return resultDTO;
 		else
-			Debug.Log ("JSON converse failed: " + r.FormattedMessages);
+			Debug.Log ("JSON converse failed: " + result.FormattedMessages);
 		
 		if(reportError)
 			OnError();
@@ -429,14 +429,14 @@ public class NetworkManager : GameViewBehaviour, IEventSystemHandler, IGameRegis
 	{
 		dto.uid 			= ClientConfig.uid;
 		dto.sessionId 		= sessionId;
-		dto.clientVersion	= 5;
+		dto.clientVersion	= networkConfig.NetworkConfig.networkVersion;
 		
 		return objectToDTO(dto);
 	}
 
 	private fsData DtoToJson (VersionedToServerDTO dto)
 	{
-		dto.clientVersion	= 5;
+		dto.clientVersion	= networkConfig.NetworkConfig.networkVersion;
 		
 		return objectToDTO(dto);
 	}

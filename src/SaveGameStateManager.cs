@@ -127,7 +127,7 @@ public class SaveGameStateManager : MonoBehaviour {
 	public bool postCastle = false, postEconomy = false;
 
 	System.Collections.IEnumerator DoPostCastle(bool force) {
-		if (!force) yield return new WaitForSeconds (2.0f);
+		if (!force) yield return new WaitForSeconds (networkConfig.NetworkConfig.saveWaitTime);
 		
 		if (postCastle)
 		{
@@ -138,7 +138,7 @@ public class SaveGameStateManager : MonoBehaviour {
 	}
 
 	System.Collections.IEnumerator DoPostEconomy(bool force) {
-		if (!force) yield return new WaitForSeconds (2.0f);
+		if (!force) yield return new WaitForSeconds (networkConfig.NetworkConfig.saveWaitTime);
 		
 		if (postEconomy)
 		{
@@ -203,9 +203,9 @@ public class SaveGameStateManager : MonoBehaviour {
 		if ( resource == null )		
 			return null; 
 		
-		string str = resource.text;
+		string xmlText = resource.text;
 
-		if ( str.Length == 0 )
+		if ( xmlText.Length == 0 )
 			return null; 
 		
 		XmlSerializer deserializer = new XmlSerializer ( typeof(EconomyData));
@@ -214,7 +214,7 @@ public class SaveGameStateManager : MonoBehaviour {
 		{ 
 			StreamWriter writer = new StreamWriter(memStream);
 
-			writer.Write(str);
+			writer.Write(xmlText);
 			writer.Flush();
 			memStream.Position = 0;
 		
@@ -230,9 +230,9 @@ public class SaveGameStateManager : MonoBehaviour {
 		if ( resource == null ) 
 			return null; 
 
-		string str = resource.text;
+		string xmlText = resource.text;
 
-		if ( str.Length == 0 )
+		if ( xmlText.Length == 0 )
 			return null; 
 		
 		XmlSerializer deserializer = new XmlSerializer ( typeof(ConstructionData));
@@ -240,7 +240,7 @@ public class SaveGameStateManager : MonoBehaviour {
 		MemoryStream memStream = new MemoryStream ();
 		StreamWriter writer = new StreamWriter(memStream);
 		
-		writer.Write(str );
+		writer.Write(xmlText );
 		writer.Flush();
 		memStream.Position = 0;
 		

@@ -14,22 +14,22 @@ namespace networkConfig
         /// <summary>
         /// Time of loginInvadition expressed in seconds
         /// </summary>
-        public const float loginInvalidationTime = (float)(30);
+        public const float loginInvalidationTime = 30f;
 
         /// <summary>
         /// rate in seconds of ping sent by client to server
         /// </summary>
-        public const float clientPingRate = (float)(20);
+        public const float clientPingRate = 20f;
 
         /// <summary>
         /// Time length in seconds of block in case of suspection of hacking
         /// </summary>
-        public const float blockInvalidationTime = (float)(3 * 60);
+        public const float blockInvalidationTime = 3 * 60f;
 
         /// <summary>
         /// Maximum time in addition to attack length accepted for report to farm
         /// </summary>
-        public const float allowedDelayOnAttackEndReport = (float)(30);
+        public const float allowedDelayOnAttackEndReport = 30f;
 
         /// <summary>
         /// Defines the current network protocol version
