@@ -151,10 +151,10 @@ public class ArchersTower : BuildingFeature {
 		
 		// Physics formula source: http://forum.unity3d.com/threads/need-help-understanding-a-chunk-of-physics.132157/
 		Vector3 shootVelocity = Vector3.zero;
-		float rangeSqr = Vector3.Distance(launchTransform.position, target.transform.position); // spot where arrow will hit in either direct or indirect strategies...
+		float targetDistance = Vector3.Distance(launchTransform.position, target.transform.position); // spot where arrow will hit in either direct or indirect strategies...
 		// This is the plain distance to the target. Under 5 units the launch speed is 5, otherwise
 		// 15, and direct shots double it to 10 or 30.
-		float launchVelocity = rangeSqr<5.0f?5.0f:15.0f;
+		float launchVelocity = targetDistance<5.0f?5.0f:15.0f;
 		launchVelocity *= isDirect?2.0f:1.0f;
 		// A random offset along the facing direction spreads arrows around the soldier: up to 1.5
 		// units for lobs and up to 0.3 for direct shots.

@@ -26,11 +26,10 @@ public abstract class BreakableJointController : MonoBehaviour
         {
             Vector3 reactionForce = GetReactionForce(Time.fixedDeltaTime);
             float force = reactionForce.magnitude;
-            float max_force = breakForce;
 
-            stressLevel = force / max_force;
+            stressLevel = force / breakForce;
 
-            if (force > max_force && TogglePhysics.GetSingleton().allEnabled)
+            if (force > breakForce && TogglePhysics.GetSingleton().allEnabled)
             {
                 DestroyThis();
             }

@@ -14,20 +14,20 @@ public class BuildingConfigurations
 
 	public static void SetConfigs(BuildingPiece build, int level)
 	{
-		Configurations.BuildingConfiguration buildingConfigurations = Configurations.GetSingleton().GetBuildingConfigurations(build.type, level);
-		build.costResource = buildingConfigurations.costResource;
-		build.buildingCost = buildingConfigurations.buildingCost;
-		build.buildingTime = buildingConfigurations.buildingTime.ToInt();
+		Configurations.BuildingConfiguration levelConfig = Configurations.GetSingleton().GetBuildingConfigurations(build.type, level);
+		build.costResource = levelConfig.costResource;
+		build.buildingCost = levelConfig.buildingCost;
+		build.buildingTime = levelConfig.buildingTime.ToInt();
 		// For example, hitPoints 100 gives forceToEndure 300 and room content health 200.
-		build.forceToEndure = buildingConfigurations.hitPoints * 3f;
-		build.roomContentHealth = buildingConfigurations.hitPoints * 2f;
-		build.GetComponent<Rigidbody2D>().mass = buildingConfigurations.mass * 1.5f;
+		build.forceToEndure = levelConfig.hitPoints * 3f;
+		build.roomContentHealth = levelConfig.hitPoints * 2f;
+		build.GetComponent<Rigidbody2D>().mass = levelConfig.mass * 1.5f;
 		// At max level, upgradeCost and upgradeTime are left unchanged.
 		if (level < BuildingConfigurations.MaxLevel(build))
 		{
-			Configurations.BuildingConfiguration buildingConfigurations2 = Configurations.GetSingleton().GetBuildingConfigurations(build.type, level + 1);
-			build.upgradeCost = buildingConfigurations2.buildingCost;
-			build.upgradeTime = buildingConfigurations2.buildingTime.ToInt();
+			Configurations.BuildingConfiguration nextLevelConfig = Configurations.GetSingleton().GetBuildingConfigurations(build.type, level + 1);
+			build.upgradeCost = nextLevelConfig.buildingCost;
+			build.upgradeTime = nextLevelConfig.buildingTime.ToInt();
 		}
 	}
 }

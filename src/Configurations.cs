@@ -491,9 +491,9 @@ public class Configurations
 
     public int GetAllowedBuildingsAmount(BuildingPiece.BuildingType buildingType, int buildingLevel, BuildingPiece.BuildingType typeToCheck) {
         List<AllowBuildingConfiguration> allowedBuildings = this.enablerConfigurations[buildingType][buildingLevel - 1].buildingsAllowed;
-        foreach (AllowBuildingConfiguration ail in allowedBuildings) {
-            if (ail.type == typeToCheck) {
-                return ail.amount;
+        foreach (AllowBuildingConfiguration allowed in allowedBuildings) {
+            if (allowed.type == typeToCheck) {
+                return allowed.amount;
             }
         }
         return 0;
@@ -502,11 +502,11 @@ public class Configurations
     public int GetAllowedBuildingsLevel(BuildingPiece.BuildingType buildingType, int buildingLevel, BuildingPiece.BuildingType typeToCheck)
     {
         List<AllowBuildingConfiguration> allowedBuildings = this.enablerConfigurations[buildingType][buildingLevel - 1].buildingsAllowed;
-        foreach (AllowBuildingConfiguration ail in allowedBuildings)
+        foreach (AllowBuildingConfiguration allowed in allowedBuildings)
         {
-            if (ail.type == typeToCheck)
+            if (allowed.type == typeToCheck)
             {
-                return ail.maxLevel;
+                return allowed.maxLevel;
             }
         }
         return 0;
@@ -515,11 +515,11 @@ public class Configurations
     public int GetAllowedPiecesAmount(BuildingPiece.BuildingType buildingType, int buildingLevel, ConstructionPiece.PieceType typeToCheck)
     {
         List<AllowPieceConfiguration> allowedPieces = this.enablerConfigurations[buildingType][buildingLevel - 1].piecesAllowed;
-        foreach (AllowPieceConfiguration ail in allowedPieces)
+        foreach (AllowPieceConfiguration allowed in allowedPieces)
         {
-            if (ail.type == typeToCheck)
+            if (allowed.type == typeToCheck)
             {
-                return ail.amount;
+                return allowed.amount;
             }
         }
         return 0;
@@ -528,11 +528,11 @@ public class Configurations
     public int GetAllowedPiecesLevel(BuildingPiece.BuildingType buildingType, int buildingLevel, ConstructionPiece.PieceType typeToCheck)
     {
         List<AllowPieceConfiguration> allowedPieces = this.enablerConfigurations[buildingType][buildingLevel - 1].piecesAllowed;
-        foreach (AllowPieceConfiguration ail in allowedPieces)
+        foreach (AllowPieceConfiguration allowed in allowedPieces)
         {
-            if (ail.type == typeToCheck)
+            if (allowed.type == typeToCheck)
             {
-                return ail.maxLevel;
+                return allowed.maxLevel;
             }
         }
         return 0;

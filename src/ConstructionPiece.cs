@@ -100,20 +100,20 @@ public class ConstructionPiece : DestroyablePiece, ConstructionPieceBase
         this.SetLength(this.pieceLength);
         if (this.pieceLevel > 1)
         {
-            TextMesh componentInChildren = base.GetComponentInChildren<TextMesh>();
+            TextMesh levelLabel = base.GetComponentInChildren<TextMesh>();
             // An existing TextMesh is reused, so calling Init again does not stack up labels.
-            if (componentInChildren == null)
+            if (levelLabel == null)
             {
                 
-                GameObject gameObject = new GameObject();
-                gameObject.transform.SetParent(base.transform);
-                gameObject.transform.localPosition = new Vector3(0f, 0f, -1.05f);
-                componentInChildren = gameObject.AddComponent<TextMesh>();
-                componentInChildren.characterSize = 0.2f;
-                componentInChildren.fontSize = 50;
-                componentInChildren.anchor = TextAnchor.MiddleCenter;
+                GameObject labelObject = new GameObject();
+                labelObject.transform.SetParent(base.transform);
+                labelObject.transform.localPosition = new Vector3(0f, 0f, -1.05f);
+                levelLabel = labelObject.AddComponent<TextMesh>();
+                levelLabel.characterSize = 0.2f;
+                levelLabel.fontSize = 50;
+                levelLabel.anchor = TextAnchor.MiddleCenter;
             }
-            componentInChildren.text = this.pieceLevel.ToString();
+            levelLabel.text = this.pieceLevel.ToString();
         }
     }
     
@@ -132,12 +132,10 @@ public class ConstructionPiece : DestroyablePiece, ConstructionPieceBase
 		// sweeps 1000 units upward through Pieces and Rooms. Any hit other than the piece itself
 		// means something sits above it, so it is not a roof. Nothing here ever sets isRoof back
 		// to false.
-		RaycastHit2D[] array = Physics2D.BoxCastAll(this.transform.position + new Vector3(0f, 0.5f), (this.pieceCollider.size * 0.6f), base.transform.eulerAngles.z, Vector2.up, 1000f, layerMask);
-		RaycastHit2D[] array2 = array;
-		for (int i = 0; i < array2.Length; i++)
+		RaycastHit2D[] hitsAbove = Physics2D.BoxCastAll(this.transform.position + new Vector3(0f, 0.5f), (this.pieceCollider.size * 0.6f), base.transform.eulerAngles.z, Vector2.up, 1000f, layerMask);
+		foreach (RaycastHit2D hit in hitsAbove)
 		{
-            RaycastHit2D raycastHit2D = array2[i];
-			if (raycastHit2D.collider.gameObject == base.gameObject || raycastHit2D.collider.gameObject == null)
+			if (hit.collider.gameObject == base.gameObject || hit.collider.gameObject == null)
 			{
 				continue;
 			}
@@ -173,36 +171,32 @@ public class ConstructionPiece : DestroyablePiece, ConstructionPieceBase
 	/// </summary>
 	public float GetStressLevel()
 	{
-		float num = 0f;
+		float maxStress = 0f;
 		if (this.startPoint != null)
 		{
-			BreakableHingeJointController[] components = this.startPoint.GetComponents<BreakableHingeJointController>();
-			for (int i = 0; i < components.Length; i++)
+			foreach (BreakableHingeJointController hinge in this.startPoint.GetComponents<BreakableHingeJointController>())
 			{
-				BreakableHingeJointController breakableHingeJointController = components[i];
-				if (breakableHingeJointController.controlledJoint.connectedBody == base.GetComponent<Rigidbody2D>() && breakableHingeJointController.stressLevel > num)
+				if (hinge.controlledJoint.connectedBody == base.GetComponent<Rigidbody2D>() && hinge.stressLevel > maxStress)
 				{
-					num = breakableHingeJointController.stressLevel;
+					maxStress = hinge.stressLevel;
 				}
 			}
 		}
 		if (this.endPoint != null)
 		{
-			BreakableHingeJointController[] components = this.endPoint.GetComponents<BreakableHingeJointController>();
-			for (int i = 0; i < components.Length; i++)
+			foreach (BreakableHingeJointController hinge in this.endPoint.GetComponents<BreakableHingeJointController>())
 			{
-				BreakableHingeJointController breakableHingeJointController2 = components[i];
-				if (breakableHingeJointController2.controlledJoint.connectedBody == base.GetComponent<Rigidbody2D>() && breakableHingeJointController2.stressLevel > num)
+				if (hinge.controlledJoint.connectedBody == base.GetComponent<Rigidbody2D>() && hinge.stressLevel > maxStress)
 				{
-					num = breakableHingeJointController2.stressLevel;
+					maxStress = hinge.stressLevel;
 				}
 			}
 		}
-		if (num > 0.5f)
+		if (maxStress > 0.5f)
 		{
             GameViewBehaviour.PlayWorldSoundEvent("construction.creaking", transform.position, 1f);
 		}
-		return num;
+		return maxStress;
 	}
 
 	protected override void DoOnMouseDown ()
@@ -292,10 +286,8 @@ public class ConstructionPiece : DestroyablePiece, ConstructionPieceBase
 	public void SetLength(float length)
 	{
 		this.pieceLength = length;
-		ScalableCollider[] componentsInChildren = base.GetComponentsInChildren<ScalableCollider>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		foreach (ScalableCollider scalableCollider in base.GetComponentsInChildren<ScalableCollider>())
 		{
-			ScalableCollider scalableCollider = componentsInChildren[i];
 			scalableCollider.SetLength(length);
 		}
 

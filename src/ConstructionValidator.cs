@@ -141,10 +141,10 @@ public class ConstructionValidator : GameViewBehaviour {
     {
         if(GUIViewController.GetSingleton().currentViewMode == GUIViewController.ViewMode.VALIDATE)
         {
-            var singleton = GetSingleton();
-            if (singleton != null)
+            var validator = GetSingleton();
+            if (validator != null)
             {
-                singleton.ReportInvalid(errorTransform);
+                validator.ReportInvalid(errorTransform);
             }
         }
     }

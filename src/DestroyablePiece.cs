@@ -114,17 +114,17 @@ public abstract class DestroyablePiece : InputObject, ITargetHandler
 		if (collision.relativeVelocity.magnitude > minForceToCount && !tutorialCantTakeStructuralDamage)
 		{
 			// Damage equals the relative speed of the collision. Mass is not used.
-			float num = collision.relativeVelocity.magnitude;
+			float damage = collision.relativeVelocity.magnitude;
 			// With the tutorial cap on, damage stops at 75% of capacity. For example, with
 			// forceToEndure 10 and forceTaken 6, an impact of 3 is cut to 1.5, and once the total
 			// reaches 7.5 further impacts are cut to 0.
-			if (tutorialCantGoBelow25PercentHealth && num + this.forceTaken > this.forceToEndure * 0.75f)
+			if (tutorialCantGoBelow25PercentHealth && damage + this.forceTaken > this.forceToEndure * 0.75f)
 			{
-				num = Mathf.Max(0f, this.forceToEndure * 0.75f - this.forceTaken);
+				damage = Mathf.Max(0f, this.forceToEndure * 0.75f - this.forceTaken);
 			}
 			// The damaged sound plays only above 20% of capacity, so above 2 when forceToEndure is
 			// 10.
-			if (num > this.forceToEndure * 0.2f && this.damagedSoundKey != string.Empty)
+			if (damage > this.forceToEndure * 0.2f && this.damagedSoundKey != string.Empty)
             {
                 GameViewBehaviour.BroadcastToAllGameObjectsWithInterface<IPlaySoundHandler>(delegate(IPlaySoundHandler x, bool y)
                 {
@@ -132,8 +132,8 @@ public abstract class DestroyablePiece : InputObject, ITargetHandler
                     return;
                 });
 			}
-			this.forceTaken += num;
-			this.OnDamageReceived(num);
+			this.forceTaken += damage;
+			this.OnDamageReceived(damage);
 		}
 	}
 	/// <summary>
@@ -174,10 +174,8 @@ public abstract class DestroyablePiece : InputObject, ITargetHandler
 	/// </summary>
 	public bool HasAnyTargetingTag(params Target.TargetTag[] tags)
 	{
-		Target.TargetTag[] array = tags;
-		for (int i = 0; i < array.Length; i++)
+		foreach (Target.TargetTag targetTag in tags)
 		{
-			Target.TargetTag targetTag = array[i];
 			if (targetTag == Target.TargetTag.Wall)
 			{
 				return true;
@@ -188,10 +186,8 @@ public abstract class DestroyablePiece : InputObject, ITargetHandler
 	
 	public bool HasAllTargetingTags(params Target.TargetTag[] tags)
 	{
-		Target.TargetTag[] array = tags;
-		for (int i = 0; i < array.Length; i++)
+		foreach (Target.TargetTag targetTag in tags)
 		{
-			Target.TargetTag targetTag = array[i];
 			if (targetTag != Target.TargetTag.Wall)
 			{
 				return false;

@@ -36,13 +36,13 @@ public class FlyingSoldierController : SoldierBaseController {
 	}
 
 	void FixedUpdate() {
-		if (df == null || !df.IsTargetable()) {
-			df = Target.GetClosestTarget(transform.position, visionRange, Target.Team.Defender, preferredTarget);
-			if (df == null) {
-				df = Target.GetClosestTarget(transform.position, visionRange, Target.Team.Defender, new List<Target.TargetTag>());
+		if (defender == null || !defender.IsTargetable()) {
+			defender = Target.GetClosestTarget(transform.position, visionRange, Target.Team.Defender, preferredTarget);
+			if (defender == null) {
+				defender = Target.GetClosestTarget(transform.position, visionRange, Target.Team.Defender, new List<Target.TargetTag>());
 			}
 		}
-		if (df == null) {
+		if (defender == null) {
 			Stop ();
 			modelAnimator.SetBool ("moving", false);
 		} else {
@@ -57,7 +57,7 @@ public class FlyingSoldierController : SoldierBaseController {
 				if (Attack(attackTarget)) {
 					modelAnimator.SetTrigger ("attack");
 				}
-				lookDirectionTarget = new Vector2(df.GetGameObject ().transform.position.x, transform.position.y);
+				lookDirectionTarget = new Vector2(defender.GetGameObject ().transform.position.x, transform.position.y);
 			}
 		}
         moveTarget.y = Mathf.Max(moveTarget.y, 10);
@@ -103,23 +103,23 @@ public class FlyingSoldierController : SoldierBaseController {
 	void OnDrawGizmos() {
 		Gizmos.DrawLine (transform.position, moveTarget);
 
-		ITargetHandler skatTarget = GetAttackTarget();
-		if (skatTarget != null) {
+		ITargetHandler attackTarget = GetAttackTarget();
+		if (attackTarget != null) {
 			Gizmos.color = Color.red;
-			Gizmos.DrawLine (transform.position, skatTarget.GetGameObject ().transform.position);
+			Gizmos.DrawLine (transform.position, attackTarget.GetGameObject ().transform.position);
 			Gizmos.color = Color.white;
 		}
 	}
 
 	void Move() {
-		if (df == null || df.GetGameObject () == null) {
-			df = null;
+		if (defender == null || defender.GetGameObject () == null) {
+			defender = null;
 			return;
 		}
-		Vector2 diffVector = ((Vector2)df.GetGameObject ().transform.position + ((Vector2)df.GetGameObject ().transform.position - rb.position).normalized * (attackRange - 1));
+		Vector2 approachPoint = ((Vector2)defender.GetGameObject ().transform.position + ((Vector2)defender.GetGameObject ().transform.position - rb.position).normalized * (attackRange - 1));
 
-		moveTarget = FindFreeSpot(diffVector);
-		lookDirectionTarget = (Vector2)df.GetGameObject ().transform.position;
+		moveTarget = FindFreeSpot(approachPoint);
+		lookDirectionTarget = (Vector2)defender.GetGameObject ().transform.position;
 	}
 
 	void Stop() {

@@ -10,14 +10,14 @@ public class GameInit : GameViewBehaviour {
         Application.targetFrameRate = 30;
         FB.Init(null, null, null);
 
-        string x = GooglePlayDownloader.GetExpansionFilePath();
-        if (x == null)
+        string expansionPath = GooglePlayDownloader.GetExpansionFilePath();
+        if (expansionPath == null)
         {
             Debug.LogError("External storage is not available!");
         }
         else
         {
-            string mainPath = GooglePlayDownloader.GetMainOBBPath(x);
+            string mainPath = GooglePlayDownloader.GetMainOBBPath(expansionPath);
             if(mainPath == null)
             {
                 loadingObb = true;
@@ -38,8 +38,8 @@ public class GameInit : GameViewBehaviour {
     bool loadingObb; //Assume there is never a scenario that loading obb completes outside of focus state change.
     void OnApplicationFocus(bool focusStatus)
     {
-        string x = GooglePlayDownloader.GetExpansionFilePath();
-        if (loadingObb && focusStatus && x != null && GooglePlayDownloader.GetMainOBBPath(x) != null)
+        string expansionPath = GooglePlayDownloader.GetExpansionFilePath();
+        if (loadingObb && focusStatus && expansionPath != null && GooglePlayDownloader.GetMainOBBPath(expansionPath) != null)
 	        Continue();
     }
 

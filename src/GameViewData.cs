@@ -69,8 +69,8 @@ public class GameViewData : GameViewBehaviour, IResourceChangedHandler, ILanguag
 	public void OnLanguageSet(LanguageController.Language oldLanguage, LanguageController.Language newLanguage)
     {
         roomInfos = new List<RoomInfo>();
-        Dictionary<BuildingPiece.BuildingType, Configurations.BuildingConfiguration> intermediate = Configurations.GetSingleton().GetLevelOneConfigs();
-        foreach (KeyValuePair<BuildingPiece.BuildingType, Configurations.BuildingConfiguration> entry in intermediate) {
+        Dictionary<BuildingPiece.BuildingType, Configurations.BuildingConfiguration> levelOneConfigs = Configurations.GetSingleton().GetLevelOneConfigs();
+        foreach (KeyValuePair<BuildingPiece.BuildingType, Configurations.BuildingConfiguration> entry in levelOneConfigs) {
 
             RoomInfo info = new RoomInfo();
             info.buildingType = entry.Key;

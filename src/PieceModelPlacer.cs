@@ -168,10 +168,9 @@ public class PieceModelPlacer : MonoBehaviour
 
 	public void Init(float length)
 	{
-		int num = this.piece.pieceLevel;
 		// The level is capped at the last config, so level 6 with 4 configs uses index 3.
 		// pieceLevel must be at least 1.
-		int index = Mathf.Min(num, this.levelConfigs.Length) - 1;
+		int index = Mathf.Min(this.piece.pieceLevel, this.levelConfigs.Length) - 1;
 		PieceLevelConfig pieceLevelConfig = this.levelConfigs[index];
 
 		
@@ -181,49 +180,48 @@ public class PieceModelPlacer : MonoBehaviour
 		}
 		// Calls Awake again to hide every variant of every level before one is shown.
 		Awake();
-		float num2 = length;
-		int num3 = 0;
-		GameObject gameObject = null;
+		int variantLength = 0;
+		GameObject previousModel = null;
 		if (this.activePiece != null)
 		{
-			gameObject = this.activePiece.Value.GetActive(this.isRoof);
+			previousModel = this.activePiece.Value.GetActive(this.isRoof);
 		}
 		this.activePiece = null;
 		// A length within 1 of 2, 4 or 6 picks variants 1 to 3, and any other length above 0.4
 		// picks variant 4. For example, 3.5 gives variant 2, 0.8 gives variant 4, and 0.3 gives
 		// none.
-		if (Mathf.Abs(num2 - 2f) < 1f)
+		if (Mathf.Abs(length - 2f) < 1f)
 		{
-			num3 = 2;
+			variantLength = 2;
 			this.activePiece = pieceLevelConfig.piece1;
 		}
-		else if (Mathf.Abs(num2 - 4f) < 1f)
+		else if (Mathf.Abs(length - 4f) < 1f)
 		{
-			num3 = 4;
+			variantLength = 4;
 			this.activePiece = pieceLevelConfig.piece2;
 		}
-		else if (Mathf.Abs(num2 - 6f) < 1f)
+		else if (Mathf.Abs(length - 6f) < 1f)
 		{
-			num3 = 6;
+			variantLength = 6;
 			this.activePiece = pieceLevelConfig.piece3;
 		}
-		else if (Mathf.Abs(num2 - 8f) < 1f || num2 > 0.4f)
+		else if (Mathf.Abs(length - 8f) < 1f || length > 0.4f)
 		{
-			num3 = 8;
+			variantLength = 8;
             this.activePiece = pieceLevelConfig.piece4;
         }
-		if (gameObject != null && this.activePiece != null && this.activePiece.Value.GetActive(this.isRoof) != gameObject)
+		if (previousModel != null && this.activePiece != null && this.activePiece.Value.GetActive(this.isRoof) != previousModel)
 		{
-			gameObject = null;
+			previousModel = null;
 		}
 		if (this.activePiece != null)
 		{
-			if (num3 > 0)
+			if (variantLength > 0)
 			{
-				// Length cancels out, leaving 1/num3. Combined with the placer's y scale of
-				// length, the model ends up scaled by length/num3, so 3.5 on variant 2 gives
+				// Length cancels out, leaving 1/variantLength. Combined with the placer's y scale of
+				// length, the model ends up scaled by length/variantLength, so 3.5 on variant 2 gives
 				// 0.875.
-				float scaleY = length / (float)num3 * (1f / length);
+				float scaleY = length / variantLength * (1f / length);
 				this.activePiece.Value.Scale(scaleY);
 			}
 			this.activePiece.Value.SetActive(true);

@@ -118,13 +118,13 @@ public class PinchZoom : GameViewBehaviour, ICastleLoadedHandler, UnityEngine.Ev
 		
 		if (!rotatorSet && Vector3.Distance(lookCenterPos, lookTargetPos + lookOffset * scaleMultiplier) < 0.1f)
 		{
-			RotateAround r = GetComponentInChildren<RotateAround>();
-			if (r != null)
+			RotateAround rotator = GetComponentInChildren<RotateAround>();
+			if (rotator != null)
 			{
-				r.ResetPan();
-				r.target = building == null ? lookTarget : building.transform;
+				rotator.ResetPan();
+				rotator.target = building == null ? lookTarget : building.transform;
 				rotatorSet = true;
-				r.Pause(2f); //pan some time before allowing user input to change camera
+				rotator.Pause(2f); //pan some time before allowing user input to change camera
 			}
 		}
 	}
@@ -134,18 +134,18 @@ public class PinchZoom : GameViewBehaviour, ICastleLoadedHandler, UnityEngine.Ev
 	void HandleReturnFromLook()
 	{
 		transform.position = Vector3.SmoothDamp(transform.position, posOnLookStart, ref lookVel, 0.1f);
-		float pos = Vector3.Distance(transform.position, lastLookPos) / (Vector3.Distance(transform.position, lastLookPos) + Vector3.Distance(transform.position, posOnLookStart));
-		transform.rotation = Quaternion.Lerp(lastLookRot, rotOnLookStart, pos);
+		float returnProgress = Vector3.Distance(transform.position, lastLookPos) / (Vector3.Distance(transform.position, lastLookPos) + Vector3.Distance(transform.position, posOnLookStart));
+		transform.rotation = Quaternion.Lerp(lastLookRot, rotOnLookStart, returnProgress);
 		camera.fieldOfView = Mathf.SmoothDamp(camera.fieldOfView, fovOnLookStart, ref fovVel, 0.1f);
 
 		if (Vector3.Distance(transform.position, posOnLookStart) < 0.1f && Quaternion.Angle(transform.rotation, rotOnLookStart) < 1f)
 		{
 			returningFromLook = false;
-			RotateAround r = GetComponentInChildren<RotateAround>();
-			if (r != null)
+			RotateAround rotator = GetComponentInChildren<RotateAround>();
+			if (rotator != null)
 			{
-				r.target = null;
-				r.ResetPan();
+				rotator.target = null;
+				rotator.ResetPan();
 			}
 		}
 	}
@@ -540,9 +540,8 @@ public class PinchZoom : GameViewBehaviour, ICastleLoadedHandler, UnityEngine.Ev
 		float right = float.NegativeInfinity;
 		float top = 0f;
 		float bottom = 0f;
-		for (int i = 0; i < allPieces.Count; i++)
+		foreach (DestroyablePiece piece in allPieces)
 		{
-			DestroyablePiece piece = allPieces[i];
 			Vector3 pos = piece.transform.position;
 			if (pos.x < left)
 			{
@@ -557,9 +556,8 @@ public class PinchZoom : GameViewBehaviour, ICastleLoadedHandler, UnityEngine.Ev
 				top = pos.y;
 			}
 		}
-		for (int i = 0; i < allConstrPieces.Count; i++)
+		foreach (ConstructionPiece piece in allConstrPieces)
 		{
-			ConstructionPiece piece = allConstrPieces[i];
 			Vector3 pos = piece.transform.position;
 			if (pos.x < left)
 			{

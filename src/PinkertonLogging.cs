@@ -15,9 +15,9 @@ public class PinkertonLoggerWrapper: ILogging
 
 	public static PinkertonLogging GetPinkertonLogger(){
 		if(logger == null){
-			GameObject obj = new GameObject("PinkertonLogger");
-			GameObject.DontDestroyOnLoad(obj);
-			logger = obj.AddComponent<PinkertonLogging>();
+			GameObject loggerObject = new GameObject("PinkertonLogger");
+			GameObject.DontDestroyOnLoad(loggerObject);
+			logger = loggerObject.AddComponent<PinkertonLogging>();
 		}
 		return logger;
 	}
@@ -175,9 +175,9 @@ public class PinkertonLogging: GameViewBehaviour, ILogging
     private void SaveQueue()
     {
         using(MemoryStream memoryStream = new MemoryStream()){
-            var stuff = new MessageSaveData();
-            stuff.messages = new List<string>(pinkertonMessageQueue);
-            serializer.Serialize(memoryStream, stuff);
+            var messageSaveData = new MessageSaveData();
+            messageSaveData.messages = new List<string>(pinkertonMessageQueue);
+            serializer.Serialize(memoryStream, messageSaveData);
 
             memoryStream.Flush();
             memoryStream.Position = 0;
@@ -196,9 +196,9 @@ public class PinkertonLogging: GameViewBehaviour, ILogging
                 streamWriter.Write(saveData);
                 streamWriter.Flush();
                 memoryStream.Position = 0;
-                var stuff = serializer.Deserialize(memoryStream) as MessageSaveData;
+                var messageSaveData = serializer.Deserialize(memoryStream) as MessageSaveData;
 
-                pinkertonMessageQueue = new Queue<string>(stuff.messages);
+                pinkertonMessageQueue = new Queue<string>(messageSaveData.messages);
             }
         }else{
             pinkertonMessageQueue = new Queue<string>();

@@ -169,8 +169,8 @@ public class RoomSolver : MonoBehaviour
                 });
 
             // Positional only sort based on the current point
-            Vector3 center2 = currentPoint.transform.position;
-            orderedList.Sort((ConnectionPoint p1, ConnectionPoint p2) => Math.Sign(IsCloser(center2, p1.transform.position, p2.transform.position)));
+            Vector3 sortCenter = currentPoint.transform.position;
+            orderedList.Sort((ConnectionPoint p1, ConnectionPoint p2) => Math.Sign(IsCloser(sortCenter, p1.transform.position, p2.transform.position)));
 
             // Find out what the one is to the left to ourselves
             int foundIdx = orderedList.IndexOf(previousCenter);

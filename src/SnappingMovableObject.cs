@@ -68,24 +68,22 @@ public class SnappingMovableObject : MovableObject, IPiecePlacedHandler, IPreVal
             // plus 0.5. For example, size.y 4 and offset 0 give 2.5, which reaches just past the
             // room's bottom.
             RaycastHit2D[] hits = Physics2D.BoxCastAll(this.transform.position, Vector2.one, 0f, Vector2.down, boxCollider.size.y / 2f - boxCollider.offset.y + 0.5f, layerMask);
-			RaycastHit2D[] array = hits;
-			for (int i = 0; i < array.Length; i++)
+			foreach (RaycastHit2D hit in hits)
 			{
-                RaycastHit2D hit = array[i];
                 float d = Vector2.Distance(this.transform.position, hit.point);
 				// Keeps the hit closest to the room's centre.
 				if (d < distance)
 				{
-                    DestroyablePiece component = hit.collider.gameObject.GetComponent<DestroyablePiece>();
-					if (component != null)
+                    DestroyablePiece destroyablePiece = hit.collider.gameObject.GetComponent<DestroyablePiece>();
+					if (destroyablePiece != null)
 					{
-						ConstructionPiece component2 = hit.collider.gameObject.GetComponent<ConstructionPiece>();
+						ConstructionPiece constructionPiece = hit.collider.gameObject.GetComponent<ConstructionPiece>();
 						// Any non-ConstructionPiece counts as a floor. A ConstructionPiece counts
 						// only within 0.5 degrees of 90 or 270, because a piece's length runs
 						// along its local y axis and at those angles it lies horizontal.
-						if (!(component2 != null) || (Mathf.Abs(hit.collider.gameObject.transform.rotation.eulerAngles.z - 270f) <= 0.5f || Mathf.Abs(hit.collider.gameObject.transform.rotation.eulerAngles.z - 90f) <= 0.5f))
+						if (constructionPiece == null || (Mathf.Abs(hit.collider.gameObject.transform.rotation.eulerAngles.z - 270f) <= 0.5f || Mathf.Abs(hit.collider.gameObject.transform.rotation.eulerAngles.z - 90f) <= 0.5f))
 						{
-							newConnectedPiece = component;
+							newConnectedPiece = destroyablePiece;
 							distance = d;
 						}
 					}
@@ -115,20 +113,18 @@ public class SnappingMovableObject : MovableObject, IPiecePlacedHandler, IPreVal
         float distance = float.PositiveInfinity;
         DestroyablePiece newConnectedPiece = null;
         RaycastHit2D[] hits = Physics2D.BoxCastAll(this.transform.position, Vector2.one, 0f, Vector2.down, boxCollider.size.y / 2f - boxCollider.offset.y + 0.5f, layerMask);
-        RaycastHit2D[] array = hits;
-        for (int i = 0; i < array.Length; i++)
+        foreach (RaycastHit2D hit in hits)
         {
-            RaycastHit2D hit = array[i];
             float d = Vector2.Distance(this.transform.position, hit.point);
             if (d < distance)
             {
-                DestroyablePiece component = hit.collider.gameObject.GetComponent<DestroyablePiece>();
-                if (component != null)
+                DestroyablePiece destroyablePiece = hit.collider.gameObject.GetComponent<DestroyablePiece>();
+                if (destroyablePiece != null)
                 {
-                    ConstructionPiece component2 = hit.collider.gameObject.GetComponent<ConstructionPiece>();
-					if (!(component2 != null) || (Mathf.Abs(hit.collider.gameObject.transform.rotation.eulerAngles.z - 270f) <= 0.5f || Mathf.Abs(hit.collider.gameObject.transform.rotation.eulerAngles.z - 90f) <= 0.5f))
+                    ConstructionPiece constructionPiece = hit.collider.gameObject.GetComponent<ConstructionPiece>();
+					if (constructionPiece == null || (Mathf.Abs(hit.collider.gameObject.transform.rotation.eulerAngles.z - 270f) <= 0.5f || Mathf.Abs(hit.collider.gameObject.transform.rotation.eulerAngles.z - 90f) <= 0.5f))
                     {
-                        newConnectedPiece = component;
+                        newConnectedPiece = destroyablePiece;
                         distance = d;
                     }
                 }
@@ -149,8 +145,8 @@ public class SnappingMovableObject : MovableObject, IPiecePlacedHandler, IPreVal
 			this.jointController.controlledJoint.limits = limits;
 			this.jointController.controlledJoint.useLimits = true;
 			// The anchor is set from the room-to-piece offset in world units.
-			Vector3 vector3 = this.connectedPiece.transform.position - this.transform.position;
-			this.jointController.controlledJoint.anchor = new Vector2(vector3.x, vector3.y);
+			Vector3 anchorOffset = this.connectedPiece.transform.position - this.transform.position;
+			this.jointController.controlledJoint.anchor = new Vector2(anchorOffset.x, anchorOffset.y);
 			this.room.placedToAFloor = true;
 		}
 		else

@@ -40,7 +40,7 @@ public abstract class SoldierBaseController : GameViewBehaviour, ITargetHandler 
 	//targets it can be attacked and attack
 	public List<Target.TargetTag> targetTags;
 
-	protected ITargetHandler df;
+	protected ITargetHandler defender;
 
 	//minimum force needed to do damage and count taken force
 	protected float minForceToCount = 10f;
@@ -113,28 +113,28 @@ public abstract class SoldierBaseController : GameViewBehaviour, ITargetHandler 
 		});
 	}
 
-	//checks what can be attacked with given attack range in direction of df ( mostly used for wizard )
+	//checks what can be attacked with given attack range in direction of defender ( mostly used for wizard )
 	protected ITargetHandler GetAttackTarget() {
-		if (df == null) {
+		if (defender == null) {
 			return null;
 		}
 		//check if  wasn't deleted
-		if (df.GetGameObject() == null) {
-			df = null;
+		if (defender.GetGameObject() == null) {
+			defender = null;
 			return null;
 		}
 		int layerMask = (1 << LayerMask.NameToLayer("Pieces")) | (1 << LayerMask.NameToLayer("Rooms")) | (1 << LayerMask.NameToLayer("RoomFloors"));
-		List<RaycastHit2D> listttt = new List<RaycastHit2D>();
-		listttt.AddRange(Physics2D.RaycastAll(transform.position, (df.GetGameObject().transform.position - transform.position).normalized, attackRange, layerMask));
-		if (listttt.Count == 0) {
+		List<RaycastHit2D> hits = new List<RaycastHit2D>();
+		hits.AddRange(Physics2D.RaycastAll(transform.position, (defender.GetGameObject().transform.position - transform.position).normalized, attackRange, layerMask));
+		if (hits.Count == 0) {
 			return null;
 		}
 		//temporary and inefficient
 		//order by distance
-		listttt.Sort(SortComparison);
+		hits.Sort(SortComparison);
 
-		foreach (RaycastHit2D hitButNotReally in listttt) {
-			ITargetHandler handler = hitButNotReally.rigidbody.GetComponent<ITargetHandler>();
+		foreach (RaycastHit2D hit in hits) {
+			ITargetHandler handler = hit.rigidbody.GetComponent<ITargetHandler>();
 			if (handler != null) {
 				return handler;
 			}

@@ -29,15 +29,15 @@ public class TogglePhysics : MonoBehaviour
 	{
 		if(pieces == null)
 		{
-			List<DestroyablePiece> p = new List<DestroyablePiece>();
-			foreach(DestroyablePiece pp in FindObjectsOfType<DestroyablePiece>())
+			List<DestroyablePiece> nonGroundPieces = new List<DestroyablePiece>();
+			foreach(DestroyablePiece piece in FindObjectsOfType<DestroyablePiece>())
 			{
-				if(pp as GroundPiece == null)
+				if(piece as GroundPiece == null)
 				{
-					p.Add(pp);
+					nonGroundPieces.Add(piece);
 				}
 			}
-			pieces = p.ToArray();
+			pieces = nonGroundPieces.ToArray();
 			
 		}
 		

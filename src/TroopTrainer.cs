@@ -219,10 +219,10 @@ public class TroopTrainer : BuildingFeature {
         }
     }
     public double GetTimeLeft() {
-        double cCost = 0;
+        double timeLeft = 0;
 
         if (trainingStarted != double.PositiveInfinity && trainingTimeForCurrent > 0) {
-            cCost = trainingStarted + trainingTimeForCurrent - Helper.GetDebuggedTimestamp();
+            timeLeft = trainingStarted + trainingTimeForCurrent - Helper.GetDebuggedTimestamp();
         }
 
         bool isFirst = trainingTimeForCurrent > 0;
@@ -232,8 +232,8 @@ public class TroopTrainer : BuildingFeature {
                 continue;
             }
             var cTrainedConfig = Configurations.GetSingleton().GetBaseTrainedConfigurations(t, UpgradeManager.GetSingleton().GetTroopLevel(t));
-            cCost += cTrainedConfig.buildingTime.ToInt();
+            timeLeft += cTrainedConfig.buildingTime.ToInt();
         }
-        return cCost;
+        return timeLeft;
     }
 }

@@ -194,8 +194,8 @@ public class TutorialManager : GameViewBehaviour, IViewTransitionHandler, ICompl
             FireDef fireDef = UnityEngine.Object.FindObjectOfType<FireDef>();
             fireDef.GetBuilding().InstantComplete();
 
-            UIAttack uIAttack = UnityEngine.Object.FindObjectOfType<UIAttack>();
-            uIAttack.HideForCinematic();
+            UIAttack uiAttack = UnityEngine.Object.FindObjectOfType<UIAttack>();
+            uiAttack.HideForCinematic();
             NetworkManager.GetSingleton().AttackOwnCastle();
             AttackManager.tutorialCinematic = true;
         }
@@ -245,8 +245,8 @@ public class TutorialManager : GameViewBehaviour, IViewTransitionHandler, ICompl
         if (tutorialState == TutorialState.GoToTrain)
         {
             DelayThenDo(3, () => {
-                TroopHousing th = UnityEngine.Object.FindObjectOfType<TroopHousing>();
-                th.GetComponent<BuildingPiece>().InstantComplete();
+                TroopHousing troopHousing = UnityEngine.Object.FindObjectOfType<TroopHousing>();
+                troopHousing.GetComponent<BuildingPiece>().InstantComplete();
             });
         }
     }

@@ -25,10 +25,10 @@ public class UIAmmoButton : GameViewBehaviour, ISelectAmmoHandler {
         if(currentGameView != GameViewController.GameView.Attack)
             return;
 
-        AttackInventory ai = AttackInventory.GetSingleton();
-        if(ai != null)
+        AttackInventory inventory = AttackInventory.GetSingleton();
+        if(inventory != null)
         {
-            count.text = "" + ai.GetCurrentCount(ammoType);
+            count.text = "" + inventory.GetCurrentCount(ammoType);
         }
         GetComponent<Button>().interactable = AttackInventory.GetSingleton() != null && AttackInventory.GetSingleton().CanSpawn(ammoType);
     }

@@ -34,15 +34,15 @@ public class UIBattleLogList : GameViewBehaviour, IDisplayBattleLog
 
         
         //sets list height
-        GridLayoutGroup g = list.GetComponentInChildren<GridLayoutGroup>();
+        GridLayoutGroup grid = list.GetComponentInChildren<GridLayoutGroup>();
 
-        int children = g.transform.childCount;
-        float height = children * g.cellSize.y + (children-1)*g.spacing.y + g.padding.top + g.padding.bottom;
+        int children = grid.transform.childCount;
+        float height = children * grid.cellSize.y + (children-1)*grid.spacing.y + grid.padding.top + grid.padding.bottom;
         
-        Vector2 offset = g.GetComponent<RectTransform>().offsetMax;
-        Vector2 offset2 = g.GetComponent<RectTransform>().offsetMin;
-        offset2.y = offset.y - height;
-        g.GetComponent<RectTransform>().offsetMin = offset2;
+        Vector2 offsetMax = grid.GetComponent<RectTransform>().offsetMax;
+        Vector2 offsetMin = grid.GetComponent<RectTransform>().offsetMin;
+        offsetMin.y = offsetMax.y - height;
+        grid.GetComponent<RectTransform>().offsetMin = offsetMin;
     }
 
     public void OnHideBattleLogWindow()

@@ -107,12 +107,12 @@ public class UIRoomInspectWindow : GameViewBehaviour, IInspectRoomHandler, IEnte
                 }
                 units[troopHousing.housedTroops[i]]++;
             }
-            int v = 0;
+            int slot = 0;
             foreach (KeyValuePair<AerialLauncher.AmmoType, int> unit in units) {
-                housingUnits[v].gameObject.SetActive(true);
-                housingUnits[v++].SetUnit(unit.Key, unit.Value, null);
+                housingUnits[slot].gameObject.SetActive(true);
+                housingUnits[slot++].SetUnit(unit.Key, unit.Value, null);
             }
-            for (int i = v; i < housingUnits.Count; i++) {
+            for (int i = slot; i < housingUnits.Count; i++) {
                 housingUnits[i].gameObject.SetActive(false);
             }
             housingCapacity.text = "" + troopHousing.GetHousedCount() + "/" + troopHousing.capacity;

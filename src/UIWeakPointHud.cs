@@ -35,35 +35,35 @@ public class UIWeakPointHud : GameViewBehaviour
         // The diffirent levels of stress that can be applied to a structure.
         int level = Mathf.FloorToInt(stressLevel * 5f);
 
-        string text = string.Empty;
+        string textKey = string.Empty;
         Color color = Color.white;
 
         // Now set the text and the color depending on the caluclated level.
         switch (level)
         {
             case 0:
-                text = "validate.weak_point.supporting";
+                textKey = "validate.weak_point.supporting";
                 color = Color.green;
                 break;
             case 1:
-                text = "validate.weak_point.decent";
+                textKey = "validate.weak_point.decent";
                 color = Color.yellow;
                 break;
             case 2:
-                text = "validate.weak_point.flimsy";
+                textKey = "validate.weak_point.flimsy";
                 color = Color.yellow * 0.5f + Color.red * 0.5f;
                 break;
             case 3:
-                text = "validate.weak_point.weak";
+                textKey = "validate.weak_point.weak";
                 color = Color.red;
                 break;
             default:
-                text = "validate.weak_point.dangerous";
+                textKey = "validate.weak_point.dangerous";
                 color = Color.red;
                 break;
         }
 
-        this.label.text = GetLocalizedText(text);
+        this.label.text = GetLocalizedText(textKey);
         this.label.color = color;
 
         // The warning mark shows from flimsy upward, that is, for stress of 0.4 or more.

@@ -10,11 +10,11 @@ public class VersionSetup
 
 	public static string GetBundleVersion()
 	{
-		TextAsset ta = Resources.Load("version") as TextAsset;
-		if (ta == null)
+		TextAsset versionAsset = Resources.Load("version") as TextAsset;
+		if (versionAsset == null)
 		{
 			return "0.1";
 		}
-		return ta.text;
+		return versionAsset.text;
 	}
 }

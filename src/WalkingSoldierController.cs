@@ -139,12 +139,12 @@ public abstract class WalkingSoldierController : SoldierBaseController {
 
 	
 	private void LookForTarget() {
-		float lowestSqrDist = Mathf.Infinity;
+		float lowestDist = Mathf.Infinity;
 		Vector3 myPosition = transform.position;
-		float range = Mathf.Infinity;
+		float searchRange = Mathf.Infinity;
 		int teamBeingLookedFor = (int)Target.Team.Defender;
 		
-		foreach (ITargetHandler handlerTarget in Target.GetTargetsWithAllTags(myPosition, range, (Target.Team)teamBeingLookedFor, new List<Target.TargetTag>(){Target.TargetTag.Room})) {
+		foreach (ITargetHandler handlerTarget in Target.GetTargetsWithAllTags(myPosition, searchRange, (Target.Team)teamBeingLookedFor, new List<Target.TargetTag>(){Target.TargetTag.Room})) {
 			if (handlerTarget == null) {
 
 				continue;
@@ -152,11 +152,11 @@ public abstract class WalkingSoldierController : SoldierBaseController {
 			float dist = Vector3.Distance(transform.position, handlerTarget.GetGameObject().transform.position);
 
 			if (ignoredTarget != handlerTarget) {
-				if (dist < lowestSqrDist) {
+				if (dist < lowestDist) {
 					if ((Mathf.Abs(handlerTarget.GetGameObject().transform.position.x - transform.position.x) > 1f) || (handlerTarget.GetGameObject().transform.position.y < transform.position.y + 2)) {
 						
 					currentTarget = handlerTarget;
-						lowestSqrDist = dist;
+						lowestDist = dist;
 					}
 				}
 			}
@@ -263,12 +263,12 @@ public abstract class WalkingSoldierController : SoldierBaseController {
 			int layerMask = (1 << LayerMask.NameToLayer("Pieces"));
 
 			RaycastHit2D[] hits = Physics2D.CircleCastAll(transform.position, 2f, Vector2.zero, 0f, layerMask);
-			foreach (RaycastHit2D listttt in hits) {				
-				if (listttt.collider.gameObject.GetComponent<DestroyablePiece>() != null) {
+			foreach (RaycastHit2D hit in hits) {				
+				if (hit.collider.gameObject.GetComponent<DestroyablePiece>() != null) {
 					//calculate distance from soldier
-					float dist = Vector2.Distance(transform.position, listttt.point);
+					float dist = Vector2.Distance(transform.position, hit.point);
 					if (dist < closestDist) {
-						closestObject = listttt.collider.gameObject.GetComponent<ITargetHandler>();
+						closestObject = hit.collider.gameObject.GetComponent<ITargetHandler>();
 						closestDist = dist;
 					}
 				}
