@@ -1,4 +1,4 @@
-// Jobs 11 and 12: attacking a PvE level and a random player, from the target choice to the Results.
+// Attacking a PvE level and a random player, from the target choice to the Results.
 using System;
 using System.Collections.Generic;
 using System.Linq;

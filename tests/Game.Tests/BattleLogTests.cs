@@ -1,4 +1,4 @@
-// Job 14, read the battle log: the server's attacks on the player, shown newest first, and the notification of new ones.
+// The battle log: the server's attacks on the player, shown newest first, and the notification of new ones.
 using System;
 using System.Linq;
 using System.Net.Http;

@@ -1,4 +1,4 @@
-// Jobs 6 and 7: build a room and draw walls in the Build view, with the Build scene and the UI Build view objects.
+// Build a room and draw walls in the Build view, with the Build scene and the UI Build view objects.
 using System;
 using System.Linq;
 using UnityEngine;

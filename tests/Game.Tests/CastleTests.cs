@@ -1,4 +1,4 @@
-// Jobs 4, 5 and 22: the castle in the Main view, collecting resources and playing offline.
+// The castle in the Main view, collecting resources and playing offline.
 extern alias server;
 using System;
 using System.Collections.Generic;

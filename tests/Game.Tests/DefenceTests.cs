@@ -1,4 +1,4 @@
-// Job 13, defend: the towers of an attacked castle shoot the troops, the troops damage the rooms.
+// Defence: the towers of an attacked castle shoot the troops, the troops damage the rooms.
 using System;
 using System.Collections.Generic;
 using System.Linq;

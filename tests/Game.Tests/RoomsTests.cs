@@ -1,4 +1,4 @@
-// Jobs 8 (validate and confirm), 9 (inspect and upgrade a room), 10 (train troops) and 16 (crystals),
+// Validate and confirm, inspect and upgrade a room, train troops and crystals,
 // each from its start through the game's own code, on the scenes and views of the program's scene table.
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Jobs 17 and 18: the options and the English texts.
+// The options and the English texts.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-// Jobs 1, 2 and 3: start the game, register a new player, log in as a returning one.
+// Start the game, register a new player, log in as a returning one.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-// Job 15: the tutorial steps through its states as objectives complete, saves its progress and resumes from it.
+// The tutorial steps through its states as objectives complete, saves its progress and resumes from it.
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
