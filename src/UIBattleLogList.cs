@@ -25,7 +25,7 @@ public class UIBattleLogList : GameViewBehaviour, IDisplayBattleLog
         StaticGameUtility.newBattleLog = false;
         foreach(StaticGameUtility.BattleLogLine line in StaticGameUtility.battleLog.AsEnumerable().Reverse())
         {
-            GameObject clone = (GameObject) Instantiate(battlelogRowPrefab);
+            GameObject clone = Instantiate(battlelogRowPrefab);
             UIBattleLogRow row = clone.GetComponent<UIBattleLogRow>();
             row.SetBattleLog(line);
             clone.transform.SetParent(list);

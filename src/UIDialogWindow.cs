@@ -25,7 +25,7 @@ public class UIDialogWindow : GameViewBehaviour, IDialogWindowHandler {
         buttonTemplate.gameObject.SetActive(false);
 
         foreach (DialogButton dialogButton in buttons) {
-            GameObject buttonObject = (GameObject) Instantiate(buttonTemplate.gameObject);
+            GameObject buttonObject = Instantiate(buttonTemplate.gameObject);
             buttonObject.transform.SetParent(buttonTemplate.transform.parent, false);
             buttonObject.SetActive(true);
             buttonObjects.Add(buttonObject);
