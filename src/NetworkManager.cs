@@ -11,6 +11,7 @@ using FullSerializer;
 using dtos.toServer;
 using dtos.toClient;
 using gameConfig;
+using networkConfig;
 
 public class NetworkManager : GameViewBehaviour, IEventSystemHandler, IGameRegisterHandler
 {
@@ -95,7 +96,7 @@ public class NetworkManager : GameViewBehaviour, IEventSystemHandler, IGameRegis
 				return;
 			
 			float curtime = Time.realtimeSinceStartup;
-			if(curtime >= lastUpdate+networkConfig.NetworkConfig.clientPingRate)
+			if(curtime >= lastUpdate+NetworkConfig.clientPingRate)
 			{
 				lastUpdate = curtime;
 				PingServer();
@@ -429,14 +430,14 @@ public class NetworkManager : GameViewBehaviour, IEventSystemHandler, IGameRegis
 	{
 		dto.uid 			= ClientConfig.uid;
 		dto.sessionId 		= sessionId;
-		dto.clientVersion	= networkConfig.NetworkConfig.networkVersion;
+		dto.clientVersion	= NetworkConfig.networkVersion;
 		
 		return objectToDTO(dto);
 	}
 
 	private fsData DtoToJson (VersionedToServerDTO dto)
 	{
-		dto.clientVersion	= networkConfig.NetworkConfig.networkVersion;
+		dto.clientVersion	= NetworkConfig.networkVersion;
 		
 		return objectToDTO(dto);
 	}

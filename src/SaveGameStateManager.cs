@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System;
 using System.Xml.Serialization;
 using System.IO;
+using networkConfig;
 
 public class SaveGameStateManager : MonoBehaviour {
 
@@ -127,7 +128,7 @@ public class SaveGameStateManager : MonoBehaviour {
 	public bool postCastle = false, postEconomy = false;
 
 	System.Collections.IEnumerator DoPostCastle(bool force) {
-		if (!force) yield return new WaitForSeconds (networkConfig.NetworkConfig.saveWaitTime);
+		if (!force) yield return new WaitForSeconds (NetworkConfig.saveWaitTime);
 		
 		if (postCastle)
 		{
@@ -138,7 +139,7 @@ public class SaveGameStateManager : MonoBehaviour {
 	}
 
 	System.Collections.IEnumerator DoPostEconomy(bool force) {
-		if (!force) yield return new WaitForSeconds (networkConfig.NetworkConfig.saveWaitTime);
+		if (!force) yield return new WaitForSeconds (NetworkConfig.saveWaitTime);
 		
 		if (postEconomy)
 		{
