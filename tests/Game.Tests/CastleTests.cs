@@ -108,7 +108,6 @@ public class CastleTests : GameWorld
         Assert.Equal(4, throne.points.Count(p => p.GetComponent<BreakableBuildingJointController>().controlledJoint.connectedBody == throne.GetComponent<Rigidbody2D>()));
     }
 
-
     static ResourceGenerator GoldGenerator()
     {
         return ConstructionSingleton.GetSingleton().GetComponentsInChildren<ResourceGenerator>().Single(g => g.resourceType == ResourceManager.ResourceType.GOLD);
