@@ -154,7 +154,6 @@ public class HudController : GameViewBehaviour,
 			if(usedRoomOulineHuds[i].GetBuildingPiece() == buildingPiece)
 			{
 				usedRoomOulineHuds[i].gameObject.SetActive(false);
-				freeRoomOulineHuds.Add(usedRoomOulineHuds[i]);
 				usedRoomOulineHuds.RemoveAt(i);
 				return;
 			}

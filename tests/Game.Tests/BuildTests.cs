@@ -95,10 +95,17 @@ public class BuildTests : GameWorld
         Assert.Equal(100, Gold);
         Assert.True(Builder.HasBuilderFree());
 
+        System.IO.TextWriter stderr = Console.Error;
+        var errors = new System.IO.StringWriter();
+        Console.SetError(errors);
         DragRoom(new Vector3(-10, -2, 0));
+        Console.SetError(stderr);
+        Assert.DoesNotContain("Exception", errors.ToString());
         Click(prompt, "Use");
         Host.Frame();
-        Assert.Single(Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS));
+        BuildingPiece room = Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single();
+        UIRoomOutlineHud outline = room.GetComponentInChildren<UIRoomOutlineHud>();   // the removed room's hud went with it
+        Assert.True(outline != null && outline.gameObject.activeInHierarchy);
         Assert.Equal(0, Gold);
         Assert.Equal(90, ResourceManager.GetSingleton().GetAmount(ResourceManager.ResourceType.CRYSTAL));
     }
