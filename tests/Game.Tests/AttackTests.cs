@@ -132,13 +132,9 @@ public class AttackTests : GameWorld
         Assert.Equal(6.25f, velocity.y, 3);
         Assert.Equal(0, AttackInventory.GetSingleton().GetCurrentCount(AmmoType.AMMO_STONE));
         Assert.False(attackAnimator.GetBool("no_ammo"));
-        System.IO.TextWriter stderr = Console.Error;
-        var errors = new System.IO.StringWriter();
-        Console.SetError(errors);
-        DragOn(AttackSurface, start, start + new Vector3(-40, -40, 0));
-        Console.SetError(stderr);
+        string errors = ErrorsDuring(() => DragOn(AttackSurface, start, start + new Vector3(-40, -40, 0)));
         Assert.True(attackAnimator.GetBool("no_ammo"));
-        Assert.DoesNotContain("Exception", errors.ToString());   // the drag goes no further with no ammo selected
+        Assert.DoesNotContain("Exception", errors);   // the drag goes no further with no ammo selected
 
         Assert.True(RunUntil(() => CastleDamage() > damage + 1, 5));   // it flies into the castle
         Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<Projectile>() == null, 3));

@@ -95,12 +95,7 @@ public class BuildTests : GameWorld
         Assert.Equal(100, Gold);
         Assert.True(Builder.HasBuilderFree());
 
-        System.IO.TextWriter stderr = Console.Error;
-        var errors = new System.IO.StringWriter();
-        Console.SetError(errors);
-        DragRoom(new Vector3(-10, -2, 0));
-        Console.SetError(stderr);
-        Assert.DoesNotContain("Exception", errors.ToString());
+        Assert.DoesNotContain("Exception", ErrorsDuring(() => DragRoom(new Vector3(-10, -2, 0))));
         Click(prompt, "Use");
         Host.Frame();
         BuildingPiece room = Rooms(BuildingPiece.BuildingType.SLEEPING_QUARTERS).Single();

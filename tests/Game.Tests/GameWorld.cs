@@ -202,6 +202,17 @@ public abstract class GameWorld : IDisposable
         ExecuteEvents.Execute<IEndDragHandler>(target, data, (h, d) => h.OnEndDrag((PointerEventData)d));
     }
 
+    /// <summary>What the program prints on the error stream while the action runs (handlers' exceptions go there).</summary>
+    protected static string ErrorsDuring(Action action)
+    {
+        TextWriter stderr = Console.Error;
+        var errors = new StringWriter();
+        Console.SetError(errors);
+        try { action(); }
+        finally { Console.SetError(stderr); }
+        return errors.ToString();
+    }
+
     /// <summary>The Attack scene's surface the player touches to drop troops and fling ammo.</summary>
     protected static GameObject AttackSurface { get { return GameObject.Find("Attack surface"); } }
 
